@@ -1,0 +1,14 @@
+namespace GaltaRio.ToolBox.Common.Utilities.Timer
+{
+	public enum TimerType
+	{
+		ONESHOT,
+		PERIODIC
+	}
+
+	public enum TimerClock
+	{
+		REALTIME,
+		GAMETIME
+	}
+}
