@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using GaltaRio.ToolBox.Common.Core;
 using GaltaRio.ToolBox.Common.Utilities;
+using Logger = GaltaRio.ToolBox.Common.Utilities.Logger;
 using GaltaRio.ToolBox.Common.Utilities.Storage;
 using GaltaRio.ToolBox.Accounts;
 using GaltaRio.LudoParty;

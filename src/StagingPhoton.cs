@@ -18,6 +18,8 @@ using GaltaRio.ToolBox.Common.Utilities.Logger;
 using GaltaRio.ToolBox.Accounts;
 
 using GaltaRio.Ludo.Gameplay;
+using Player = GaltaRio.Ludo.Gameplay.Player;
+using Constants = GaltaRio.Ludo.Gameplay.Constants;
 
 using Rei;
 using GaltaRio.ToolBox.Common.Utilities.Timer;

@@ -5,6 +5,7 @@ using PlayFab;
 using PlayFab.ClientModels;
 using GaltaRio.ToolBox.Common.Core;
 using GaltaRio.ToolBox.Common.Utilities;
+using Logger = GaltaRio.ToolBox.Common.Utilities.Logger;
 using UnityEngine.Purchasing;
 
 namespace GaltaRio.LudoParty

@@ -36,12 +36,19 @@ namespace UnityEngine.StandIn
 		private static bool s_loading;
 		public static Thread MainThread = Thread.CurrentThread;
 
+		/// <summary>Per-frame work of the engine-side packages (tweens), run after Update.</summary>
+		internal static event Action PackageUpdate;
+
 		private class InvokeEntry { public MonoBehaviour target; public string method; public float at; public float repeat; }
 		private static readonly List<InvokeEntry> s_invokes = new List<InvokeEntry>();
+
+		/// <summary>Stand-ins with per-process state clear it here, as a new start of the app would.</summary>
+		public static event Action Resetting;
 
 		/// <summary>Destroys the whole world and resets the clock, for a new scene or a new test.</summary>
 		public static void Reset()
 		{
+			Resetting?.Invoke();
 			foreach (GameObject g in s_objects.ToArray()) g.m_destroyed = true;
 			foreach (GameObject g in s_objects) foreach (Component c in g.m_components) c.m_destroyed = true;
 			s_objects.Clear(); s_coroutines.Clear(); s_timed.Clear(); s_invokes.Clear();
@@ -241,6 +248,7 @@ namespace UnityEngine.StandIn
 				CallMessage(mb, "Start");
 			}
 			Each("Update");
+			PackageUpdate?.Invoke();
 			ResumeCoroutines(c => c.m_waitingOn == null || c.m_waitingOn is WaitForSeconds || c.m_waitingOn is WaitForSecondsRealtime
 				|| c.m_waitingOn is CustomYieldInstruction || c.m_waitingOn is Coroutine || c.m_waitingOn is AsyncOperation);
 			foreach (InvokeEntry e in s_invokes.Where(e => e.at <= Time.time + 1e-5f).ToArray())
@@ -430,7 +438,7 @@ namespace UnityEngine.StandIn
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
 					if (f.IsInitOnly || f.IsLiteral) continue;
-					bool serialized = engineType || (f.IsPublic && !f.IsNotSerialized) || f.GetCustomAttribute<SerializeField>() != null;
+					bool serialized = (engineType && !f.IsNotSerialized) || (f.IsPublic && !f.IsNotSerialized) || f.GetCustomAttribute<SerializeField>() != null;
 					if (!serialized || f.Name == "m_awoken" || f.Name == "m_started" || f.Name == "m_destroyed") continue;
 					f.SetValue(to, Remap(f.GetValue(from), map, engineType));
 				}

@@ -9,7 +9,7 @@ using UnityEngine.StandIn;
 
 namespace UnityEngine
 {
-	[AttributeUsage(AttributeTargets.Field)] public class SerializeField : Attribute {}
+	[AttributeUsage(AttributeTargets.Field | AttributeTargets.Class)] public class SerializeField : Attribute {}
 	[AttributeUsage(AttributeTargets.Field)] public class HideInInspector : Attribute {}
 	[AttributeUsage(AttributeTargets.Field)] public class HeaderAttribute : Attribute { public HeaderAttribute(string h) {} }
 	[AttributeUsage(AttributeTargets.Field)] public class TooltipAttribute : Attribute { public TooltipAttribute(string t) {} }
@@ -18,7 +18,15 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public class RequireComponent : Attribute { public RequireComponent(Type t) {} }
 	[AttributeUsage(AttributeTargets.Class)] public class DisallowMultipleComponent : Attribute {}
 	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
+}
 
+namespace UnityEngine.Serialization
+{
+	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public class FormerlySerializedAsAttribute : Attribute { public FormerlySerializedAsAttribute(string oldName) {} }
+}
+
+namespace UnityEngine
+{
 	public class Object
 	{
 		private static int s_nextId;

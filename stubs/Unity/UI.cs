@@ -1,5 +1,5 @@
-// Stand-in for Unity's UI package (UnityEngine.UI), UnityEvents and the sprite and texture types:
-// the state the game sets, and the events a tap fires.
+// Stand-in for Unity's UI package (UnityEngine.UI: graphics, buttons, toggles, sliders, layout), UnityEvents
+// and the sprite and texture types: the state the game sets, and the events a tap fires.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,7 +13,7 @@ namespace UnityEngine.Events
 
 	/// <summary>
 	/// Listeners are either code delegates or persistent ones (a target object and a method name, as the
-	/// inspector binds them); persistent ones follow their target into an Instantiate clone.
+	/// inspector binds them); persistent ones follow their target and object argument into an Instantiate clone.
 	/// </summary>
 	public class UnityEventBase : Engine.ICloneRemap
 	{
@@ -24,6 +24,7 @@ namespace UnityEngine.Events
 		public int GetPersistentEventCount() { return m_persistent.Count; }
 		public string GetPersistentMethodName(int index) { return m_persistent[index].method; }
 		public Object GetPersistentTarget(int index) { return m_persistent[index].target; }
+		public object GetPersistentArgument(int index) { return m_persistent[index].arg; }
 		public void RemoveAllListeners() { m_calls.Clear(); }
 
 		protected void InvokeAll(object[] args)
@@ -39,7 +40,7 @@ namespace UnityEngine.Events
 		public object Remap(Func<object, object> remap)
 		{
 			UnityEventBase copy = (UnityEventBase)Activator.CreateInstance(GetType());
-			foreach ((Object target, string method, object arg) p in m_persistent) copy.m_persistent.Add(((Object)remap(p.target), p.method, p.arg));
+			foreach ((Object target, string method, object arg) p in m_persistent) copy.m_persistent.Add(((Object)remap(p.target), p.method, remap(p.arg)));
 			return copy;
 		}
 	}
@@ -134,5 +135,44 @@ namespace UnityEngine.UI
 			onClick.Invoke();
 			return true;
 		}
+	}
+
+	public class Toggle : Selectable
+	{
+		public class ToggleEvent : UnityEvent<bool> {}
+		public ToggleEvent onValueChanged = new ToggleEvent();
+		private bool m_IsOn;
+
+		/// <summary>Setting a different value fires onValueChanged; setting the same value does nothing.</summary>
+		public bool isOn
+		{
+			get { return m_IsOn; }
+			set { if (m_IsOn == value) return; m_IsOn = value; onValueChanged.Invoke(value); }
+		}
+
+		/// <summary>What a tap does: flips isOn; nothing on a non-interactable or hidden toggle.</summary>
+		public bool Tap()
+		{
+			if (!IsInteractable() || !gameObject.activeInHierarchy) return false;
+			isOn = !isOn;
+			return true;
+		}
+	}
+
+	public class Slider : Selectable
+	{
+		private float m_Value;
+		public float value { get { return m_Value; } set { m_Value = Mathf.Clamp01(value); } }
+	}
+
+	public class HorizontalLayoutGroup : UIBehaviour
+	{
+		public bool childControlWidth, childForceExpandWidth;
+	}
+
+	public static class LayoutRebuilder
+	{
+		/// <summary>Nothing is laid out here: sizes and positions stay as the scene set them.</summary>
+		public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) {}
 	}
 }

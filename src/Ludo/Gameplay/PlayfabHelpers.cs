@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 using BestHTTP;
 using System.Text;
 using GaltaRio.ToolBox.Common.Utilities;
+using Logger = GaltaRio.ToolBox.Common.Utilities.Logger;
 using PlayFab;
 
 namespace GaltaRio.Ludo.Gameplay

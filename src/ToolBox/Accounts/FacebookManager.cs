@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using GaltaRio.ToolBox.Common.Core;
 using GaltaRio.ToolBox.Common.Utilities;
+using Logger = GaltaRio.ToolBox.Common.Utilities.Logger;
 using Newtonsoft.Json;
 using Facebook.Unity;
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using GaltaRio.ToolBox.Common.Utilities;
+using Logger = GaltaRio.ToolBox.Common.Utilities.Logger;
 
 namespace GaltaRio.ToolBox.Accounts
 {

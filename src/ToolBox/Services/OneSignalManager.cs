@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using GaltaRio.GameProfile;
 using GaltaRio.ToolBox.Common.Utilities;
+using Logger = GaltaRio.ToolBox.Common.Utilities.Logger;
 using PlayFab.Json;
 
 namespace GaltaRio.ToolBox.Services

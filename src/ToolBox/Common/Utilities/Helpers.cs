@@ -7,7 +7,7 @@ namespace GaltaRio.ToolBox.Common.Utilities
 {
 	public static class Helpers
 	{
-		private static CompatilizedRandom _rng = new CompatilizedRandom(new Well(getUnixEpochTimestamp()));
+		private static System.Random _rng = new CompatilizedRandom(new Well(getUnixEpochTimestamp()));
 
 		public static string getDeviceUniqueIdentifier()
 		{
@@ -32,7 +32,7 @@ namespace GaltaRio.ToolBox.Common.Utilities
 			return (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 		}
 
-		public static CompatilizedRandom getRNG()
+		public static System.Random getRNG()
 		{
 			return _rng;
 		}
@@ -40,9 +40,17 @@ namespace GaltaRio.ToolBox.Common.Utilities
 		/// <summary>
 		/// A random integer from aMin to aMax, both ends included.
 		/// </summary>
-		public static int Range(CompatilizedRandom aRng, int aMin, int aMax)
+		public static int Range(System.Random aRng, int aMin, int aMax)
 		{
 			return aRng.Next(aMin, aMax + 1);
+		}
+
+		/// <summary>
+		/// A random number from aMin to aMax.
+		/// </summary>
+		public static float Range(System.Random aRng, float aMin, float aMax)
+		{
+			return aMin + (float)aRng.NextDouble() * (aMax - aMin);
 		}
 	}
 }

@@ -1,0 +1,48 @@
+// Shared by the client-side stand-ins: where the stand-in server is, and JSON calls to it whose
+// answers run on the main thread from the frame loop.
+using System;
+using System.Net.Http;
+using System.Text;
+using Newtonsoft.Json;
+using UnityEngine.StandIn;
+
+namespace StandIn.Services
+{
+	public static class StandInConnection
+	{
+		/// <summary>The stand-in server's address (setting LUDO_SERVER).</summary>
+		public static string ServerUrl = Environment.GetEnvironmentVariable("LUDO_SERVER") ?? "http://127.0.0.1:7870";
+
+		public static readonly HttpClient Http = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
+
+		/// <summary>
+		/// POSTs body as JSON to ServerUrl + path; onDone(status, responseText) runs on the main thread
+		/// (status 0 when the server could not be reached). The simulated clock waits for the answer.
+		/// </summary>
+		public static void Post(string path, object body, Action<int, string> onDone, string sessionTicket = null)
+		{
+			string json = body is string s ? s : JsonConvert.SerializeObject(body);
+			HttpRequestMessage msg = new HttpRequestMessage(HttpMethod.Post, ServerUrl + path) { Content = new StringContent(json, Encoding.UTF8, "application/json") };
+			if (sessionTicket != null) msg.Headers.Add("X-Authentication", sessionTicket);
+			Send(msg, onDone);
+		}
+
+		public static void Send(HttpRequestMessage msg, Action<int, string> onDone)
+		{
+			Engine.BeginIO();
+			Http.SendAsync(msg).ContinueWith(t =>
+			{
+				int status = 0;
+				string text;
+				try
+				{
+					HttpResponseMessage r = t.Result;
+					status = (int)r.StatusCode;
+					text = r.Content.ReadAsStringAsync().Result;
+				}
+				catch (Exception e) { text = (e.InnerException ?? e).Message; }
+				Engine.EndIO(() => onDone?.Invoke(status, text));
+			});
+		}
+	}
+}
