@@ -14,6 +14,7 @@ namespace LudoHost
 		private static readonly Dictionary<string, Action<Scene>> s_builders = new Dictionary<string, Action<Scene>>
 		{
 			{ "staging-login", s => s.BuildStagingLogin() },
+			{ "staging-photon", s => s.BuildStagingPhoton() },
 		};
 
 		public static Scene Load(string name)
@@ -83,6 +84,22 @@ namespace LudoHost
 			login.Nickname = Label("Nickname", t);
 			login.PlayfabUID = Label("PlayfabUID", t);
 			login.Status = Label("Status", t);
+		}
+
+		// ---- scene staging-photon ----
+		private void BuildStagingPhoton()
+		{
+			Add<GaltaRio.ToolBox.Accounts.FacebookManager>("FacebookManager");
+			Add<GaltaRio.ToolBox.Accounts.AccountManager>("AccountManager");
+			StagingPhoton staging = Add<StagingPhoton>("StagingPhoton");
+			Transform t = staging.transform;
+			staging.ButtonLogin = Button("ButtonLogin", t, staging, "onLogin");
+			staging.ButtonPhoton = Button("ButtonPhoton", t, staging, "onConnect", "Connect");
+			Button("ButtonAddBot", t, staging, "onAddBot", "Add bot");
+			staging.Status = Label("Status", t);
+			staging.MainPlayer = Label("MainPlayer", t);
+			staging.MainPlayerTokenList = new List<Text>();
+			for (int i = 0; i < 4; i++) staging.MainPlayerTokenList.Add(Label("Token" + i, t));
 		}
 	}
 }
