@@ -12,6 +12,7 @@ using GaltaRio.LudoParty.UI;
 using GaltaRio.ToolBox.Common.Core;
 using ExitGames.Client.Photon;
 using Player = GaltaRio.Ludo.Gameplay.Player;
+using Constants = GaltaRio.Ludo.Gameplay.Constants;
 
 namespace GaltaRio.LudoParty
 {
@@ -180,7 +181,7 @@ namespace GaltaRio.LudoParty
         {
             if (!aUIPlayer.IsShown)
             {
-                aUIPlayer.Show();
+                aUIPlayer.Show(false, false);
             }
             else
             {

@@ -20,7 +20,7 @@ namespace StandIn.Server
 		public static void Register(StandInServer server)
 		{
 			PhotonHost host = new PhotonHost(server);
-			server.MapSocket("/photon", ctx => { _ = host.Run(ctx); });
+			server.MapSocket("/photon", host.Run);
 		}
 	}
 
@@ -87,12 +87,12 @@ namespace StandIn.Server
 
 		public PhotonHost(StandInServer server) { m_server = server; }
 
-		public async Task Run(HttpListenerContext ctx)
+		public async Task Run(WebSocket socket)
 		{
 			Session s = new Session();
 			try
 			{
-				s.Socket = (await ctx.AcceptWebSocketAsync(null)).WebSocket;
+				s.Socket = socket;
 				lock (this) Send(s, new JObject { ["hello"] = s.Id, ["u"] = 1 });
 				byte[] buffer = new byte[1 << 16];
 				MemoryStream message = new MemoryStream();
@@ -154,28 +154,30 @@ namespace StandIn.Server
 		private void Flush(Session requester, JObject response)
 		{
 			JArray w = new JArray();
-			foreach ((Session to, JObject message) in m_out)
+			foreach (IGrouping<Session, JObject> batch in m_out.Where(o => o.to != requester).GroupBy(o => o.to, o => o.message))
 			{
-				if (to == requester) continue;
-				Send(to, message);
-				w.Add(new JArray(to.Id, to.Seq));
+				Send(batch.Key, batch.ToArray());
+				w.Add(new JArray(batch.Key.Id, batch.Key.Seq));
 			}
 			if (requester != null)
 			{
 				List<JObject> mine = m_out.Where(o => o.to == requester).Select(o => o.message).ToList();
 				response["w"] = w;
 				if ((byte)response["op"] != OpLeave) response["u"] = requester.Seq + 1 + mine.Count;
-				Send(requester, response);
-				foreach (JObject message in mine) Send(requester, message);
+				mine.Insert(0, response);
+				Send(requester, mine.ToArray());
 			}
 			m_out.Clear();
 		}
 
-		private static void Send(Session s, JObject message)
+		/// <summary>What one operation sends a session goes in one frame (an array when there are several), so no
+		/// message waits behind another on the wire.</summary>
+		private static void Send(Session s, params JObject[] messages)
 		{
-			message["n"] = ++s.Seq;
+			foreach (JObject message in messages) message["n"] = ++s.Seq;
 			if (s.Gone) return;
-			byte[] bytes = Encoding.UTF8.GetBytes(message.ToString(Formatting.None));
+			JToken frame = messages.Length == 1 ? (JToken)messages[0] : new JArray(messages);
+			byte[] bytes = Encoding.UTF8.GetBytes(frame.ToString(Formatting.None));
 			s.Tail = s.Tail.ContinueWith(_ =>
 			{
 				try { s.Socket.SendAsync(new ArraySegment<byte>(bytes), WebSocketMessageType.Text, true, CancellationToken.None).GetAwaiter().GetResult(); }

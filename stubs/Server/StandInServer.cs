@@ -1,12 +1,18 @@
 // Stand-in server for the online services (PlayFab, Photon, Facebook, OneSignal and the game's own
-// backend): one HTTP listener on 127.0.0.1, JSON in and out, state kept in a JSON file.
+// backend): one HTTP server (Kestrel) on 127.0.0.1, JSON in and out, state kept in a JSON file.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
-using System.Threading;
+using System.Net.WebSockets;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Primitives;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -76,9 +82,8 @@ namespace StandIn.Server
 	{
 		public static readonly string DataFolder = System.IO.Path.Combine(AppContext.BaseDirectory, "Data");
 
-		private readonly HttpListener m_listener = new HttpListener();
+		private WebApplication m_app;
 		private readonly Dictionary<string, Func<Request, object>> m_routes = new Dictionary<string, Func<Request, object>>();
-		private Thread m_thread;
 		public readonly int Port;
 		public readonly Store Store;
 		public string BaseUrl { get { return "http://127.0.0.1:" + Port; } }
@@ -104,39 +109,38 @@ namespace StandIn.Server
 
 		public void Map(string path, Func<Request, object> handler) { m_routes[path] = handler; }
 
-		private readonly Dictionary<string, Action<HttpListenerContext>> m_sockets = new Dictionary<string, Action<HttpListenerContext>>();
-		/// <summary>WebSocket upgrades on that path go to the handler, which accepts and keeps the connection.</summary>
-		public void MapSocket(string path, Action<HttpListenerContext> handler) { m_sockets[path] = handler; }
+		private readonly Dictionary<string, Func<WebSocket, Task>> m_sockets = new Dictionary<string, Func<WebSocket, Task>>();
+		/// <summary>WebSocket connections on that path go to the handler, which keeps the connection until it returns.</summary>
+		public void MapSocket(string path, Func<WebSocket, Task> handler) { m_sockets[path] = handler; }
 
 		public StandInServer Start()
 		{
-			m_listener.Prefixes.Add(BaseUrl + "/");
-			m_listener.Start();
-			m_thread = new Thread(() =>
-			{
-				while (m_listener.IsListening)
-				{
-					HttpListenerContext ctx;
-					try { ctx = m_listener.GetContext(); } catch (Exception) { return; }
-					ThreadPool.QueueUserWorkItem(_ => Serve(ctx));
-				}
-			}) { IsBackground = true };
-			m_thread.Start();
+			WebApplicationBuilder builder = WebApplication.CreateSlimBuilder();
+			builder.Logging.ClearProviders();
+			builder.WebHost.ConfigureKestrel(k => k.Listen(IPAddress.Loopback, Port));
+			m_app = builder.Build();
+			m_app.UseWebSockets();
+			m_app.Run(Serve);
+			m_app.StartAsync().GetAwaiter().GetResult();
 			return this;
 		}
 
-		private void Serve(HttpListenerContext ctx)
+		private async Task Serve(HttpContext ctx)
 		{
-			if (ctx.Request.IsWebSocketRequest && m_sockets.TryGetValue(ctx.Request.Url.AbsolutePath, out Action<HttpListenerContext> socket)) { socket(ctx); return; }
+			if (ctx.WebSockets.IsWebSocketRequest && m_sockets.TryGetValue(ctx.Request.Path, out Func<WebSocket, Task> socket))
+			{
+				await socket(await ctx.WebSockets.AcceptWebSocketAsync());
+				return;
+			}
 			int status = 200;
 			string body;
 			byte[] raw = null;
 			try
 			{
-				Request r = new Request { Path = ctx.Request.Url.AbsolutePath, Method = ctx.Request.HttpMethod };
-				foreach (string k in ctx.Request.QueryString.AllKeys.Where(k => k != null)) r.Query[k] = ctx.Request.QueryString[k];
-				foreach (string k in ctx.Request.Headers.AllKeys) r.Headers[k] = ctx.Request.Headers[k];
-				using (StreamReader reader = new StreamReader(ctx.Request.InputStream, Encoding.UTF8)) r.RawBody = reader.ReadToEnd();
+				Request r = new Request { Path = ctx.Request.Path, Method = ctx.Request.Method };
+				foreach (KeyValuePair<string, StringValues> q in ctx.Request.Query) r.Query[q.Key] = q.Value;
+				foreach (KeyValuePair<string, StringValues> h in ctx.Request.Headers) r.Headers[h.Key] = h.Value;
+				using (StreamReader reader = new StreamReader(ctx.Request.Body, Encoding.UTF8)) r.RawBody = await reader.ReadToEndAsync();
 				if (r.RawBody.TrimStart().StartsWith("{")) r.Body = JObject.Parse(r.RawBody);
 				Func<Request, object> handler = Route(r.Path);
 				if (handler == null) throw new ServerError(404, "no such endpoint: " + r.Path);
@@ -146,16 +150,11 @@ namespace StandIn.Server
 			}
 			catch (ServerError e) { status = e.Status; body = JsonConvert.SerializeObject(new { error = e.Message }); }
 			catch (Exception e) { status = 500; body = JsonConvert.SerializeObject(new { error = e.Message }); }
-			try
-			{
-				byte[] bytes = raw ?? Encoding.UTF8.GetBytes(body);
-				ctx.Response.StatusCode = status;
-				ctx.Response.ContentType = raw != null ? "application/octet-stream" : "application/json; charset=utf-8";
-				ctx.Response.ContentLength64 = bytes.Length;
-				ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
-				ctx.Response.Close();
-			}
-			catch (Exception) {}
+			byte[] bytes = raw ?? Encoding.UTF8.GetBytes(body);
+			ctx.Response.StatusCode = status;
+			ctx.Response.ContentType = raw != null ? "application/octet-stream" : "application/json; charset=utf-8";
+			ctx.Response.ContentLength = bytes.Length;
+			await ctx.Response.Body.WriteAsync(bytes, 0, bytes.Length);
 		}
 
 		/// <summary>The exact path, else the longest mapped prefix ending in '/'.</summary>
@@ -167,7 +166,7 @@ namespace StandIn.Server
 
 		public void Dispose()
 		{
-			try { m_listener.Stop(); m_listener.Close(); } catch (Exception) {}
+			m_app?.StopAsync().GetAwaiter().GetResult();
 		}
 	}
 }

@@ -5,6 +5,8 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
+using System.Net.Http;
+using System.Net.Sockets;
 using System.Net.WebSockets;
 using System.Text;
 using System.Threading;
@@ -434,6 +436,16 @@ namespace ExitGames.Client.Photon.LoadBalancing
 	{
 		private static readonly ConcurrentDictionary<string, PhotonLink> s_open = new ConcurrentDictionary<string, PhotonLink>();
 		private static readonly Action Nothing = () => {};
+		// Small messages go out at once (no Nagle delay), as a real-time game client sends them.
+		private static readonly HttpMessageInvoker s_invoker = new HttpMessageInvoker(new SocketsHttpHandler
+		{
+			ConnectCallback = async (context, token) =>
+			{
+				Socket socket = new Socket(SocketType.Stream, ProtocolType.Tcp) { NoDelay = true };
+				await socket.ConnectAsync(context.DnsEndPoint, token);
+				return new NetworkStream(socket, true);
+			}
+		});
 
 		public readonly ClientWebSocket Socket = new ClientWebSocket();
 		public readonly ConcurrentQueue<JObject> Inbox = new ConcurrentQueue<JObject>();
@@ -473,7 +485,7 @@ namespace ExitGames.Client.Photon.LoadBalancing
 			StatusCode end = StatusCode.Disconnect;
 			try
 			{
-				await Socket.ConnectAsync(uri, CancellationToken.None);
+				await Socket.ConnectAsync(uri, s_invoker, CancellationToken.None);
 				byte[] buffer = new byte[1 << 16];
 				MemoryStream message = new MemoryStream();
 				while (true)
@@ -487,7 +499,8 @@ namespace ExitGames.Client.Photon.LoadBalancing
 					}
 					message.Write(buffer, 0, r.Count);
 					if (!r.EndOfMessage) continue;
-					Arrived(JObject.Parse(Encoding.UTF8.GetString(message.GetBuffer(), 0, (int)message.Length)));
+					JToken frame = JToken.Parse(Encoding.UTF8.GetString(message.GetBuffer(), 0, (int)message.Length));
+					foreach (JObject m in frame is JArray batch ? System.Linq.Enumerable.ToArray(batch.Children<JObject>()) : new[] { (JObject)frame }) Arrived(m);
 					message.SetLength(0);
 				}
 			}

@@ -204,11 +204,13 @@ namespace UnityEngine.StandIn
 		/// <summary>Runs an action after that much simulated time.</summary>
 		public static void After(float seconds, Action action) { s_timed.Add((Time.time + seconds, action)); }
 		/// <summary>Network calls in flight: the clock waits for them, so simulated time does not outrun the network.</summary>
+		private static readonly ManualResetEventSlim s_ioDone = new ManualResetEventSlim(false);
 		public static void BeginIO() { Interlocked.Increment(ref s_pendingIO); }
 		public static void EndIO(Action onMainThread)
 		{
 			Post(onMainThread);
 			Interlocked.Decrement(ref s_pendingIO);
+			s_ioDone.Set();
 		}
 		public static int IOTimeoutMilliseconds = 10000;
 
@@ -228,7 +230,11 @@ namespace UnityEngine.StandIn
 		public static void Step()
 		{
 			DateTime deadline = DateTime.UtcNow.AddMilliseconds(IOTimeoutMilliseconds);
-			while (Volatile.Read(ref s_pendingIO) > 0 && DateTime.UtcNow < deadline) Thread.Sleep(1);
+			while (Volatile.Read(ref s_pendingIO) > 0 && DateTime.UtcNow < deadline)
+			{
+				s_ioDone.Wait(5);
+				s_ioDone.Reset();
+			}
 			while (s_posted.TryDequeue(out Action a)) Run(a);
 
 			Time.BeginFrame(FrameTime);

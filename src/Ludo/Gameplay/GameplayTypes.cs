@@ -40,8 +40,3 @@ namespace GaltaRio.Ludo.Gameplay
 		TopLeft = 4
 	}
 }
-
-namespace GaltaRio.Ludo.Gameplay.Unity {}
-namespace GaltaRio.EventSystem.Runtime {}
-namespace GaltaRio.ToolBox.Common.Analytics {}
-namespace GaltaRio.ToolBox.Common.Utilities.Serializable {}

@@ -26,6 +26,9 @@ namespace GaltaRio.LudoParty.GameConfig
 			public bool ShowRatingOnWin;
 			public long FBLoginBonus;
 			public long AutoNotifCooldownSeconds;
+			public string LikeUsURL;
+			public string PrivacyPolicyURL;
+			public string XPBoosterIconURL;
 		}
 
 		public class GameOptionsConfig

@@ -6,7 +6,6 @@ using GaltaRio.ToolBox.Accounts;
 using GaltaRio.ToolBox.Common.Core;
 using GaltaRio.ToolBox.Constants;
 using GaltaRio.ToolBox.Extensions;
-using GaltaRio.ToolBox.Social;
 using System;
 using Spine.Unity;
 using TMPro;

@@ -1,5 +1,6 @@
 using UnityEngine;
 using TMPro;
+using GaltaRio.ToolBox.Extensions;
 
 namespace GaltaRio.LudoParty.UI
 {
