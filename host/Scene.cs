@@ -13,6 +13,7 @@ namespace LudoHost
 	{
 		private static readonly Dictionary<string, Action<Scene>> s_builders = new Dictionary<string, Action<Scene>>
 		{
+			{ "main", s => s.BuildMain() },
 			{ "staging-login", s => s.BuildStagingLogin() },
 			{ "staging-photon", s => s.BuildStagingPhoton() },
 		};

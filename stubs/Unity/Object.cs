@@ -64,7 +64,7 @@ namespace UnityEngine
 		public static Object[] FindObjectsOfType(Type type)
 		{
 			return Engine.AllObjects().Where(g => g.activeInHierarchy)
-				.SelectMany(g => type == typeof(GameObject) ? new Object[] { g } : g.m_components.Where(c => type.IsInstanceOfType(c) && (!(c is Behaviour b) || b.enabled)).Cast<Object>())
+				.SelectMany(g => type == typeof(GameObject) ? new Object[] { g } : g.m_components.Where(c => type.IsInstanceOfType(c)).Cast<Object>())
 				.ToArray();
 		}
 

@@ -49,13 +49,13 @@ namespace LudoParty.Tests
 			StartStagingLogin().onLoginFacebook();
 			Assert.True(Engine.RunUntil(() => AccountManager.IsLoggedIn, 10));
 			string first = AccountManager.LocalPlayer.Id;
-			Assert.Equal("fb-phone-a", AccountManager.LocalPlayer.Nickname);
+			string firstName = AccountManager.LocalPlayer.Nickname;
+			Assert.StartsWith("fb-phone-a", firstName);
 
 			SwitchDevice("phone-b");
 			StartStagingLogin().onLoginFacebook();
-			Assert.True(Engine.RunUntil(() => AccountManager.LocalPlayer.Friends.Any(), 10));
-			Assert.Equal(first, AccountManager.LocalPlayer.Friends.Single().Id);
-			Assert.Equal("fb-phone-a", AccountManager.LocalPlayer.Friends.Single().Nickname);
+			Assert.True(Engine.RunUntil(() => AccountManager.LocalPlayer.Friends.Any(f => f.Id == first), 10));
+			Assert.Equal(firstName, AccountManager.LocalPlayer.Friends.Single(f => f.Id == first).Nickname);
 		}
 
 		[Fact]

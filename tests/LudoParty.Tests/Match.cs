@@ -41,13 +41,21 @@ namespace LudoParty.Tests
 				if (Gameplay.CurrentTurnPlayer == bot && (!bot.CanRoll || bot.IsKicked) && (!bot.HasRolls || !Gameplay.isMoveAvailable(bot)))
 					Gameplay.actionTurnComplete();
 			};
-			Gameplay.OnPlayerRanked += (p, rank, reward) => { Ranks.Add((p, rank, reward)); Events.Add("ranked " + p.Corner + " " + rank); };
+			Gameplay.OnPlayerRanked += (p, rank, reward) =>
+			{
+				Ranks.Add((p, rank, reward));
+				Events.Add("ranked " + p.Corner + " " + rank);
+				// As GameController does: this device's player who is ranked leaves the table, except in a same-device game.
+				if (p.Id == Gameplay.LocalPlayer.Id && Game.Instance.CurrentGameType != Game.GameType.Local && !Ended) { Ended = true; Gameplay.shutdown(); }
+			};
 			Gameplay.OnEndGame += () => { Ended = true; Events.Add("endgame"); Gameplay.shutdown(); };
 		}
 
 		/// <summary>Logs in this device's account and prepares the engine, as Game's start-up does.</summary>
 		public static void Prepare(Game.GameType session)
 		{
+			// The match engine reads the session from Game; without the screens, Game itself does not start.
+			new UnityEngine.GameObject("Game").AddComponent<Game>().enabled = false;
 			ReturnCode? login = null;
 			AccountManager.login(AccountType.GUEST, code => login = code);
 			Assert.True(Engine.RunUntil(() => login != null, 30));
@@ -104,15 +112,54 @@ namespace LudoParty.Tests
 				&& (Gameplay.getJointTokenIndexFor(aPlayerTarget, aTokenTarget) < 0 || Gameplay.getJointTokenIndexFor(aPlayerAttaker, aTokenAttaker) >= 0);
 		}
 
-		/// <summary>Connects, seats bots (or same-device players) one at a time, and plays until the end.</summary>
-		public void PlayToTheEnd(int bots, float maxSeconds = 5000, params string[] natives)
+		/// <summary>Connects and seats bots (or same-device players) one at a time, until the first turn.</summary>
+		public void Seat(int bots, params string[] natives)
 		{
 			Gameplay.initialize();
 			Assert.True(Engine.RunUntil(() => Initialized, 30), string.Join("\n", Events));
 			foreach (string name in natives) { int n = Gameplay.Players.Count; Gameplay.addNativePlayer(name); Assert.True(Engine.RunUntil(() => Gameplay.Players.Count > n, 30)); }
 			for (int i = 0; i < bots; i++) { int n = Gameplay.Players.Count; Gameplay.addBot(); Assert.True(Engine.RunUntil(() => Gameplay.Players.Count > n, 30)); }
-			Assert.True(Engine.RunUntil(() => Ready, 30), string.Join("\n", Events));
+			Assert.True(Engine.RunUntil(() => Ready && Gameplay.CurrentTurnPlayer != null, 30), string.Join("\n", Events));
+		}
+
+		public void PlayToTheEnd(int bots, float maxSeconds = 5000, params string[] natives)
+		{
+			Seat(bots, natives);
 			Assert.True(Engine.RunUntil(() => Ended, maxSeconds), string.Join("\n", Events.Skip(Events.Count - 40)));
+		}
+
+		/// <summary>The next dice the master rolls (the engine's own bias towards a 6 follows them too).</summary>
+		public void Dice(params int[] rolls)
+		{
+			ScriptedDice dice = new ScriptedDice();
+			foreach (int r in rolls) dice.Rolls.Enqueue(r);
+			typeof(GameplayManager).GetField("_rng", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(Gameplay, dice);
+		}
+
+		/// <summary>Each roll (the engine draws 1 to 6 first) takes the next scripted face; the engine's
+		/// redraws of that roll keep it.</summary>
+		private class ScriptedDice : System.Random
+		{
+			public readonly Queue<int> Rolls = new Queue<int>();
+			private int m_face;
+
+			public override int Next(int minValue, int maxValue)
+			{
+				if (maxValue == 7) m_face = Rolls.Count > 0 ? Rolls.Dequeue() : 0;
+				if (m_face == 0) return base.Next(minValue, maxValue);
+				if (maxValue == 101) return m_face == 6 ? 1 : 99;
+				return m_face;
+			}
+		}
+
+		public Player Local { get { return Gameplay.LocalPlayer; } }
+		public Player Other { get { return Gameplay.Players.First(p => p.Corner != Local.Corner); } }
+
+		/// <summary>Puts tokens where a test wants them and lets the writes reach everyone.</summary>
+		public void Place(Player p, params int[] tokens)
+		{
+			p.Tokens = tokens;
+			Engine.Run(0.2f);
 		}
 	}
 }

@@ -1,13 +1,24 @@
 using System.Linq;
 using GaltaRio.Ludo.Gameplay;
 using GaltaRio.LudoParty;
+using GaltaRio.ToolBox.Accounts;
 using UnityEngine.StandIn;
 using Xunit;
+using Player = GaltaRio.Ludo.Gameplay.Player;
 
 namespace LudoParty.Tests
 {
 	public class MatchTests : Online
 	{
+		private static Match SeatedAgainstABot(GameType type)
+		{
+			Match.Prepare(Game.GameType.Computer);
+			Match match = new Match(type, 2) { AutoPlay = false };
+			match.Seat(1);
+			Assert.Equal(match.Local.Corner, match.Gameplay.CurrentTurnPlayer.Corner);
+			return match;
+		}
+
 		[Fact]
 		public void ATwoSeatMatchAgainstABotEndsWithRanksAndRewards()
 		{
@@ -19,6 +30,187 @@ namespace LudoParty.Tests
 			Assert.Equal(200, match.Ranks.Single(r => r.rank == 1).reward);
 			Player winner = match.Ranks.Single(r => r.rank == 1).player;
 			Assert.All(winner.Tokens, t => Assert.Equal(Constants.LocationHome, t));
+		}
+
+		[Fact]
+		public void AFourSeatMatchAgainstThreeBotsRanksThreeSeats()
+		{
+			Match.Prepare(Game.GameType.Computer);
+			Match match = new Match(GameType.Classic, 4, 100);
+			match.PlayToTheEnd(3);
+
+			Assert.Equal(new[] { Corner.BottomLeft, Corner.BottomRight, Corner.TopRight, Corner.TopLeft }, match.Gameplay.Players.Select(p => p.Corner).OrderBy(c => c));
+			Assert.Equal(Enumerable.Range(1, match.Ranks.Count), match.Ranks.Select(r => r.rank).OrderBy(r => r));
+			Assert.Equal(300, match.Ranks.Single(r => r.rank == 1).reward);
+			Assert.All(match.Ranks.Single(r => r.rank == 1).player.Tokens, t => Assert.Equal(Constants.LocationHome, t));
+		}
+
+		[Fact]
+		public void ASameDeviceSeatTakesItsOwnTurns()
+		{
+			Match.Prepare(Game.GameType.Local);
+			Match match = new Match(GameType.Quick, 2, 100);
+			match.PlayToTheEnd(0, 5000, "Ann");
+
+			Player ann = match.Gameplay.Players.Single(p => p.Type == PlayerType.Native);
+			Assert.Equal("Ann", ann.Nickname);
+			Assert.Contains("turn " + ann.Corner, match.Events);
+			Assert.Contains(match.Events, e => e.StartsWith("rolled " + ann.Corner));
+			Assert.True(match.Ended);
+		}
+
+		/// <summary>Two accounts of this process meet in one room: the first creates it, the second finds it.</summary>
+		private static (Match first, Match second) TwoAccountsInOneRoom(bool autoPlay)
+		{
+			Match.Prepare(Game.GameType.Quick);
+			Match first = new Match(GameType.Classic, 2, 100) { AutoPlay = autoPlay };
+			first.Gameplay.initialize();
+			Assert.True(Engine.RunUntil(() => first.Initialized, 30));
+
+			ReturnCode? login = null;
+			AccountManager.login(AccountType.GOOGLEPLAY, code => login = code);
+			Assert.True(Engine.RunUntil(() => login == ReturnCode.OK, 30));
+			Match second = new Match(GameType.Classic, 2, 100) { AutoPlay = autoPlay };
+			second.Gameplay.initialize();
+			Assert.True(Engine.RunUntil(() => first.Ready && second.Ready, 30), string.Join("\n", first.Events.Concat(second.Events)));
+			return (first, second);
+		}
+
+		[Fact]
+		public void TwoAccountsMeetInOneRoomAndPlayItOut()
+		{
+			(Match first, Match second) = TwoAccountsInOneRoom(true);
+
+			Assert.Equal(first.Gameplay.CurrentRoom.Name, second.Gameplay.CurrentRoom.Name);
+			Assert.Equal(PlayerType.Remote, first.Other.Type);
+			Assert.Equal(second.Local.UserId, first.Other.UserId);
+			Assert.True(Engine.RunUntil(() => first.Ended && second.Ended, 5000), string.Join("\n", first.Events.Skip(first.Events.Count - 30)));
+			Assert.Equal(first.Ranks.Single(r => r.rank == 1).player.UserId, second.Ranks.Single(r => r.rank == 1).player.UserId);
+		}
+
+		[Fact]
+		public void TheMasterEndsARemoteSeatsTurnAfterThreeSixes()
+		{
+			(Match first, Match second) = TwoAccountsInOneRoom(false);
+			first.Dice(2);
+			Assert.True(first.Gameplay.actionRoll());
+			Engine.Run(0.5f);
+			first.Play(first.Local);
+			Assert.True(Engine.RunUntil(() => second.Gameplay.CurrentTurnPlayer.Corner == second.Local.Corner, 10), string.Join("\n", first.Events));
+
+			second.Dice(6, 6, 6);
+			for (int i = 0; i < 3; i++)
+			{
+				Assert.True(second.Gameplay.actionRoll());
+				Engine.Run(0.5f);
+			}
+			Assert.True(Engine.RunUntil(() => first.Events.Contains("end " + second.Local.Corner) && second.Events.Contains("end " + second.Local.Corner), 5), string.Join("\n", first.Events));
+			Assert.True(Engine.RunUntil(() => second.Gameplay.CurrentTurnPlayer.Corner == first.Local.Corner, 5));
+		}
+
+		[Fact]
+		public void ASixRollsAgainAndThreeSixesEndTheTurn()
+		{
+			Match match = SeatedAgainstABot(GameType.Classic);
+			match.Dice(6, 6, 6);
+			Assert.True(match.Gameplay.actionRoll());
+			Engine.Run(0.5f);
+			Assert.True(match.Local.CanRoll);
+			Assert.True(match.Gameplay.actionRoll());
+			Engine.Run(0.5f);
+			Assert.True(match.Gameplay.actionRoll());
+			Assert.True(Engine.RunUntil(() => match.Events.Contains("end " + match.Local.Corner), 5));
+
+			Assert.DoesNotContain(match.Events, e => e.StartsWith("move " + match.Local.Corner));
+			Assert.All(match.Local.Tokens, t => Assert.Equal(Constants.LocationBase, t));
+		}
+
+		[Fact]
+		public void ACaptureSendsTheVictimHomeAndGivesABonusTurn()
+		{
+			Match match = SeatedAgainstABot(GameType.Classic);
+			match.Place(match.Local, 5, 0, 0, 0);
+			match.Place(match.Other, 34, 0, 0, 0);
+			match.Dice(3);
+			Assert.True(match.Gameplay.actionRoll());
+			Engine.Run(0.5f);
+			Assert.Equal(8, match.Gameplay.actionMoveToken(0, 0));
+			Assert.True(Engine.RunUntil(() => match.Events.Any(e => e.StartsWith("kill")), 5), string.Join("\n", match.Events));
+			Engine.Run(0.5f);
+
+			Assert.Contains("kill " + match.Local.Corner + " " + match.Other.Corner, match.Events);
+			Assert.Equal(Constants.LocationBase, match.Other.Tokens[0]);
+			Assert.Equal(1, match.Local.Kills);
+			Assert.Equal(match.Local.Corner, match.Gameplay.CurrentTurnPlayer.Corner);
+			Assert.True(match.Local.CanRoll);
+		}
+
+		[Fact]
+		public void InMasterTheHomeColumnOpensOnlyAfterAKill()
+		{
+			Match match = SeatedAgainstABot(GameType.Master);
+			match.Place(match.Local, 50, 0, 0, 0);
+			match.Local.DiceRolls = new[] { 4 };
+			Engine.Run(0.2f);
+
+			Assert.Equal(2, match.Gameplay.getMove(match.Local, 0, 0));
+			match.Local.Kills = 1;
+			Engine.Run(0.2f);
+			Assert.Equal(55, match.Gameplay.getMove(match.Local, 0, 0));
+		}
+
+		[Fact]
+		public void InMasterTwoPawnsOnOneCellJoinMoveOnEvenRollsAndBlock()
+		{
+			Match match = SeatedAgainstABot(GameType.Master);
+			match.Place(match.Local, 10, 12, 0, 0);
+			match.Place(match.Other, 36, 0, 0, 0);
+			match.Dice(2);
+			Assert.True(match.Gameplay.actionRoll());
+			Engine.Run(0.5f);
+			Assert.Equal(12, match.Gameplay.actionMoveToken(0, 0));
+			Assert.True(Engine.RunUntil(() => match.Events.Contains("joint " + match.Local.Corner), 5), string.Join("\n", match.Events));
+
+			match.Local.DiceRolls = new[] { 3, 4 };
+			match.Other.DiceRolls = new[] { 3, 1 };
+			Engine.Run(0.2f);
+			Assert.Equal(-1, match.Gameplay.getMove(match.Local, 0, 0));
+			Assert.Equal(14, match.Gameplay.getMove(match.Local, 0, 1));
+			Assert.Equal(-1, match.Gameplay.getMove(match.Other, 0, 0));
+			Assert.Equal(37, match.Gameplay.getMove(match.Other, 0, 1));
+		}
+
+		[Fact]
+		public void QuickEndsWhenTheFirstPawnIsHome()
+		{
+			Match match = SeatedAgainstABot(GameType.Quick);
+			match.Local.Kills = 1;
+			match.Place(match.Local, 56, 0, 0, 0);
+			match.Dice(2);
+			Assert.True(match.Gameplay.actionRoll());
+			Engine.Run(0.5f);
+			Assert.Equal(Constants.LocationHome, match.Gameplay.actionMoveToken(0, 0));
+			Assert.True(Engine.RunUntil(() => match.Ended, 10), string.Join("\n", match.Events));
+
+			Assert.Contains("home " + match.Local.Corner + " 0", match.Events);
+			Assert.Equal(match.Local.UserId, match.Ranks.Single(r => r.rank == 1).player.UserId);
+		}
+
+		[Fact]
+		public void TurnTimersRollForAnIdleSeatAndThenEndItsTurn()
+		{
+			Match match = SeatedAgainstABot(GameType.Classic);
+			match.Place(match.Local, 5, 0, 0, 0);
+			match.Dice(2);
+			Engine.Run(Constants.TurnRollDuration - 1);
+			Assert.DoesNotContain(match.Events, e => e.StartsWith("rolled " + match.Local.Corner));
+			Engine.Run(2);
+			Assert.Contains("rolled " + match.Local.Corner + " 2", match.Events);
+
+			Engine.Run(Constants.TurnActionDuration - 2);
+			Assert.DoesNotContain("end " + match.Local.Corner, match.Events);
+			Engine.Run(3);
+			Assert.Contains("end " + match.Local.Corner, match.Events);
 		}
 	}
 }

@@ -15,8 +15,8 @@ namespace LudoParty.Tests
 		protected World()
 		{
 			Settings.DataFolder = DataFolder;
-			Settings.DeviceName = "test-device";
-			UnityEngine.Debug.Sink = (type, text) => {};
+			Settings.DeviceName = "test-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+			UnityEngine.Debug.Sink = (type, text) => { if (Environment.GetEnvironmentVariable("LUDO_TEST_LOG") != null) File.AppendAllText(Environment.GetEnvironmentVariable("LUDO_TEST_LOG"), type + " " + text + "\n"); };
 			Engine.Reset();
 		}
 

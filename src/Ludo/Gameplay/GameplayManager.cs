@@ -1139,7 +1139,8 @@ namespace GaltaRio.Ludo.Gameplay
 			if (CurrentTurnPlayer.IsBot) {
 				_onBotDone(CurrentTurnPlayer);
 			} else {
-				actionTurnComplete();
+				_stopAllTimers();
+				_sendTurnEndEvent();
 			}
 		}
 			
