@@ -262,6 +262,7 @@ namespace GaltaRio.LudoParty
             }
             mainMenu.Show();
             _startWalletTimer();
+            IAPManager.InitIAPPoducts();
             UI.MessageDialog.ShowPendinMessages();
         }
 
@@ -398,6 +399,9 @@ namespace GaltaRio.LudoParty
             options.SetPlayerInfoOfflineOption(!online);
             options.SetPlayerInfoOption(a_Type == GameType.Local);
             options.SetCodeJoinOption(a_Type == GameType.Private);
+            options.CurrentVariation = GaltaRio.Ludo.Gameplay.GameType.Classic;
+            options.AvailableBets = GameConfig.Config.GameOptions.Bets_Classic;
+            options.CurrentBetIndex = 0;
             options.Show();
         }
 
