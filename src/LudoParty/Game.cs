@@ -22,7 +22,7 @@ namespace GaltaRio.LudoParty
     /// The app's main object: it starts the app (loading, settings, login), fills and wires the lobby
     /// screens, and keeps what the screens share (settings, wallet, sounds, images, the session).
     /// </summary>
-    public class Game : SingletonBehaviour<Game>
+    public partial class Game : SingletonBehaviour<Game>
     {
         /// <summary>
         /// The kind of session, apart from the rules (GaltaRio.Ludo.Gameplay.GameType).
@@ -262,7 +262,8 @@ namespace GaltaRio.LudoParty
             }
             mainMenu.Show();
             _startWalletTimer();
-            IAPManager.InitIAPPoducts();
+            _onLoggedInSocial();
+            _onLoggedInShop();
             UI.MessageDialog.ShowPendinMessages();
         }
 
@@ -337,6 +338,8 @@ namespace GaltaRio.LudoParty
             settings.OnClickLikeUsCallback = () => Application.OpenURL(GameConfig.Config.Generals.LikeUsURL);
             settings.OnClickPrivacyPolicyCallback = () => Application.OpenURL(GameConfig.Config.Generals.PrivacyPolicyURL);
             settings.OnClickCloseCallback = () => settings.Hide();
+            _wireSocial();
+            _wireShop();
 
             GameOptions options = UI.GameOptions;
             options.OnClickCloseCallback = () => options.Hide();
@@ -660,133 +663,6 @@ namespace GaltaRio.LudoParty
             return UI.MainMenu.AnimatedMedals[medal];
         }
 
-        /// <summary>
-        /// A bot's profile, the same every time for the same bot.
-        /// </summary>
-        public Player getFakeBotProfile(string a_strUserId, string a_strNickname, string a_strAvatar)
-        {
-            System.Random rng = new System.Random(a_strUserId.Aggregate(17, (h, c) => h * 31 + c));
-            MutablePlayer bot = new MutablePlayer();
-            bot.setId(a_strUserId);
-            bot.setNickname(a_strNickname);
-            bot.setAvatar(a_strAvatar);
-            bot.setCountry("US");
-            int played = rng.Next(20, 500);
-            bot.setStat("level", rng.Next(1, 40));
-            bot.setStat("games_played", played);
-            bot.setStat(WIN_STATS[0], rng.Next(0, played / 2));
-            return bot;
-        }
-
-        public int getTotalWin(Dictionary<string, int> a_Stats)
-        {
-            int wins;
-            return WIN_STATS.Sum(s => a_Stats.TryGetValue(s, out wins) ? wins : 0);
-        }
-
-        public void setupAndShowPlayerProfileScreen(bool a_bIsLocalPlayer, string a_strPlayerId)
-        {
-            if (a_bIsLocalPlayer)
-            {
-                _showProfile(AccountManager.LocalPlayer, true);
-                return;
-            }
-            UI.ConnectingOverlay.Show();
-            AccountManager.fetchPlayerProfile(a_strPlayerId, (ReturnCode a_Code, Player a_Profile) =>
-            {
-                UI.ConnectingOverlay.Hide();
-                if (a_Code == ReturnCode.OK)
-                {
-                    _showProfile(a_Profile, false);
-                }
-                else
-                {
-                    ShowNetworkError("err_generic");
-                }
-            });
-        }
-
-        public void setupAndShowFakeBotProfileScreen(string a_strUserId, string a_strNickname, string a_strAvatar)
-        {
-            _showProfile(getFakeBotProfile(a_strUserId, a_strNickname, a_strAvatar), false);
-        }
-
-        private void _showProfile(Player a_Player, bool a_bIsLocalPlayer)
-        {
-            PlayerProfileUI profile = UI.PlayerProfileUI;
-            int stat;
-            profile.Name = a_Player.Nickname;
-            profile.AvatarURL = a_Player.Avatar;
-            profile.EnableEditName = a_bIsLocalPlayer;
-            profile.EnableChangeAvatar = a_bIsLocalPlayer;
-            profile.Medal = getMedalForLevel(_getLevel(a_Player));
-            profile.CountryName = a_Player.Country;
-            profile.ShowLevelPlanel = a_bIsLocalPlayer;
-            profile.LevelText = _getLevel(a_Player).ToString();
-            profile.ClearProfileEntries();
-            int played = a_Player.Stats.TryGetValue("games_played", out stat) ? stat : 0;
-            int won = getTotalWin(a_Player.Stats);
-            string[,] rows = {
-                { "stat_player_id", a_Player.Id },
-                { "stat_games_played", played.ToString() },
-                { "stat_games_won", won.ToString() },
-                { "stat_win_rate", played == 0 ? "0%" : (100 * won / played) + "%" },
-                { "stat_2_player_win", (a_Player.Stats.TryGetValue(WIN_STATS[0], out stat) ? stat : 0).ToString() },
-                { "stat_4_player_win", (a_Player.Stats.TryGetValue(WIN_STATS[1], out stat) ? stat : 0).ToString() },
-                { "stat_tem_win", (a_Player.Stats.TryGetValue(WIN_STATS[2], out stat) ? stat : 0).ToString() },
-            };
-            for (int i = 0; i < rows.GetLength(0); i++)
-            {
-                ProfileEntry entry = profile.AddProfileEntry();
-                entry.SetText(ISILocalization.GetValueOf(rows[i, 0]), rows[i, 1]);
-                entry.CopyOnClick = i == 0;
-            }
-            profile.Show();
-        }
-
-        public void recordMedalBeforeGame()
-        {
-            _levelBeforeGame = _getLevel(AccountManager.LocalPlayer);
-        }
-
-        private void _showLevelUp()
-        {
-            int level = _getLevel(AccountManager.LocalPlayer);
-            _updateLevel();
-            if (_levelBeforeGame >= 0 && level > _levelBeforeGame)
-            {
-                UI.LevelUpUI.LevelNumber = level.ToString();
-                UI.LevelUpUI.LevelTitle = ISILocalization.GetValueOf("level_up");
-                UI.LevelUpUI.Message = ISILocalization.GetFormatedValueOf("level_up_msg", level);
-                UI.LevelUpUI.OnClickOkCallback = () => UI.LevelUpUI.Hide();
-                UI.LevelUpUI.Show();
-            }
-            _levelBeforeGame = -1;
-        }
-
-        public void ShowRatingOnExitToLobby()
-        {
-            _showRatingOnExitToLobby = true;
-        }
-
-        private void _showRatingDialog()
-        {
-            RatingDialog rating = UI.RatingDialog;
-            rating.Title = ISILocalization.GetValueOf("rate_title_android");
-            rating.Message = ISILocalization.GetValueOf("rate_message_android");
-            rating.OnRate = (bool a_bFiveStars) =>
-            {
-                if (a_bFiveStars)
-                {
-                    _openStorePage();
-                }
-                else
-                {
-                    UI.MessageDialog.SetDataAndShow(ISILocalization.GetValueOf("rate_thanks_title"), null, ISILocalization.GetValueOf("rate_thanks_message"), ISILocalization.GetValueOf("OK"), null, null, null);
-                }
-            };
-            rating.Show();
-        }
         #endregion
     }
 }
