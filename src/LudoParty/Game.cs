@@ -9,6 +9,7 @@ using Spine.Unity;
 using InfinityEngine.Localization;
 using GaltaRio.ToolBox.Accounts;
 using GaltaRio.ToolBox.Common.Core;
+using GaltaRio.ToolBox.Common.Utilities;
 using GaltaRio.ToolBox.Common.Utilities.Storage;
 using GaltaRio.ToolBox.Common.Utilities.Timer;
 using GaltaRio.ToolBox.Services;
@@ -344,6 +345,7 @@ namespace GaltaRio.LudoParty
             GameOptions options = UI.GameOptions;
             options.OnClickCloseCallback = () => options.Hide();
             options.OnClickPlayCallback = _onClickPlay;
+            options.OnClickJoinWithCodeCallback = (string a_strPin) => JoinTable(null, a_strPin);
             options.OnClickInfoCallback = () => UI.GameInfo.ShowWithTab(options.CurrentVariation.ToString().ToLower());
             UI.SearchingPlayersDialog.OnCloseButtonClickedCallback = _leaveTable;
             UI.InGameUI.OnClickExitToLobbyCallback = _leaveTable;
@@ -440,6 +442,40 @@ namespace GaltaRio.LudoParty
                 SingletonBehaviour<BGMusic>.Instance.PlayInGameBGMusic();
             }
             _gameController.ConnectToGame(a_Variation, a_strTableID, (int)a_lBet, a_bPlayers, a_bTeamPlay, CurrentGameType == GameType.Private, null);
+        }
+
+        /// <summary>
+        /// Joins a private table, found by its id (an invite) or its pin (join with code) through the
+        /// game's backend, which tells its rules, size and bet.
+        /// </summary>
+        internal void JoinTable(string a_strTableID, string a_strPin)
+        {
+            Dictionary<string, string> query = new Dictionary<string, string>();
+            query[a_strTableID != null ? "table_id" : "pin"] = a_strTableID ?? a_strPin;
+            UI.ConnectingOverlay.Show();
+            PandoraHelpers.request("table", query, (string a_strEndpoint, bool a_bOK, string a_strBody) =>
+            {
+                UI.ConnectingOverlay.Hide();
+                if (!a_bOK)
+                {
+                    UI.MessageDialog.SetDataAndShow(ISILocalization.GetValueOf("ERROR"), null, ISILocalization.GetValueOf("table_not_found"), ISILocalization.GetValueOf("OK"), null, null, null);
+                    return;
+                }
+                Dictionary<string, string> table = JsonConvert.DeserializeObject<Dictionary<string, string>>(a_strBody);
+                long bet = long.Parse(table["bet"]);
+                if (bet > PlayerCoins)
+                {
+                    UI.MessageDialog.SetDataAndShow(ISILocalization.GetValueOf("insufficient_funds_ttl"), null, ISILocalization.GetValueOf("insufficient_funds_message"), ISILocalization.GetValueOf("OK"), null, null, null);
+                    return;
+                }
+                CurrentGameType = GameType.Private;
+                IsChallangeOrInvited = true;
+                if (UI.GameOptions.IsShown)
+                {
+                    UI.GameOptions.Hide();
+                }
+                _connectToGame((GaltaRio.Ludo.Gameplay.GameType)int.Parse(table["type"]), table["table_id"], bet, byte.Parse(table["max_players"]), false);
+            });
         }
 
         /// <summary>

@@ -2092,6 +2092,7 @@ namespace GaltaRio.LudoParty
         {
             if (!_gameplay.IsConnected)
             {
+                if (aOnComplete != null) aOnComplete();
                 return;
             }
             PlayerUI playerUI = _getUIPlayer(aPlayer);

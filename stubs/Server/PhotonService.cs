@@ -21,6 +21,8 @@ namespace StandIn.Server
 		{
 			PhotonHost host = new PhotonHost(server);
 			server.MapSocket("/photon", host.Run);
+			// The game's backend finds an open table by its room name or its private pin.
+			server.Map("/backend/ludo/api/v2/table", r => host.FindTable((string)r.Body["table_id"], (string)r.Body["pin"]) ?? throw new ServerError(404, "table_not_found"));
 		}
 	}
 
@@ -365,6 +367,22 @@ namespace StandIn.Server
 		private void Broadcast(Room r, JObject message)
 		{
 			foreach (Actor a in r.Actors.Where(a => a.Session != null)) m_out.Add((a.Session, message));
+		}
+
+		/// <summary>The name, rules, size and bet of an open room with that name or pin, or null.</summary>
+		public object FindTable(string name, string pin)
+		{
+			lock (this)
+			{
+				Room room = m_rooms.Values.FirstOrDefault(x => x.Open && x.Actors.Count < x.Max
+					&& (name != null ? x.Name == name : Prop(x, "pn")?.ToString() == pin));
+				return room == null ? null : new { table_id = room.Name, type = (int?)Prop(room, "t"), max_players = room.Max, bet = (int?)Prop(room, "ba"), pin = (int?)Prop(room, "pn") };
+			}
+		}
+
+		private static JToken Prop(Room room, string key)
+		{
+			return room.Props.TryGetValue(Typed("string", key).ToString(Formatting.None), out JArray pair) ? pair[1]["v"] : null;
 		}
 
 		private static JObject Typed(string type, JToken value) { return new JObject { ["t"] = type, ["v"] = value }; }

@@ -214,16 +214,19 @@ namespace UnityEngine.StandIn
 		}
 		public static int IOTimeoutMilliseconds = 10000;
 
-		private static IEnumerable<MonoBehaviour> Live()
+		private static MonoBehaviour[] s_live = new MonoBehaviour[0];
+
+		/// <summary>The awake, enabled behaviours on active objects, taken once a frame.</summary>
+		private static MonoBehaviour[] Live()
 		{
-			return AllObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.m_components.OfType<MonoBehaviour>())
+			return s_objects.Where(g => !g.m_destroyed && g.activeInHierarchy).SelectMany(g => g.m_components.OfType<MonoBehaviour>())
 				.Where(mb => mb.enabled && mb.m_awoken && !mb.m_destroyed).ToArray();
 		}
 
 		private static void Each(string message)
 		{
-			foreach (MonoBehaviour mb in Live())
-				if (!mb.m_destroyed && mb.enabled && mb.gameObject.activeInHierarchy) CallMessage(mb, message);
+			foreach (MonoBehaviour mb in s_live)
+				if (FindMethod(mb.GetType(), message) != null && !mb.m_destroyed && mb.enabled && mb.gameObject.activeInHierarchy) CallMessage(mb, message);
 		}
 
 		/// <summary>One frame of FrameTime simulated seconds.</summary>
@@ -238,6 +241,7 @@ namespace UnityEngine.StandIn
 			while (s_posted.TryDequeue(out Action a)) Run(a);
 
 			Time.BeginFrame(FrameTime);
+			s_live = Live();
 			s_fixedAccumulator += FrameTime;
 			while (s_fixedAccumulator >= FixedStep - 1e-6f)
 			{
@@ -248,7 +252,7 @@ namespace UnityEngine.StandIn
 				Time.inFixedUpdate = false;
 				ResumeCoroutines(c => c.m_waitingOn is WaitForFixedUpdate);
 			}
-			foreach (MonoBehaviour mb in Live().Where(m => !m.m_started))
+			foreach (MonoBehaviour mb in s_live.Where(m => !m.m_started))
 			{
 				mb.m_started = true;
 				CallMessage(mb, "Start");

@@ -8,20 +8,20 @@ namespace LudoParty.Tests
 	/// <summary>The main scene, started as the host starts it, driven by the host's typed commands.</summary>
 	public abstract class Lobby : Online
 	{
-		protected Commands Commands;
+		protected Commands Host;
 
 		protected void StartApp()
 		{
 			// A start of the app begins with an empty back-key stack, as a new process does.
 			((System.Collections.IList)typeof(GaltaRio.LudoParty.Game).Assembly.GetType("GaltaRio.LudoParty.UI.BackButtonHandler")
 				.GetField("m_WidgetList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
-			Commands = new Commands(Scene.Load("main"));
+			Host = new Commands(Scene.Load("main"));
 			Engine.Run(3);
 		}
 
 		protected void Do(params string[] lines)
 		{
-			foreach (string line in lines) Commands.Run(line);
+			foreach (string line in lines) Host.Run(line);
 		}
 
 		protected static string Shown { get { return Commands.Screen(); } }
@@ -30,6 +30,25 @@ namespace LudoParty.Tests
 		protected static void Until(string text, float maxSeconds = 30)
 		{
 			Assert.True(Engine.RunUntil(() => Commands.Screen().Contains(text), maxSeconds), text + " not shown:\n" + Commands.Screen());
+		}
+
+		/// <summary>A tap on the first shown, working control bound to that handler (and argument).</summary>
+		protected static bool Tap(string method, object arg = null)
+		{
+			UnityEngine.UI.Button button = Commands.Shown<UnityEngine.UI.Button>().FirstOrDefault(b => b.IsInteractable() && b.onClick.GetPersistentEventCount() > 0
+				&& b.onClick.GetPersistentMethodName(0) == method && (arg == null || Equals(b.onClick.GetPersistentArgument(0), arg)));
+			return button != null && button.Tap();
+		}
+
+		/// <summary>Plays this phone's seats as a player taps: the dice when they can roll, then a pawn and its move.</summary>
+		protected static void PlayMyTurns(System.Func<bool> done, float maxSeconds = 3000)
+		{
+			Assert.True(Engine.RunUntil(() =>
+			{
+				if (!Tap("OnClickRollDice") && Tap("OnClick")) Tap("OnSelectDice", 0);
+				Engine.Run(0.5f);
+				return done();
+			}, maxSeconds), Commands.Screen());
 		}
 
 		protected void LogIn(string handler = "LoginScreenUI.OnClickGuestLogin")
