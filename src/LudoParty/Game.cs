@@ -474,7 +474,8 @@ namespace GaltaRio.LudoParty
                 {
                     UI.GameOptions.Hide();
                 }
-                _connectToGame((GaltaRio.Ludo.Gameplay.GameType)int.Parse(table["type"]), table["table_id"], bet, byte.Parse(table["max_players"]), false);
+                UI.GameOptions.CurrentVariation = (GaltaRio.Ludo.Gameplay.GameType)int.Parse(table["type"]);
+                _connectToGame(UI.GameOptions.CurrentVariation, table["table_id"], bet, byte.Parse(table["max_players"]), false);
             });
         }
 

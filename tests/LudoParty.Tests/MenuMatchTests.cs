@@ -43,5 +43,87 @@ namespace LudoParty.Tests
 			Assert.Contains("[MainMenuUI]", Shown);
 			Assert.True(Game.Instance.IsInLobby);
 		}
+
+		[Fact]
+		public void TwoPlayersTakeTurnsOnOneDevice()
+		{
+			LogIn();
+			Do("press MainMenuUI.OnClickPlayLocal", "type GameOptions.m_PlayerInfoP2Name Ann", "press GameOptions.OnClickPlay");
+			Until("Name: \"Ann\"");
+			Assert.Contains(Object.FindObjectOfType<GameController>().Gameplay.Players, p => p.Nickname == "Ann" && p.Type == GaltaRio.Ludo.Gameplay.PlayerType.Native);
+
+			PlayMyTurns(() => Shown.Contains("[EndGameUI]"));
+			Assert.Contains(Commands.Shown<RankItemUI>(), r => r.gameObject.activeInHierarchy);
+		}
+
+		[Fact]
+		public void AnOnlineTableIsFilledWithBotsAfterTheDelay()
+		{
+			LogIn();
+			Do("press MainMenuUI.OnClickPlayOnline", "press GameOptions.OnClickPlay");
+			Assert.Contains("[SearchingPlayers]", Shown);
+			Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<GameController>().Gameplay.Players.Count == 2, 10));
+			Assert.Equal(GaltaRio.Ludo.Gameplay.PlayerType.Bot, Object.FindObjectOfType<GameController>().Gameplay.Players[1].Type);
+		}
+
+		[Fact]
+		public void AnOnlineMatchBetweenTwoAccounts()
+		{
+			LogIn();
+			Do("press MainMenuUI.OnClickPlayOnline", "press GameOptions.OnClickPlay");
+			GaltaRio.Ludo.Gameplay.GameplayManager mine = Object.FindObjectOfType<GameController>().Gameplay;
+			Assert.True(Engine.RunUntil(() => mine.CurrentRoom != null, 2));
+
+			ReturnCode? login = null;
+			AccountManager.login(AccountType.GUEST, code => login = code);
+			Assert.True(Engine.RunUntil(() => login == ReturnCode.OK, 2));
+			Match other = new Match(GaltaRio.Ludo.Gameplay.GameType.Classic, 2, 100);
+			other.Gameplay.initialize();
+			Until("[InGameUI]");
+			Assert.Equal(mine.CurrentRoom.Name, other.Gameplay.CurrentRoom.Name);
+			Assert.Equal(GaltaRio.Ludo.Gameplay.PlayerType.Remote, mine.Players.Single(p => p.Id != mine.LocalPlayer.Id).Type);
+
+			PlayMyTurns(() => Shown.Contains("[EndGameUI]"));
+			Assert.True(Engine.RunUntil(() => other.Ended, 30));
+		}
+
+		[Fact]
+		public void APrivateTableShowsItsPinToShare()
+		{
+			LogIn();
+			Do("press MainMenuUI.OnClickPlayPrivate", "press GameOptions.OnClickPlay");
+			Until("[InGameUI]");
+			string pin = Object.FindObjectOfType<GameController>().Gameplay.PinCode.ToString();
+			Assert.Contains(pin, Shown);
+			Do("press InGameUI.OnClickPrivateCodeShareGeneric");
+			Assert.Contains(pin, NativeShare.LastShared);
+			Do("press InGameUI.OnClickPrivateCodeLobby");
+			Engine.Run(3);
+			Assert.DoesNotContain("[InGameUI]", Shown);
+			Assert.True(Game.Instance.IsInLobby);
+		}
+
+		[Fact]
+		public void ASecondAccountJoinsAPrivateTableWithItsPin()
+		{
+			StartApp();
+			ReturnCode? login = null;
+			AccountManager.login(AccountType.GUEST, code => login = code);
+			Assert.True(Engine.RunUntil(() => login == ReturnCode.OK, 10));
+			Game.Instance.CurrentGameType = Game.GameType.Private;
+			Match host = new Match(GaltaRio.Ludo.Gameplay.GameType.Master, 2, 250, true);
+			host.Gameplay.initialize();
+			Assert.True(Engine.RunUntil(() => host.Initialized, 10));
+
+			Do("press LoginScreenUI.OnClickGuestLogin");
+			Until("[MainMenuUI]");
+			Do("press MainMenuUI.OnClickPlayPrivate", "type GameOptions.m_CodeInputField " + host.Gameplay.PinCode, "press GameOptions.OnClickJoinWithCode");
+			Assert.True(Engine.RunUntil(() => host.Ready, 10), string.Join("\n", host.Events));
+			GaltaRio.Ludo.Gameplay.GameplayManager mine = Object.FindObjectOfType<GameController>().Gameplay;
+			Assert.Equal(host.Gameplay.CurrentRoom.Name, mine.CurrentRoom.Name);
+			Assert.Equal(GaltaRio.Ludo.Gameplay.GameType.Master, mine.Type);
+			Assert.Equal(250, mine.BetAmount);
+			Until("VariationText: \"Master\"");
+		}
 	}
 }
