@@ -125,5 +125,24 @@ namespace LudoParty.Tests
 			Assert.Equal(250, mine.BetAmount);
 			Until("VariationText: \"Master\"");
 		}
+
+		[Fact]
+		public void ADroppedConnectionIsRejoinedWhileTheOverlayCountsTheTries()
+		{
+			LogIn();
+			Do("press MainMenuUI.OnClickPlayOffline", "press GameOptions.OnClickPlay");
+			Until("[InGameUI]");
+			GaltaRio.Ludo.Gameplay.GameplayManager gameplay = Object.FindObjectOfType<GameController>().Gameplay;
+			string room = gameplay.CurrentRoom.Name;
+
+			// The phone's network drops: its connection to the game server breaks.
+			object link = typeof(ExitGames.Client.Photon.LoadBalancing.LoadBalancingClient).GetField("m_link", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(gameplay.LocalPlayer.Peer);
+			((System.Net.WebSockets.ClientWebSocket)link.GetType().GetField("Socket").GetValue(link)).Abort();
+			Until(InfinityEngine.Localization.ISILocalization.GetValueOf("Reconnecting") + " 1/", 20);
+			Assert.True(Engine.RunUntil(() => gameplay.IsConnected && gameplay.CurrentRoom.Name == room, 20));
+			Engine.Run(3);
+			Assert.DoesNotContain("[ConnectingScreen]", Shown);
+			Assert.Contains("[InGameUI]", Shown);
+		}
 	}
 }
