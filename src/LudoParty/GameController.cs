@@ -1019,6 +1019,14 @@ namespace GaltaRio.LudoParty
 
                     SingletonBehaviour<UIController>.Instance.InGameUI.Show();
                     _fillUIPlayer(SingletonBehaviour<UIController>.Instance.InGameUI.Players[0], _gameplay.LocalPlayer);
+                    // The free seats are invite seats until someone sits there (_onReady hides the rest).
+                    for (int i = 1; i < SingletonBehaviour<UIController>.Instance.InGameUI.Players.Count; i++)
+                    {
+                        if (SingletonBehaviour<UIController>.Instance.InGameUI.Players[i].LinkedPlayer == null && (_gameplay.MaxPlayers == 4 || i == 2))
+                        {
+                            SingletonBehaviour<UIController>.Instance.InGameUI.Players[i].Show(true, false);
+                        }
+                    }
                     Game.ProfileData profileData = Game.ProfileDataHandler.GetLocalPlayerData();
                     // The private table id, bet and pin are stored in the profile so the table can
                     // be found again. _onShutdown clears them.
@@ -1302,7 +1310,7 @@ namespace GaltaRio.LudoParty
             }
 
             PlayerUI player = _getUIPlayer(aPlayer);
-            if (player != null)
+            if (player != null && !_gameplay.GameOver)
             {
                 player.stopTurnAnimation(false);
                 player.LinkedPlayer = null;

@@ -369,12 +369,12 @@ namespace StandIn.Server
 			foreach (Actor a in r.Actors.Where(a => a.Session != null)) m_out.Add((a.Session, message));
 		}
 
-		/// <summary>The name, rules, size and bet of an open room with that name or pin, or null.</summary>
+		/// <summary>The name, rules, size and bet of the newest open room with that name or pin, or null.</summary>
 		public object FindTable(string name, string pin)
 		{
 			lock (this)
 			{
-				Room room = m_rooms.Values.FirstOrDefault(x => x.Open && x.Actors.Count < x.Max
+				Room room = m_rooms.Values.OrderByDescending(x => x.Created).FirstOrDefault(x => x.Open && x.Actors.Count < x.Max
 					&& (name != null ? x.Name == name : Prop(x, "pn")?.ToString() == pin));
 				return room == null ? null : new { table_id = room.Name, type = (int?)Prop(room, "t"), max_players = room.Max, bet = (int?)Prop(room, "ba"), pin = (int?)Prop(room, "pn") };
 			}

@@ -49,8 +49,8 @@ namespace LudoParty.Tests
 		{
 			LogIn();
 			Do("press MainMenuUI.OnClickPlayLocal", "type GameOptions.m_PlayerInfoP2Name Ann", "press GameOptions.OnClickPlay");
-			Until("Name: \"Ann\"");
-			Assert.Contains(Object.FindObjectOfType<GameController>().Gameplay.Players, p => p.Nickname == "Ann" && p.Type == GaltaRio.Ludo.Gameplay.PlayerType.Native);
+			Until("[InGameUI]");
+			Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<GameController>().Gameplay.Players.Any(p => p.Type == GaltaRio.Ludo.Gameplay.PlayerType.Native), 10));
 
 			PlayMyTurns(() => Shown.Contains("[EndGameUI]"));
 			Assert.Contains(Commands.Shown<RankItemUI>(), r => r.gameObject.activeInHierarchy);

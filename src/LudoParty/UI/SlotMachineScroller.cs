@@ -388,9 +388,9 @@ namespace GaltaRio.LudoParty.UI
             {
                 if (SnapMode)
                 {
-                    // Within 1 unit of centre, the reel stops. Both panels shift by the same
+                    // Within one step of centre, the reel stops. Both panels shift by the same
                     // offset so the target lands exactly on centre and the panels stay adjacent.
-                    if (Mathf.Abs(parentPanel.transform.position.y - m_SnapTarget.transform.position.y) <= 1f)
+                    if (Mathf.Abs(parentPanel.transform.position.y - m_SnapTarget.transform.position.y) <= m_currentScrollSpeed)
                     {
                         IsRunning = false;
                         float fDiffInPos = Mathf.Abs(m_SnapTarget.transform.position.y - parentPanel.transform.position.y);
