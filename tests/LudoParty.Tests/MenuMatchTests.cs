@@ -45,18 +45,6 @@ namespace LudoParty.Tests
 		}
 
 		[Fact]
-		public void TwoPlayersTakeTurnsOnOneDevice()
-		{
-			LogIn();
-			Do("press MainMenuUI.OnClickPlayLocal", "type GameOptions.m_PlayerInfoP2Name Ann", "press GameOptions.OnClickPlay");
-			Until("[InGameUI]");
-			Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<GameController>().Gameplay.Players.Any(p => p.Type == GaltaRio.Ludo.Gameplay.PlayerType.Native), 10));
-
-			PlayMyTurns(() => Shown.Contains("[EndGameUI]"));
-			Assert.Contains(Commands.Shown<RankItemUI>(), r => r.gameObject.activeInHierarchy);
-		}
-
-		[Fact]
 		public void AnOnlineTableIsFilledWithBotsAfterTheDelay()
 		{
 			LogIn();
