@@ -263,7 +263,7 @@ namespace StandIn.Server
 			string lobby = (string)m["lobby"] ?? s.Lobby;
 			int max = (int)m["max"];
 			Room r = m_rooms.Values.Where(x => x.World == s.World && x.Lobby == lobby && x.Visible && (max == 0 || x.Max == max)
-				&& Unjoinable(s, x) == null && Matches(x.Props, m["expected"], x.LobbyProps)).OrderBy(x => x.Created).FirstOrDefault();
+				&& x.Actors.Any(a => a.Session != null) && Unjoinable(s, x) == null && Matches(x.Props, m["expected"], x.LobbyProps)).OrderBy(x => x.Created).FirstOrDefault();
 			if (r == null) throw new Refusal(NoMatchFound, "no match found");
 			Enter(s, r, m, response, false);
 		}
@@ -374,7 +374,7 @@ namespace StandIn.Server
 		{
 			lock (this)
 			{
-				Room room = m_rooms.Values.OrderByDescending(x => x.Created).FirstOrDefault(x => x.Open && x.Actors.Count < x.Max
+				Room room = m_rooms.Values.OrderByDescending(x => x.Created).FirstOrDefault(x => x.Open && x.Actors.Count < x.Max && x.Actors.Any(a => a.Session != null)
 					&& (name != null ? x.Name == name : Prop(x, "pn")?.ToString() == pin));
 				return room == null ? null : new { table_id = room.Name, type = (int?)Prop(room, "t"), max_players = room.Max, bet = (int?)Prop(room, "ba"), pin = (int?)Prop(room, "pn") };
 			}
