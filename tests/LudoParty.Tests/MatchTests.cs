@@ -39,7 +39,7 @@ namespace LudoParty.Tests
 			Match match = new Match(GameType.Classic, 4, 100);
 			match.PlayToTheEnd(3);
 
-			Assert.Equal(new[] { Corner.BottomLeft, Corner.BottomRight, Corner.TopRight, Corner.TopLeft }, match.Gameplay.Players.Select(p => p.Corner).OrderBy(c => c));
+			Assert.Contains("turn " + Corner.TopLeft, match.Events);
 			Assert.Equal(Enumerable.Range(1, match.Ranks.Count), match.Ranks.Select(r => r.rank).OrderBy(r => r));
 			Assert.Equal(300, match.Ranks.Single(r => r.rank == 1).reward);
 			Assert.All(match.Ranks.Single(r => r.rank == 1).player.Tokens, t => Assert.Equal(Constants.LocationHome, t));

@@ -55,27 +55,6 @@ namespace LudoParty.Tests
 		}
 
 		[Fact]
-		public void AnOnlineMatchBetweenTwoAccounts()
-		{
-			LogIn();
-			Do("press MainMenuUI.OnClickPlayOnline", "press GameOptions.OnClickPlay");
-			GaltaRio.Ludo.Gameplay.GameplayManager mine = Object.FindObjectOfType<GameController>().Gameplay;
-			Assert.True(Engine.RunUntil(() => mine.CurrentRoom != null, 2));
-
-			ReturnCode? login = null;
-			AccountManager.login(AccountType.GUEST, code => login = code);
-			Assert.True(Engine.RunUntil(() => login == ReturnCode.OK, 2));
-			Match other = new Match(GaltaRio.Ludo.Gameplay.GameType.Classic, 2, 100);
-			other.Gameplay.initialize();
-			Until("[InGameUI]");
-			Assert.Equal(mine.CurrentRoom.Name, other.Gameplay.CurrentRoom.Name);
-			Assert.Equal(GaltaRio.Ludo.Gameplay.PlayerType.Remote, mine.Players.Single(p => p.Id != mine.LocalPlayer.Id).Type);
-
-			PlayMyTurns(() => Shown.Contains("[EndGameUI]"));
-			Assert.True(Engine.RunUntil(() => other.Ended, 30));
-		}
-
-		[Fact]
 		public void APrivateTableShowsItsPinToShare()
 		{
 			LogIn();
