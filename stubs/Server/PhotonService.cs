@@ -374,7 +374,7 @@ namespace StandIn.Server
 		{
 			lock (this)
 			{
-				Room room = m_rooms.Values.OrderByDescending(x => x.Created).FirstOrDefault(x => x.Open && x.Actors.Count < x.Max && x.Actors.Any(a => a.Session != null)
+				Room room = m_rooms.Values.OrderByDescending(x => x.Created).FirstOrDefault(x => x.Open && x.Actors.Count < x.Max
 					&& (name != null ? x.Name == name : Prop(x, "pn")?.ToString() == pin));
 				return room == null ? null : new { table_id = room.Name, type = (int?)Prop(room, "t"), max_players = room.Max, bet = (int?)Prop(room, "ba"), pin = (int?)Prop(room, "pn") };
 			}
