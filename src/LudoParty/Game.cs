@@ -323,7 +323,6 @@ namespace GaltaRio.LudoParty
             mainMenu.OnPlayPrivateCallback = () => _showGameOptions(GameType.Private);
             mainMenu.OnPlayLocalCallback = () => _showGameOptions(GameType.Local);
             mainMenu.OnPlayOfflineCallback = () => _showGameOptions(GameType.Computer);
-            mainMenu.OnBuddiesButtonClickedCallback = () => UI.FriendsScreen.Show();
             mainMenu.OnSettingsButtonClickedCallback = () => UI.SettingsUI.Show();
 
             UI.LoginScreen.OnClickGuestLoginCallback = () => _login(AccountType.GOOGLEPLAY);
