@@ -76,6 +76,7 @@ namespace LudoParty.Tests
 			LogIn();
 			Do("press MainMenuUI.OnClickBuyCoins");
 			Assert.Contains("ValueText: \"30,000 Coins\"", Shown);
+			Assert.Contains("BuyButton \"$4.99\"", Shown);
 			Do("press IAPScreenUI.OnClickItem IAPItemUI#2");
 			Assert.Contains(fail, Shown);
 
@@ -87,7 +88,10 @@ namespace LudoParty.Tests
 				StartApp();
 				Until("[MainMenuUI]");
 				Assert.True(Engine.RunUntil(() => IAPManager.IsReady, 10));
-				Do("press MainMenuUI.OnClickBuyGems", "press IAPScreenUI.OnClickItem IAPItemUI#1");
+				// The XP bar opens the booster's info, and its buy button the booster's tab.
+				Do("press MainMenuUI.ShowXPBoosterInfo", "press MainMenuUI.OnClickBuyXPBooster");
+				Assert.Contains("ValueText: \"XP Booster\"", Shown);
+				Do("press IAPScreenUI.OnClickItem IAPItemUI#1");
 				Assert.Contains(fail, Shown);
 			}
 			finally

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -115,8 +116,14 @@ namespace GaltaRio.LudoParty.UI
 				data.IAPType = _getIAPType(catalogItem.ItemClass);
 				data.IconURL = catalogItem.ItemImageUrl;
 				data.Value = catalogItem.DisplayName;
-				// Without a ready store there is no price to show.
+				// The store's price in the player's currency; until the store has one, the catalog's
+				// real-money price (in US cents).
 				data.Cost = IAPManager.IsReady ? IAPManager.GetLocalizedPriceString(catalogItem.ItemId) : string.Empty;
+				uint cents;
+				if (string.IsNullOrEmpty(data.Cost) && catalogItem.VirtualCurrencyPrices != null && catalogItem.VirtualCurrencyPrices.TryGetValue("RM", out cents))
+				{
+					data.Cost = (cents / 100m).ToString("$0.00", CultureInfo.InvariantCulture);
+				}
 				data.CustomData = string.IsNullOrEmpty(catalogItem.CustomData) ? new IAPItemCustomData() : JObject.Parse(catalogItem.CustomData).ToObject<IAPItemCustomData>();
 
 				if (data.IAPType == m_CurrentTab && (string.IsNullOrEmpty(data.CustomData.Platform) || string.Equals(data.CustomData.Platform, "android")))
