@@ -985,6 +985,9 @@ namespace GaltaRio.LudoParty
                         SingletonBehaviour<UIController>.Instance.ConnectingOverlay.Hide();
                     }
                     _reconnecting = false;
+                    // The table was set up on the first join; the master's ready puts the pawns back.
+                    _ConnectionErrRetryAttempt = 0;
+                    return;
                 }
                 _ConnectionErrRetryAttempt = 0;
 

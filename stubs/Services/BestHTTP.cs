@@ -57,7 +57,7 @@ namespace BestHTTP
 			foreach (KeyValuePair<string, string> h in m_headers)
 				if (!msg.Headers.TryAddWithoutValidation(h.Key, h.Value)) msg.Content?.Headers.TryAddWithoutValidation(h.Key, h.Value);
 			Engine.BeginIO();
-			s_http.SendAsync(msg).ContinueWith(t =>
+			StandInConnection.SendAsync(s_http, msg).ContinueWith(t =>
 			{
 				HTTPResponse response = null;
 				Exception error = null;

@@ -463,6 +463,12 @@ namespace ExitGames.Client.Photon.LoadBalancing
 			Task.Run(() => Run(uri));
 		}
 
+		/// <summary>Breaks every open connection of this process, as a network that goes away does.</summary>
+		public static void DropAll()
+		{
+			foreach (PhotonLink link in s_open.Values) link.Socket.Abort();
+		}
+
 		public bool Send(JObject message)
 		{
 			byte[] bytes = Encoding.UTF8.GetBytes(message.ToString(Formatting.None));
@@ -485,6 +491,7 @@ namespace ExitGames.Client.Photon.LoadBalancing
 			StatusCode end = StatusCode.Disconnect;
 			try
 			{
+				if (StandInConnection.Offline) throw new WebSocketException("The network is off");
 				await Socket.ConnectAsync(uri, s_invoker, CancellationToken.None);
 				byte[] buffer = new byte[1 << 16];
 				MemoryStream message = new MemoryStream();

@@ -3,6 +3,7 @@
 using System;
 using System.Net.Http;
 using System.Text;
+using System.Threading.Tasks;
 using Newtonsoft.Json;
 using UnityEngine.StandIn;
 
@@ -14,6 +15,24 @@ namespace StandIn.Services
 		public static string ServerUrl = Environment.GetEnvironmentVariable("LUDO_SERVER") ?? "http://127.0.0.1:7870";
 
 		public static readonly HttpClient Http = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
+
+		private static volatile bool s_offline;
+
+		/// <summary>
+		/// The device's network (the host's "network off|on"): off breaks every open game-server
+		/// connection, and no request or connection gets through until it is on again.
+		/// </summary>
+		public static bool Offline
+		{
+			get { return s_offline; }
+			set { s_offline = value; if (value) ExitGames.Client.Photon.LoadBalancing.PhotonLink.DropAll(); }
+		}
+
+		/// <summary>The request, or a failed one while the network is off.</summary>
+		internal static Task<HttpResponseMessage> SendAsync(HttpClient client, HttpRequestMessage msg)
+		{
+			return s_offline ? Task.FromException<HttpResponseMessage>(new HttpRequestException("The network is off")) : client.SendAsync(msg);
+		}
 
 		/// <summary>
 		/// POSTs body as JSON to ServerUrl + path; onDone(status, responseText) runs on the main thread
@@ -30,7 +49,7 @@ namespace StandIn.Services
 		public static void Send(HttpRequestMessage msg, Action<int, string> onDone)
 		{
 			Engine.BeginIO();
-			Http.SendAsync(msg).ContinueWith(t =>
+			SendAsync(Http, msg).ContinueWith(t =>
 			{
 				int status = 0;
 				string text;

@@ -89,6 +89,29 @@ namespace LudoParty.Tests
 		}
 
 		[Fact]
+		public void ASeatWhoseConnectionDropsRejoinsWithItsPawnsAndPlaysOn()
+		{
+			(Match first, Match second) = TwoAccountsInOneRoom(true);
+			string room = second.Gameplay.CurrentRoom.Name;
+			// It drops while the other seat plays, with nothing of its own on the way.
+			Assert.True(Engine.RunUntil(() => second.Local.Tokens.Any(t => t > Constants.LocationBase) && first.Gameplay.CurrentTurnPlayer == first.Local, 3000));
+			object link = typeof(ExitGames.Client.Photon.LoadBalancing.LoadBalancingClient).GetField("m_link", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(second.Gameplay.LocalPlayer.Peer);
+			((System.Net.WebSockets.ClientWebSocket)link.GetType().GetField("Socket").GetValue(link)).Abort();
+			Assert.True(Engine.RunUntil(() => !second.Gameplay.IsConnected, 10));
+			int[] kept = second.Local.Tokens.ToArray();
+			int events = second.Events.Count;
+
+			second.Gameplay.rejoin(room);
+			Assert.True(Engine.RunUntil(() => second.Gameplay.IsConnected && second.Events.Count > events, 20), string.Join("\n", second.Events.Skip(events)));
+			Assert.Equal(kept, second.Local.Tokens);
+			Assert.Same(second.Local, second.Gameplay.Players.Single(p => p.UserId == second.Local.UserId));
+			Assert.True(Engine.RunUntil(() => first.Ended && second.Ended, 5000), string.Join("\n", second.Events.Skip(second.Events.Count - 30)));
+			Assert.Equal(first.Ranks.Single(r => r.rank == 1).player.UserId, second.Ranks.Single(r => r.rank == 1).player.UserId);
+			// The peer's events are handled once: one rejoin, one entry.
+			Assert.Single(second.Events.Skip(events), e => e == "initialized True");
+		}
+
+		[Fact]
 		public void TheMasterEndsARemoteSeatsTurnAfterThreeSixes()
 		{
 			(Match first, Match second) = TwoAccountsInOneRoom(false);

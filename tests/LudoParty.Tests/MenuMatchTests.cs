@@ -101,14 +101,20 @@ namespace LudoParty.Tests
 			Until("[InGameUI]");
 			GaltaRio.Ludo.Gameplay.GameplayManager gameplay = Object.FindObjectOfType<GameController>().Gameplay;
 			string room = gameplay.CurrentRoom.Name;
+			PlayMyTurns(() => gameplay.LocalPlayer.Tokens.Any(t => t > 0) && gameplay.CurrentTurnPlayer != gameplay.LocalPlayer);
+			int[] tokens = gameplay.LocalPlayer.Tokens.ToArray();
 
-			// The phone's network drops: its connection to the game server breaks.
-			object link = typeof(ExitGames.Client.Photon.LoadBalancing.LoadBalancingClient).GetField("m_link", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(gameplay.LocalPlayer.Peer);
-			((System.Net.WebSockets.ClientWebSocket)link.GetType().GetField("Socket").GetValue(link)).Abort();
-			Until(InfinityEngine.Localization.ISILocalization.GetValueOf("Reconnecting") + " 1/", 20);
-			Assert.True(Engine.RunUntil(() => gameplay.IsConnected && gameplay.CurrentRoom.Name == room, 20));
-			Engine.Run(3);
-			Assert.DoesNotContain("[ConnectingScreen]", Shown);
+			// The phone's network goes away for a while: the first two tries fail.
+			Do("network off");
+			Until(InfinityEngine.Localization.ISILocalization.GetValueOf("Reconnecting") + " 2/3", 20);
+			Do("network on");
+			Assert.True(Engine.RunUntil(() => gameplay.IsConnected && !Shown.Contains("[ConnectingScreen]"), 20), Shown);
+			Assert.Equal(room, gameplay.CurrentRoom.Name);
+			Assert.Equal(tokens, gameplay.LocalPlayer.Tokens);
+			Assert.Same(gameplay.LocalPlayer, gameplay.Players.Single(p => p.UserId == gameplay.LocalPlayer.UserId));
+			// The table is not set up again: no more bots join.
+			Engine.Run(5);
+			Assert.Equal(2, gameplay.Players.Count);
 			Assert.Contains("[InGameUI]", Shown);
 		}
 	}

@@ -534,7 +534,10 @@ namespace GaltaRio.Ludo.Gameplay
 		public void _onGameAborted(Player aPlayer, StatusCode aCode)
 		{
 			Log.Info("GAMEPLAY: GAME: ABORTED: {0}\n{1}", aPlayer.Id, aPlayer);
-			_players.Remove(aPlayer);
+			// The local seat stays for a rejoin, which keeps its actor.
+			if (aPlayer != _playerLocal) {
+				_players.Remove(aPlayer);
+			}
 			if (OnGameAborted != null) {
 				OnGameAborted(aPlayer, aCode);
 			}

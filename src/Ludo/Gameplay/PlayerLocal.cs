@@ -223,6 +223,7 @@ namespace GaltaRio.Ludo.Gameplay
         }
         protected virtual void _onGameEntered(int aActorId)
         {
+            bool tRejoined = _id == aActorId;
             _id = aActorId;
 
             var tPhotonPlayer = _manager.LocalPlayer.Peer.CurrentRoom.GetPlayer(_id);
@@ -268,6 +269,12 @@ namespace GaltaRio.Ludo.Gameplay
             }
 
             Log.Info("PLAYER: ENTERED: {0}: {1}: {2}\n{3}", _type, _id, this.Nickname, this);
+            // The same actor again is a rejoin: its pawns, rolls and kills stay as the room kept them.
+            if (tRejoined)
+            {
+                _manager._onGameJoined(this, true);
+                return;
+            }
             Tokens = Constants.EmptyTokens;
             JointTokens = Constants.EmptyJointTokens;
             CanRoll = false;
@@ -348,6 +355,17 @@ namespace GaltaRio.Ludo.Gameplay
 
         public override void connect()
         {
+            // A rejoin connects this peer again: its handlers are added once.
+            _peer.OnConnect -= _onConnect;
+            _peer.OnConnectError -= _onConnectError;
+            _peer.OnDisconnect -= _onDisconnect;
+            _peer.OnDisconnectError -= _onDisconnectError;
+            _peer.OnFindGame -= _onFindGame;
+            _peer.OnGameEntered -= _onGameEntered;
+            _peer.OnGameLeft -= _onGameLeft;
+            _peer.OnPlayerJoined -= _onPlayerJoined;
+            _peer.OnPlayerLeft -= _onPlayerLeft;
+            _peer.OnGameEvent -= _onGameEvent;
             _peer.OnConnect += _onConnect;
             _peer.OnConnectError += _onConnectError;
             _peer.OnDisconnect += _onDisconnect;
