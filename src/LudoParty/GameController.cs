@@ -1582,7 +1582,8 @@ namespace GaltaRio.LudoParty
                             {
                                 if (player.LinkedPlayer != null)
                                 {
-                                    if (player.LinkedPlayer.Id == _gameplay.CurrentTurnPlayer.Id)
+                                    // A seat that has already rolled keeps its roll's countdown and undo offer.
+                                    if (player.LinkedPlayer.Id == _gameplay.CurrentTurnPlayer.Id && player.LinkedPlayer.CanRoll)
                                     {
                                         player.startTurnAnimation(Constants.TurnRollDuration, player.LinkedPlayer.CanRoll, true, true);
                                     }
@@ -2320,6 +2321,13 @@ namespace GaltaRio.LudoParty
                 return;
             }
             Logger.Log.Info("GameController: _onKillToken aAttacker: " + aAttacker.Nickname + " aAttackerToken: " + aAttackerToken + " aVictim: " + aVictim.Nickname + " aVictimToken: " + aVictimToken);
+            PlayerUI victimUI = _getUIPlayer(aVictim);
+            if (!_gameplay.LocalPlayer.IsMaster && victimUI != null)
+            {
+                // Only the master tries captures, so the other clients send the victim home here.
+                _EventQue.Add(new TokenEventData(TokenEventType.KILL, aVictim, victimUI, aVictimToken, 0, false));
+                _processEventQue();
+            }
         }
 
         private void _onXPGranted(Player aPlayer, int aToken, int xpGranted)

@@ -22,6 +22,8 @@ namespace LudoParty.Tests
 		public bool Ended, Initialized, Ready;
 		/// <summary>Whether this device's seats play by themselves.</summary>
 		public bool AutoPlay = true;
+		/// <summary>How long this device's dice take, as a phone's dice animation does.</summary>
+		public float RollDelay;
 
 		public Match(GameType type, byte players, int bet = 100, bool isPrivate = false)
 		{
@@ -29,7 +31,7 @@ namespace LudoParty.Tests
 			Gameplay.OnInitialized += ok => { Initialized = ok; Events.Add("initialized " + ok); };
 			Gameplay.OnPlayerJoined += (p, ok) => Events.Add("joined " + p.Type);
 			Gameplay.OnReady += () => { Ready = true; Events.Add("ready"); };
-			Gameplay.OnTurnBegin += p => { Events.Add("turn " + p.Corner); if (Mine(p) && AutoPlay) Gameplay.actionRoll(); };
+			Gameplay.OnTurnBegin += p => { Events.Add("turn " + p.Corner); if (Mine(p) && AutoPlay) Engine.After(RollDelay, () => Gameplay.actionRoll()); };
 			Gameplay.OnDiceRolled += (p, i) => { Events.Add("rolled " + p.Corner + " " + p.DiceRolls[i]); if (Mine(p) && AutoPlay && !p.CanRoll) Play(p); };
 			Gameplay.OnMoveToken += OnMove;
 			Gameplay.OnKillToken += (a, at, v, vt) => Events.Add("kill " + a.Corner + " " + v.Corner);
@@ -75,13 +77,23 @@ namespace LudoParty.Tests
 		private void OnMove(Player p, int token)
 		{
 			Events.Add("move " + p.Corner + " " + token + " " + p.Tokens[token]);
+			bool killed = false;
 			if (Gameplay.LocalPlayer.IsMaster)
 				foreach (Player victim in Gameplay.Players.Where(v => v.Corner != p.Corner))
 					for (int k = 0; k < 4; k++)
-						if (isOnSameCell(p, token, victim, k) && !Gameplay.isTokenOnStaticSafe(victim, k)) Gameplay.actionTryKill(p, token, victim, k);
+						if (isOnSameCell(p, token, victim, k) && !Gameplay.isTokenOnStaticSafe(victim, k)) killed |= Gameplay.actionTryKill(p, First(p, token), victim, First(victim, k));
+			// As on the board, a capture continues the turn: the master gives it back to the killer.
+			if (killed) return;
 			if (Mine(p) && AutoPlay && Gameplay.CurrentTurnPlayer == p && !p.CanRoll && (!p.HasRolls || !Gameplay.isMoveAvailable(p)))
 				Gameplay.actionTurnComplete();
 			else if (Mine(p) && AutoPlay && Gameplay.CurrentTurnPlayer == p && !p.CanRoll) Play(p);
+		}
+
+		/// <summary>A joint's pawns are named by its First token, as GameController names them.</summary>
+		private int First(Player p, int token)
+		{
+			JointToken joint = Gameplay.getJointTokenFor(p, token);
+			return joint.isValid() ? joint.First : token;
 		}
 
 		public static int Cell(Player p, int position)
@@ -129,11 +141,14 @@ namespace LudoParty.Tests
 		}
 
 		/// <summary>The next dice the master rolls (the engine's own bias towards a 6 follows them too).</summary>
-		public void Dice(params int[] rolls)
+		public void Dice(params int[] rolls) { Dice(Gameplay, rolls); }
+
+		/// <summary>The next dice that this device's engine rolls.</summary>
+		public static void Dice(GameplayManager gameplay, params int[] rolls)
 		{
 			ScriptedDice dice = new ScriptedDice();
 			foreach (int r in rolls) dice.Rolls.Enqueue(r);
-			typeof(GameplayManager).GetField("_rng", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(Gameplay, dice);
+			typeof(GameplayManager).GetField("_rng", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(gameplay, dice);
 		}
 
 		/// <summary>Each roll (the engine draws 1 to 6 first) takes the next scripted face; the engine's

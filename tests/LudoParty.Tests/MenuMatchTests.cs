@@ -71,7 +71,7 @@ namespace LudoParty.Tests
 		}
 
 		[Fact]
-		public void ASecondAccountJoinsAPrivateTableWithItsPin()
+		public void ASecondAccountJoinsAPrivateTableWithItsPinAndPlaysItOut()
 		{
 			StartApp();
 			ReturnCode? login = null;
@@ -91,6 +91,28 @@ namespace LudoParty.Tests
 			Assert.Equal(GaltaRio.Ludo.Gameplay.GameType.Master, mine.Type);
 			Assert.Equal(250, mine.BetAmount);
 			Until("VariationText: \"Master\"");
+
+			// The host's pawn waits two cells past the phone's start; the phone's first pawn out
+			// goes there, and the host (the master, who alone tries captures) lands on it.
+			host.AutoPlay = false;
+			host.Place(host.Local, 27, 0, 0, 0);
+			Assert.True(Engine.RunUntil(() => host.Gameplay.CurrentTurnPlayer == host.Local, 10));
+			host.Gameplay.actionTurnComplete();
+			Match.Dice(mine, 6, 1, 2);
+			PlayMyTurns(() => mine.LocalPlayer.Tokens.Contains(2) && host.Gameplay.CurrentTurnPlayer == host.Local, 60);
+			int token = System.Array.IndexOf(mine.LocalPlayer.Tokens, 2);
+			LudoPawnController pawn = Commands.Shown<PlayerUI>().Single(p => p.LinkedPlayer == mine.LocalPlayer).Pawns[token];
+			host.Dice(1, 2);
+			host.AutoPlay = true;
+			host.RollDelay = 1;
+			host.Gameplay.actionRoll();
+			// The phone draws its captured pawn back at its base.
+			Assert.True(Engine.RunUntil(() => mine.LocalPlayer.Tokens[token] == 0 && pawn.Position == 0, 20), string.Join("\n", host.Events));
+
+			// The phone rolls as soon as its turn comes, with nothing to move, and that turn ends too.
+			PlayMyTurns(() => Shown.Contains("[EndGameUI]"));
+			Do("press EndGameUI.OnClickLobby");
+			Until("[MainMenuUI]");
 		}
 
 		[Fact]
