@@ -45,6 +45,21 @@ namespace LudoParty.Tests
 		}
 
 		[Fact]
+		public void APawnSentToBaseDuringItsMoveStillReleasesTheBoard()
+		{
+			LogIn();
+			Do("press MainMenuUI.OnClickPlayOffline", "press GameOptions.OnClickPlay");
+			Until("[InGameUI]");
+			// A seat that leaves (a ranked bot) has its pawns reset while its last move is drawn.
+			LudoPawnController pawn = Commands.Shown<LudoPawnController>().First();
+			bool finished = false;
+			pawn.moveBySteps(3, true, false, () => finished = true);
+			pawn.goToStartPosition(false);
+			Engine.Run(3);
+			Assert.True(finished);
+		}
+
+		[Fact]
 		public void AnOnlineTableIsFilledWithBotsAfterTheDelay()
 		{
 			LogIn();

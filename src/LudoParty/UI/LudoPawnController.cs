@@ -536,8 +536,10 @@ namespace GaltaRio.LudoParty.UI {
         }
 
         private void _repositionPawns() {
+            // A pawn sent back to base during its move (its seat left) is on no cell.
             LudoPathObjectController lppc = this.getCurrentLudoPathObjectController();
-            this._repositionPawns(lppc);
+            if(lppc != null)
+                this._repositionPawns(lppc);
 
             // A move can change both the pawn's path cell and the extra circuit cell, so both are
             // re-spread when they differ.
