@@ -1962,7 +1962,12 @@ namespace GaltaRio.LudoParty
             }
             else if (currentEvent.Type == TokenEventType.END_GAME)
             {
-                SingletonBehaviour<UIController>.Instance.EndGameUI.Show();
+                // The last seat's own ranking queues the end again: a second Show would restart the
+                // screen's tween, which runs the previous match's hide.
+                if (!SingletonBehaviour<UIController>.Instance.EndGameUI.IsShown)
+                {
+                    SingletonBehaviour<UIController>.Instance.EndGameUI.Show();
+                }
                 RankData.Sort(delegate (RankingData a, RankingData b)
                 {
                     return a.Rank.CompareTo(b.Rank);

@@ -32,6 +32,22 @@ namespace LudoParty.Tests
 		}
 
 		[Fact]
+		public void TheNextMatchAlsoStaysOnItsEndScreen()
+		{
+			LogIn();
+			for (int match = 0; match < 2; match++)
+			{
+				Do("press MainMenuUI.OnClickPlayOffline", "toggle GameOptions.m_VariationQuickToggle on", "press GameOptions.OnClickPlay");
+				Until("[InGameUI]");
+				PlayMyTurns(() => Shown.Contains("[EndGameUI]"));
+				Engine.Run(3);
+				Assert.Contains("[EndGameUI]", Shown);
+				Do("press EndGameUI.OnClickLobby");
+				Until("[MainMenuUI]");
+			}
+		}
+
+		[Fact]
 		public void ExitToLobbyDuringAMatch()
 		{
 			LogIn();
@@ -130,11 +146,13 @@ namespace LudoParty.Tests
 			Until("[MainMenuUI]");
 		}
 
-		[Fact]
-		public void ADroppedConnectionIsRejoinedWhileTheOverlayCountsTheTries()
+		[Theory]
+		[InlineData("MainMenuUI.OnClickPlayOffline")]
+		[InlineData("MainMenuUI.OnClickPlayLocal")]
+		public void ADroppedConnectionIsRejoinedWhileTheOverlayCountsTheTries(string mode)
 		{
 			LogIn();
-			Do("press MainMenuUI.OnClickPlayOffline", "press GameOptions.OnClickPlay");
+			Do("press " + mode, "press GameOptions.OnClickPlay");
 			Until("[InGameUI]");
 			GaltaRio.Ludo.Gameplay.GameplayManager gameplay = Object.FindObjectOfType<GameController>().Gameplay;
 			string room = gameplay.CurrentRoom.Name;
@@ -149,10 +167,12 @@ namespace LudoParty.Tests
 			Assert.Equal(room, gameplay.CurrentRoom.Name);
 			Assert.Equal(tokens, gameplay.LocalPlayer.Tokens);
 			Assert.Same(gameplay.LocalPlayer, gameplay.Players.Single(p => p.UserId == gameplay.LocalPlayer.UserId));
-			// The table is not set up again: no more bots join.
+			// The table is not set up again: no more seats join.
 			Engine.Run(5);
 			Assert.Equal(2, gameplay.Players.Count);
 			Assert.Contains("[InGameUI]", Shown);
+			// The computer's or the second player's seat is back too, and the match plays on to its end.
+			PlayMyTurns(() => Shown.Contains("[EndGameUI]"));
 		}
 	}
 }

@@ -336,7 +336,12 @@ namespace GaltaRio.Ludo.Gameplay
 				}
 				else if (aPlayer.Type == PlayerType.Bot || aPlayer.Type == PlayerType.Native)
 				{
-					aPlayer.joinGame(_playerLocal.Peer.CurrentRoom.Name);
+					// A seat that has its actor already (a positive id) takes it back.
+					if (aPlayer.Id > 0) {
+						aPlayer.rejoinGame(_playerLocal.Peer.CurrentRoom.Name);
+					} else {
+						aPlayer.joinGame(_playerLocal.Peer.CurrentRoom.Name);
+					}
 				}
 
 			} else {
@@ -488,6 +493,12 @@ namespace GaltaRio.Ludo.Gameplay
 						_setupInitialState();
 					}
 					_addExistingPlayers();
+					// The bots and same-device seats that dropped with this device come back after it.
+					foreach (var player in _players.ToArray()) {
+						if (player != _playerLocal && player is PlayerLocal seat && !seat.Peer.IsConnected) {
+							seat.connect();
+						}
+					}
 					if (OnInitialized != null) {
 						OnInitialized(true);
 					}
@@ -534,10 +545,7 @@ namespace GaltaRio.Ludo.Gameplay
 		public void _onGameAborted(Player aPlayer, StatusCode aCode)
 		{
 			Log.Info("GAMEPLAY: GAME: ABORTED: {0}\n{1}", aPlayer.Id, aPlayer);
-			// The local seat stays for a rejoin, which keeps its actor.
-			if (aPlayer != _playerLocal) {
-				_players.Remove(aPlayer);
-			}
+			// The seats of this device stay for a rejoin, which keeps their actors.
 			if (OnGameAborted != null) {
 				OnGameAborted(aPlayer, aCode);
 			}

@@ -21,6 +21,7 @@ namespace GaltaRio.Ludo.Gameplay
         private string _userId = string.Empty;
         private string _sessionTicket = string.Empty;
         private long _userDelayTimer = -1L; // used to delay bot so it feels more human
+        private readonly string _botUID = GenericHelpers.getBotId(_botCounter); // a rejoin signs in as the same bot
 
         // Constructor
         public PlayerBot(GameplayManager aManager) : base(aManager)
@@ -180,6 +181,17 @@ namespace GaltaRio.Ludo.Gameplay
         // Overrides
         public override void connect()
         {
+            // A rejoin connects this peer again: its handlers are added once.
+            _peer.OnConnect -= _onConnect;
+            _peer.OnConnectError -= _onConnectError;
+            _peer.OnDisconnect -= _onDisconnect;
+            _peer.OnDisconnectError -= _onDisconnectError;
+            _peer.OnFindGame -= _onFindGame;
+            _peer.OnGameEntered -= _onGameEntered;
+            _peer.OnGameLeft -= _onGameLeft;
+            _peer.OnPlayerJoined -= _onPlayerJoined;
+            _peer.OnPlayerLeft -= _onPlayerLeft;
+            _peer.OnGameEvent -= _onGameEvent;
             _peer.OnConnect += _onConnect;
             _peer.OnConnectError += _onConnectError;
             _peer.OnDisconnect += _onDisconnect;
@@ -191,7 +203,7 @@ namespace GaltaRio.Ludo.Gameplay
             _peer.OnPlayerLeft += _onPlayerLeft;
             _peer.OnGameEvent += _onGameEvent;
 
-            string tBotUID = GenericHelpers.getBotId(_botCounter);
+            string tBotUID = _botUID;
 
             PlayfabHelpers.login(tBotUID,
                 (tUser, tTicket) => 

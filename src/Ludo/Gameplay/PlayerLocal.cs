@@ -223,7 +223,16 @@ namespace GaltaRio.Ludo.Gameplay
         }
         protected virtual void _onGameEntered(int aActorId)
         {
-            bool tRejoined = _id == aActorId;
+            // The same actor again is a rejoin: its name, pawns, rolls and kills stay as they were,
+            // and a bot or same-device seat is on the board already.
+            if (_id == aActorId)
+            {
+                if (_type == PlayerType.Local)
+                {
+                    _manager._onGameJoined(this, true);
+                }
+                return;
+            }
             _id = aActorId;
 
             var tPhotonPlayer = _manager.LocalPlayer.Peer.CurrentRoom.GetPlayer(_id);
@@ -269,12 +278,6 @@ namespace GaltaRio.Ludo.Gameplay
             }
 
             Log.Info("PLAYER: ENTERED: {0}: {1}: {2}\n{3}", _type, _id, this.Nickname, this);
-            // The same actor again is a rejoin: its pawns, rolls and kills stay as the room kept them.
-            if (tRejoined)
-            {
-                _manager._onGameJoined(this, true);
-                return;
-            }
             Tokens = Constants.EmptyTokens;
             JointTokens = Constants.EmptyJointTokens;
             CanRoll = false;

@@ -17,8 +17,8 @@ namespace GaltaRio.Ludo.Gameplay
     public class PlayerNative : PlayerLocal
     {
         /// <summary>
-        /// Shared by every instance; it picks which native id connect() asks for, so changing it
-        /// before connect() makes the next seat sign in under a different id.
+        /// Shared by every instance; it picks which native id a new seat signs in with, so changing
+        /// it before a seat is created makes that seat sign in under a different id.
         /// </summary>
         static int _nativeCounter = 1;
         public static int NativeCounter
@@ -43,6 +43,7 @@ namespace GaltaRio.Ludo.Gameplay
 
         string _userId = string.Empty;
         string _sessionTicket = string.Empty;
+        readonly string _nativeUID = GenericHelpers.getNativeId(_nativeCounter); // a rejoin signs in as the same seat
 
         public PlayerNative(GameplayManager aManager, string aReqNickname, string aReqAvatar)
             : base(aManager)
@@ -56,8 +57,16 @@ namespace GaltaRio.Ludo.Gameplay
 
         public override void connect()
         {
-            // Handlers are added on every call and never removed here, so calling connect() twice
-            // on the same peer runs each handler twice per event.
+            // A rejoin connects this peer again: its handlers are added once.
+            _peer.OnConnect -= _onConnect;
+            _peer.OnConnectError -= _onConnectError;
+            _peer.OnDisconnect -= _onDisconnect;
+            _peer.OnDisconnectError -= _onDisconnectError;
+            _peer.OnFindGame -= _onFindGame;
+            _peer.OnGameEntered -= _onGameEntered;
+            _peer.OnGameLeft -= _onGameLeft;
+            _peer.OnPlayerJoined -= _onPlayerJoined;
+            _peer.OnPlayerLeft -= _onPlayerLeft;
             _peer.OnConnect += _onConnect;
             _peer.OnConnectError += _onConnectError;
             _peer.OnDisconnect += _onDisconnect;
@@ -68,7 +77,7 @@ namespace GaltaRio.Ludo.Gameplay
             _peer.OnPlayerJoined += _onPlayerJoined;
             _peer.OnPlayerLeft += _onPlayerLeft;
 
-            string nativeUID = GenericHelpers.getNativeId(_nativeCounter);
+            string nativeUID = _nativeUID;
             // The sign-in and token steps are chained: the token request needs the session to
             // exist, and a failure at either step reports the seat as not ready instead of
             // connecting.
