@@ -403,8 +403,9 @@ namespace GaltaRio.LudoParty
             options.SetPlayerInfoOfflineOption(!online);
             options.SetPlayerInfoOption(a_Type == GameType.Local);
             options.SetCodeJoinOption(a_Type == GameType.Private);
-            options.CurrentVariation = GaltaRio.Ludo.Gameplay.GameType.Classic;
-            options.AvailableBets = GameConfig.Config.GameOptions.Bets_Classic;
+            // The toggles keep the last choice, and the match plays what they show.
+            options.CurrentVariation = options.VariationQuick ? GaltaRio.Ludo.Gameplay.GameType.Quick : options.VariationMaster ? GaltaRio.Ludo.Gameplay.GameType.Master : GaltaRio.Ludo.Gameplay.GameType.Classic;
+            options.AvailableBets = options.VariationQuick ? GameConfig.Config.GameOptions.Bets_Quick : options.VariationMaster ? GameConfig.Config.GameOptions.Bets_Master : GameConfig.Config.GameOptions.Bets_Classic;
             options.CurrentBetIndex = 0;
             options.Show();
         }

@@ -39,6 +39,8 @@ namespace LudoParty.Tests
 			{
 				Do("press MainMenuUI.OnClickPlayOffline", "toggle GameOptions.m_VariationQuickToggle on", "press GameOptions.OnClickPlay");
 				Until("[InGameUI]");
+				// The options screen opens again on the choice it shows.
+				Assert.Contains("VariationText: \"Quick\"", Shown);
 				PlayMyTurns(() => Shown.Contains("[EndGameUI]"));
 				Engine.Run(3);
 				Assert.Contains("[EndGameUI]", Shown);
