@@ -529,6 +529,9 @@ namespace ExitGames.Client.Photon.LoadBalancing
 
 		private void Arrived(JObject m)
 		{
+			// With the network off nothing more reaches the device, not even the server's word that another
+			// of its connections (broken a moment earlier) has gone.
+			if (StandInConnection.Offline) return;
 			long n = (long)m["n"];
 			if (m["hello"] != null)
 			{

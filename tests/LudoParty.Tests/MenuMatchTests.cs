@@ -68,11 +68,11 @@ namespace LudoParty.Tests
 			LogIn();
 			Do("press MainMenuUI.OnClickPlayOffline", "press GameOptions.OnClickPlay");
 			Until("[InGameUI]");
-			// A seat that leaves (a ranked bot) has its pawns reset while its last move is drawn.
+			// A seat that leaves (a ranked bot) has its pawns reset and hidden while its last move is drawn.
 			LudoPawnController pawn = Commands.Shown<LudoPawnController>().First();
 			bool finished = false;
 			pawn.moveBySteps(3, true, false, () => finished = true);
-			pawn.goToStartPosition(false);
+			pawn.goToStartPosition(false, () => pawn.Hide());
 			Engine.Run(3);
 			Assert.True(finished);
 		}

@@ -79,6 +79,9 @@ namespace GaltaRio.LudoParty.UI {
 
         private bool _MoveSelectionUIShown = false;
 
+        // The callback of an animated move whose last step has not started yet; Hide runs it.
+        private System.Action _moveOnFinish;
+
         private int _oldSortingOrder;
 
         #endregion
@@ -365,6 +368,8 @@ namespace GaltaRio.LudoParty.UI {
             transform.GetComponent<Canvas>().sortingOrder = LudoPawnController.PAWN_SORTINGORGER_ANIMATED;
 
             if(bAnimated) {
+                if(steps > 0)
+                    _moveOnFinish = aOnFinish;
                 // currentPosition reaches its final value in this loop before any delayed step
                 // runs, and that final value is what _moveFinished reads.
                 for(int index = 0; index < steps; index++) {
@@ -435,6 +440,8 @@ namespace GaltaRio.LudoParty.UI {
 
         private void _moveToPosition(Vector2 aFrom, Vector2 aTo, float aTime, bool aAnimated, bool aPlaySound,
             bool aCallMoveFinish, System.Action aOnFinish, bool aOnExtraCell) {
+            if(aCallMoveFinish)
+                _moveOnFinish = null;
 
             if(aAnimated) {
                 rect.anchoredPosition = aFrom;
@@ -561,6 +568,13 @@ namespace GaltaRio.LudoParty.UI {
 
         public void Hide() {
             this.gameObject.SetActive(false);
+            // Hiding stops the steps of a move under way (its seat left), but the board's queue
+            // still waits for the move's callback.
+            if(_moveOnFinish != null) {
+                System.Action onFinish = _moveOnFinish;
+                _moveOnFinish = null;
+                onFinish();
+            }
         }
 
         #endregion
