@@ -181,17 +181,8 @@ namespace GaltaRio.Ludo.Gameplay
         // Overrides
         public override void connect()
         {
-            // A rejoin connects this peer again: its handlers are added once.
-            _peer.OnConnect -= _onConnect;
-            _peer.OnConnectError -= _onConnectError;
-            _peer.OnDisconnect -= _onDisconnect;
-            _peer.OnDisconnectError -= _onDisconnectError;
-            _peer.OnFindGame -= _onFindGame;
-            _peer.OnGameEntered -= _onGameEntered;
-            _peer.OnGameLeft -= _onGameLeft;
-            _peer.OnPlayerJoined -= _onPlayerJoined;
-            _peer.OnPlayerLeft -= _onPlayerLeft;
-            _peer.OnGameEvent -= _onGameEvent;
+            _removePeerHandlers();
+            _peer.OnGameEvent -= _onGameEvent; // a bot's own, which does nothing
             _peer.OnConnect += _onConnect;
             _peer.OnConnectError += _onConnectError;
             _peer.OnDisconnect += _onDisconnect;

@@ -356,9 +356,11 @@ namespace GaltaRio.Ludo.Gameplay
 
         #region Overrides
 
-        public override void connect()
+        /// <summary>
+        /// A rejoin connects this peer again: its handlers are taken off first, so each is added once.
+        /// </summary>
+        protected void _removePeerHandlers()
         {
-            // A rejoin connects this peer again: its handlers are added once.
             _peer.OnConnect -= _onConnect;
             _peer.OnConnectError -= _onConnectError;
             _peer.OnDisconnect -= _onDisconnect;
@@ -369,6 +371,11 @@ namespace GaltaRio.Ludo.Gameplay
             _peer.OnPlayerJoined -= _onPlayerJoined;
             _peer.OnPlayerLeft -= _onPlayerLeft;
             _peer.OnGameEvent -= _onGameEvent;
+        }
+
+        public override void connect()
+        {
+            _removePeerHandlers();
             _peer.OnConnect += _onConnect;
             _peer.OnConnectError += _onConnectError;
             _peer.OnDisconnect += _onDisconnect;

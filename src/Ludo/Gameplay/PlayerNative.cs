@@ -57,16 +57,7 @@ namespace GaltaRio.Ludo.Gameplay
 
         public override void connect()
         {
-            // A rejoin connects this peer again: its handlers are added once.
-            _peer.OnConnect -= _onConnect;
-            _peer.OnConnectError -= _onConnectError;
-            _peer.OnDisconnect -= _onDisconnect;
-            _peer.OnDisconnectError -= _onDisconnectError;
-            _peer.OnFindGame -= _onFindGame;
-            _peer.OnGameEntered -= _onGameEntered;
-            _peer.OnGameLeft -= _onGameLeft;
-            _peer.OnPlayerJoined -= _onPlayerJoined;
-            _peer.OnPlayerLeft -= _onPlayerLeft;
+            _removePeerHandlers();
             _peer.OnConnect += _onConnect;
             _peer.OnConnectError += _onConnectError;
             _peer.OnDisconnect += _onDisconnect;
