@@ -223,7 +223,7 @@ namespace GaltaRio.LudoParty
             aUIPlayer.AvatarURL = aPlayer.Avatar;
             // Master and Quick games lock the home path for this seat. The same rule appears as
             // bIdleTokenForMultiDie, which is applied while the player has no kills.
-            aUIPlayer.HomeLock = _gameplay.Type == GameType.Master || _gameplay.Type == GameType.Quick ? true : false;
+            aUIPlayer.HomeLock = !_gameplay.isEntryToHomeAllowed(aPlayer);
 
             for (int i = 0; i < aUIPlayer.Pawns.Count; i++)
             {
@@ -1087,9 +1087,16 @@ namespace GaltaRio.LudoParty
                 else if (aPlayerGameType == Game.GameType.Quick)
                 {
                     // Quick games add one bot per timer tick until the table is full, and then the
-                    // timer removes itself. Ticks are skipped while disconnected.
+                    // timer removes itself. Ticks are skipped while disconnected. The timer belongs to
+                    // its table: it ends when that table is left (its local player is out) or replaced.
+                    GameplayManager tTable = _gameplay;
                     SingletonBehaviour<TimerManager>.Instance.addTimer(TimerType.PERIODIC, TimerClock.REALTIME, GameConfig.Config.GameOptions.BotAddTimerDelayOnline, null, (aID, aObject) =>
                     {
+                        if (tTable != _gameplay || !tTable.Players.Contains(tTable.LocalPlayer))
+                        {
+                            SingletonBehaviour<TimerManager>.Instance.removeTimer(aID);
+                            return;
+                        }
                         if(!_gameplay.IsConnected)
                         {
                             return;
@@ -1537,13 +1544,14 @@ namespace GaltaRio.LudoParty
                     }
                 }
             }
+            bool bFirstReady = !_bGameStarted;
             _bGameStarted = true;
             _bUndoRollEnabled = true;
             SingletonBehaviour<UIController>.Instance.InGameUI.ChatButton.interactable = true;
             _UpdatePawnSorting();
 
-            // The bet is taken from the local wallet once the game is ready.
-            SingletonBehaviour<Game>.Instance.setLocalWallet(SingletonBehaviour<Game>.Instance.PlayerCoins - _gameplay.BetAmount, SingletonBehaviour<Game>.Instance.PlayerGems, false, false);
+            // The bet is taken from the local wallet once a match, when the game is first ready (not on a rejoin).
+            if (bFirstReady) SingletonBehaviour<Game>.Instance.setLocalWallet(SingletonBehaviour<Game>.Instance.PlayerCoins - _gameplay.BetAmount, SingletonBehaviour<Game>.Instance.PlayerGems, false, false);
         }
 
         private void _onTurnBegin(Player aPlayer)
@@ -2326,6 +2334,11 @@ namespace GaltaRio.LudoParty
                 return;
             }
             Logger.Log.Info("GameController: _onKillToken aAttacker: " + aAttacker.Nickname + " aAttackerToken: " + aAttackerToken + " aVictim: " + aVictim.Nickname + " aVictimToken: " + aVictimToken);
+            PlayerUI attackerUI = _getUIPlayer(aAttacker);
+            if (attackerUI != null)
+            {
+                attackerUI.HomeLock = !_gameplay.isEntryToHomeAllowed(aAttacker);
+            }
             PlayerUI victimUI = _getUIPlayer(aVictim);
             if (!_gameplay.LocalPlayer.IsMaster && victimUI != null)
             {

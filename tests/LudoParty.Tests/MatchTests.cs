@@ -112,6 +112,17 @@ namespace LudoParty.Tests
 		}
 
 		[Fact]
+		public void WhenThePlayerWhoseTurnItIsLeavesTheOtherPlaysOn()
+		{
+			(Match first, Match second) = TwoAccountsInOneRoom(false);
+			Assert.True(Engine.RunUntil(() => second.Gameplay.CurrentTurnPlayer != null && second.Gameplay.CurrentTurnPlayer.Corner == first.Local.Corner, 10));
+			// The first player exits to the lobby on his own turn.
+			first.Gameplay.shutdown();
+			Assert.True(Engine.RunUntil(() => second.Gameplay.CurrentTurnPlayer == second.Local, 10), string.Join("\n", second.Events));
+			Assert.True(second.Gameplay.actionRoll());
+		}
+
+		[Fact]
 		public void TheMasterEndsARemoteSeatsTurnAfterThreeSixes()
 		{
 			(Match first, Match second) = TwoAccountsInOneRoom(false);

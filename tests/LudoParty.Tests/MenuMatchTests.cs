@@ -19,8 +19,13 @@ namespace LudoParty.Tests
 			LogIn();
 			Do("press MainMenuUI.OnClickPlayOffline", "toggle GameOptions." + playersToggle + " on", "toggle GameOptions." + variationToggle + " on", "press GameOptions.OnClickPlay");
 			Until("[InGameUI]");
-			Assert.Equal(seats, Object.FindObjectOfType<GameController>().Gameplay.MaxPlayers);
+			GaltaRio.Ludo.Gameplay.GameplayManager gameplay = Object.FindObjectOfType<GameController>().Gameplay;
+			Assert.Equal(seats, gameplay.MaxPlayers);
 			Assert.Equal(seats, Commands.Shown<PlayerUI>().Count(p => p.LinkedPlayer != null));
+			// The table gets ready once: the first turn is this phone's, and the bet is taken once.
+			Engine.Run(1);
+			Assert.Same(gameplay.LocalPlayer, gameplay.CurrentTurnPlayer);
+			Assert.Equal(AccountManager.LocalPlayer.Coins - gameplay.BetAmount, Game.Instance.PlayerCoins);
 
 			PlayMyTurns(() => Shown.Contains("[EndGameUI]"));
 			Do("press EndGameUI.OnClickLobby");
@@ -75,6 +80,61 @@ namespace LudoParty.Tests
 			pawn.goToStartPosition(false, () => pawn.Hide());
 			Engine.Run(3);
 			Assert.True(finished);
+		}
+
+		[Fact]
+		public void AfterItsCaptureAMasterSeatsPawnIsDrawnIntoTheHomeColumn()
+		{
+			LogIn();
+			Do("press MainMenuUI.OnClickPlayOffline", "toggle GameOptions.m_VariationMasterToggle on", "press GameOptions.OnClickPlay");
+			Until("[InGameUI]");
+			GaltaRio.Ludo.Gameplay.GameplayManager gameplay = Object.FindObjectOfType<GameController>().Gameplay;
+			Assert.True(Engine.RunUntil(() => gameplay.CurrentTurnPlayer == gameplay.LocalPlayer, 10));
+			GaltaRio.Ludo.Gameplay.Player me = gameplay.LocalPlayer, bot = gameplay.Players.Single(p => p != me);
+			// The bot's pawn waits three cells ahead of the phone's first pawn; the second pawn is near the home entry.
+			Put(me, 5, 50, 0, 0);
+			Put(bot, 34, 0, 0, 0);
+			PlayerUI seat = Commands.Shown<PlayerUI>().Single(p => p.LinkedPlayer == me);
+			Assert.True(seat.HomeLock);
+			Match.Dice(gameplay, 3, 4);
+			Assert.True(Engine.RunUntil(() => Tap("OnClickRollDice"), 10));
+			Until("selectable");
+			Do("press LudoPawnController.OnClick LudoPawnController#1");
+			Assert.True(Engine.RunUntil(() => me.Kills == 1 && me.CanRoll, 10), Shown);
+			Assert.False(seat.HomeLock);
+			Assert.True(Engine.RunUntil(() => Tap("OnClickRollDice"), 10));
+			Until("selectable");
+			Do("press LudoPawnController.OnClick LudoPawnController#2");
+			Until("PawnBottomLeft1] at HomeColumn", 10);
+		}
+
+		/// <summary>Sets a seat's tokens and draws its pawns there.</summary>
+		private static void Put(GaltaRio.Ludo.Gameplay.Player player, params int[] tokens)
+		{
+			player.Tokens = tokens;
+			PlayerUI seat = Commands.Shown<PlayerUI>().Single(p => p.LinkedPlayer == player);
+			for (int i = 0; i < tokens.Length; i++)
+			{
+				seat.Pawns[i].moveBySteps(tokens[i], false, true);
+				seat.Pawns[i].Position = tokens[i];
+			}
+			Engine.Run(0.2f);
+		}
+
+		[Fact]
+		public void APrivateTableOpenedAfterACancelledQuickSearchGetsNoBot()
+		{
+			LogIn();
+			Do("press MainMenuUI.OnClickPlayOnline", "press GameOptions.OnClickPlay", "press SearchingPlayers.OnCloseButtonClicked");
+			Engine.Run(2);
+			// The engine draws a table's PIN from the wall clock's second, which a phone's taps outlast.
+			System.Threading.Thread.Sleep(1100);
+			Do("press MainMenuUI.OnClickPlayPrivate", "press GameOptions.OnClickPlay");
+			Until("[InGameUI]");
+			Engine.Run(GaltaRio.LudoParty.GameConfig.Config.GameOptions.BotAddTimerDelayOnline * 3);
+			GaltaRio.Ludo.Gameplay.GameplayManager gameplay = Object.FindObjectOfType<GameController>().Gameplay;
+			Assert.Single(gameplay.Players);
+			Assert.Contains(gameplay.PinCode.ToString(), Shown);
 		}
 
 		[Fact]
@@ -160,6 +220,7 @@ namespace LudoParty.Tests
 			string room = gameplay.CurrentRoom.Name;
 			PlayMyTurns(() => gameplay.LocalPlayer.Tokens.Any(t => t > 0) && gameplay.CurrentTurnPlayer != gameplay.LocalPlayer);
 			int[] tokens = gameplay.LocalPlayer.Tokens.ToArray();
+			long coins = Game.Instance.PlayerCoins;
 
 			// The phone's network goes away for a while: the first two tries fail.
 			Do("network off");
@@ -172,6 +233,8 @@ namespace LudoParty.Tests
 			// The table is not set up again: no more seats join.
 			Engine.Run(5);
 			Assert.Equal(2, gameplay.Players.Count);
+			// The bet is not taken again.
+			Assert.Equal(coins, Game.Instance.PlayerCoins);
 			Assert.Contains("[InGameUI]", Shown);
 			// The computer's or the second player's seat is back too, and the match plays on to its end.
 			PlayMyTurns(() => Shown.Contains("[EndGameUI]"));

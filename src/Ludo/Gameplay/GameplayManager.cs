@@ -506,7 +506,8 @@ namespace GaltaRio.Ludo.Gameplay
 					OnPlayerJoined(aPlayer, true);
 				}
 
-				if (CurrentRoom.PlayerCount == MaxPlayers && _playerLocal.IsMaster) {
+				// Ready once, when every seat of the table has entered (has its actor).
+				if (CurrentRoom.PlayerCount == MaxPlayers && _playerLocal.IsMaster && _players.TrueForAll(p => p.Id > 0)) {
 					_getReadyToPlay();
 				}
 			}
@@ -529,9 +530,15 @@ namespace GaltaRio.Ludo.Gameplay
 		public void _onGameLeft(Player aPlayer)
 		{
 			Log.Info("GAMEPLAY: PLAYER: LEFT: {0}\n{1}", aPlayer.Id, aPlayer);
+			bool wasTurn = CurrentTurn != Corner.None && CurrentTurnPlayer == aPlayer && !aPlayer.IsKicked;
 			_players.Remove(aPlayer);
 			if (_playerLocal.Peer.IsConnected && OnPlayerLeft != null) {
 				OnPlayerLeft(aPlayer);
+			}
+			// The turn of a player who leaves a match that is not over moves on to the next seat.
+			if (wasTurn && aPlayer != _playerLocal && _playerLocal.Peer.IsConnected && _playerLocal.IsMaster && !GameOver) {
+				_stopAllTimers();
+				_sendTurnBeginEvent(_getNextTurnCorner());
 			}
 
 			if (aPlayer.Id == _playerLocal.Id) {
