@@ -109,6 +109,13 @@ namespace GaltaRio.LudoParty
                 UI.ConnectingOverlay.Hide();
                 if (a_Code == ReturnCode.OK)
                 {
+                    // The fetch reads the country from read-only data only; the player's own choice
+                    // is kept in the public location (_onCountryEdited).
+                    Dictionary<string, string> location = a_Profile.Data.ContainsKey(KEY_LOCATION) ? JsonConvert.DeserializeObject<Dictionary<string, string>>(a_Profile.Data[KEY_LOCATION]) : null;
+                    if (location != null && location.ContainsKey("country"))
+                    {
+                        ((MutablePlayer)a_Profile).setCountry(location["country"]);
+                    }
                     _showProfile(a_Profile, false);
                 }
                 else

@@ -61,10 +61,16 @@ namespace LudoParty.Tests
 			Do("press MainMenuUI.OnClickPlayerProfile", "type PlayerProfileUI._playerName " + name);
 			Until("NameText: \"" + name + "\"");
 			Assert.Equal(name, AccountManager.LocalPlayer.Nickname);
+			Do("press PlayerProfileUI.ShowCountrySelectScreen");
+			int kenya = Commands.Shown<CountryEntry>().ToList().FindIndex(e => e.GetComponentsInChildren<TMPro.TMP_Text>().Any(t => t.text == "Kenya")) + 1;
+			Do("toggle CountryEntry#" + kenya + "._toggle on");
+			Until("CountryButton \"Kenya\"");
 
 			SwitchDevice("rename-b");
 			LogIn(Facebook);
 			FindFriend(name);
+			Do("press FriendsScreenUI.OnFriendAvatarClicked FriendItemUI#1");
+			Until("CountryButton \"Kenya\"");
 		}
 
 		[Fact]
