@@ -9,6 +9,7 @@ using Newtonsoft.Json;
 using InfinityEngine.Localization;
 using GaltaRio.ToolBox.Accounts;
 using GaltaRio.ToolBox.Common.Core;
+using GaltaRio.ToolBox.Common.Utilities;
 using GaltaRio.ToolBox.Services;
 using GaltaRio.LudoParty.UI;
 
@@ -31,6 +32,7 @@ namespace GaltaRio.LudoParty
         /// </summary>
         private static List<KeyValuePair<string, string>> s_countries;
         private bool _profileIsLocal = false;
+        private string _profileCountry;
         private bool _countriesListed = false;
         /// <summary>
         /// The notifications already handed to the player in this run, so each is asked once.
@@ -183,7 +185,29 @@ namespace GaltaRio.LudoParty
         {
             KeyValuePair<string, string> country = _getCountries().FirstOrDefault(c => c.Key == a_strCode);
             UI.PlayerProfileUI.CountryName = country.Value ?? a_strCode;
-            UI.PlayerProfileUI.CountryFlag = GetFromImageCache(string.Format(FLAG_URL, (a_strCode ?? string.Empty).ToLower()));
+            UI.PlayerProfileUI.CountryFlag = null;
+            _profileCountry = a_strCode;
+            _loadFlag(a_strCode, (Sprite a_Flag) => { if (_profileCountry == a_strCode) UI.PlayerProfileUI.CountryFlag = a_Flag; });
+        }
+
+        /// <summary>
+        /// The country's flag from the image cache or, when not cached yet, downloaded into it the
+        /// way ImageLoadingUI loads its images. A failed download leaves the flag as it is.
+        /// </summary>
+        private void _loadFlag(string a_strCode, Action<Sprite> a_Callback)
+        {
+            string url = string.Format(FLAG_URL, (a_strCode ?? string.Empty).ToLower());
+            if (GetFromImageCache(url) != null)
+            {
+                a_Callback(GetFromImageCache(url));
+                return;
+            }
+            DownloadManager.get(url, Download.Priority.Low, null, (Download a_Download) =>
+            {
+                Texture2D texture = a_Download.AsTexture;
+                AddToImageCache(url, Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f)));
+                a_Callback(GetFromImageCache(url));
+            }, (Download a_Download, string a_strError) => { }, null);
         }
 
         private static List<KeyValuePair<string, string>> _getCountries()

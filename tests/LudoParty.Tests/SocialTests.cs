@@ -71,6 +71,7 @@ namespace LudoParty.Tests
 			FindFriend(name);
 			Do("press FriendsScreenUI.OnFriendAvatarClicked FriendItemUI#1");
 			Until("CountryButton \"Kenya\"");
+			Until("flags/ke.png");
 		}
 
 		[Fact]
