@@ -69,6 +69,7 @@ namespace GaltaRio.LudoParty
         private void _onLoggedInSocial()
         {
             _countriesListed = false;
+            _showMenuFlag();
             StartCoroutine(_publishNotificationID());
             _onPushNotificationsReceived(NotificationManager.PendingNotifications);
         }
@@ -190,6 +191,12 @@ namespace GaltaRio.LudoParty
             _loadFlag(a_strCode, (Sprite a_Flag) => { if (_profileCountry == a_strCode) UI.PlayerProfileUI.CountryFlag = a_Flag; });
         }
 
+        private void _showMenuFlag()
+        {
+            string code = AccountManager.LocalPlayer.Country;
+            _loadFlag(code, (Sprite a_Flag) => { if (AccountManager.LocalPlayer.Country == code) UI.MainMenu.CountryFlag = a_Flag; });
+        }
+
         /// <summary>
         /// The country's flag from the image cache or, when not cached yet, downloaded into it the
         /// way ImageLoadingUI loads its images. A failed download leaves the flag as it is.
@@ -290,6 +297,7 @@ namespace GaltaRio.LudoParty
                 {
                     ((MutablePlayer)AccountManager.LocalPlayer).setCountry(code);
                     _showCountry(code);
+                    _showMenuFlag();
                     UI.PlayerProfileUI.HideCountrySelectScreen();
                 }
                 else
