@@ -9,6 +9,7 @@ using Newtonsoft.Json;
 using InfinityEngine.Localization;
 using GaltaRio.ToolBox.Accounts;
 using GaltaRio.ToolBox.Common.Core;
+using GaltaRio.ToolBox.Common.Utilities;
 using GaltaRio.ToolBox.Services;
 using GaltaRio.LudoParty.UI;
 
@@ -31,6 +32,7 @@ namespace GaltaRio.LudoParty
         /// </summary>
         private static List<KeyValuePair<string, string>> s_countries;
         private bool _profileIsLocal = false;
+        private string _profileCountry;
         private bool _countriesListed = false;
         /// <summary>
         /// The notifications already handed to the player in this run, so each is asked once.
@@ -67,6 +69,7 @@ namespace GaltaRio.LudoParty
         private void _onLoggedInSocial()
         {
             _countriesListed = false;
+            _showMenuFlag();
             StartCoroutine(_publishNotificationID());
             _onPushNotificationsReceived(NotificationManager.PendingNotifications);
         }
@@ -109,6 +112,13 @@ namespace GaltaRio.LudoParty
                 UI.ConnectingOverlay.Hide();
                 if (a_Code == ReturnCode.OK)
                 {
+                    // The fetch reads the country from read-only data only; the player's own choice
+                    // is kept in the public location (_onCountryEdited).
+                    Dictionary<string, string> location = a_Profile.Data.ContainsKey(KEY_LOCATION) ? JsonConvert.DeserializeObject<Dictionary<string, string>>(a_Profile.Data[KEY_LOCATION]) : null;
+                    if (location != null && location.ContainsKey("country"))
+                    {
+                        ((MutablePlayer)a_Profile).setCountry(location["country"]);
+                    }
                     _showProfile(a_Profile, false);
                 }
                 else
@@ -176,7 +186,35 @@ namespace GaltaRio.LudoParty
         {
             KeyValuePair<string, string> country = _getCountries().FirstOrDefault(c => c.Key == a_strCode);
             UI.PlayerProfileUI.CountryName = country.Value ?? a_strCode;
-            UI.PlayerProfileUI.CountryFlag = GetFromImageCache(string.Format(FLAG_URL, (a_strCode ?? string.Empty).ToLower()));
+            UI.PlayerProfileUI.CountryFlag = null;
+            _profileCountry = a_strCode;
+            _loadFlag(a_strCode, (Sprite a_Flag) => { if (_profileCountry == a_strCode) UI.PlayerProfileUI.CountryFlag = a_Flag; });
+        }
+
+        private void _showMenuFlag()
+        {
+            string code = AccountManager.LocalPlayer.Country;
+            _loadFlag(code, (Sprite a_Flag) => { if (AccountManager.LocalPlayer.Country == code) UI.MainMenu.CountryFlag = a_Flag; });
+        }
+
+        /// <summary>
+        /// The country's flag from the image cache or, when not cached yet, downloaded into it the
+        /// way ImageLoadingUI loads its images. A failed download leaves the flag as it is.
+        /// </summary>
+        private void _loadFlag(string a_strCode, Action<Sprite> a_Callback)
+        {
+            string url = string.Format(FLAG_URL, (a_strCode ?? string.Empty).ToLower());
+            if (GetFromImageCache(url) != null)
+            {
+                a_Callback(GetFromImageCache(url));
+                return;
+            }
+            DownloadManager.get(url, Download.Priority.Low, null, (Download a_Download) =>
+            {
+                Texture2D texture = a_Download.AsTexture;
+                AddToImageCache(url, Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f)));
+                a_Callback(GetFromImageCache(url));
+            }, (Download a_Download, string a_strError) => { }, null);
         }
 
         private static List<KeyValuePair<string, string>> _getCountries()
@@ -259,6 +297,7 @@ namespace GaltaRio.LudoParty
                 {
                     ((MutablePlayer)AccountManager.LocalPlayer).setCountry(code);
                     _showCountry(code);
+                    _showMenuFlag();
                     UI.PlayerProfileUI.HideCountrySelectScreen();
                 }
                 else
