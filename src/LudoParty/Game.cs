@@ -160,7 +160,7 @@ namespace GaltaRio.LudoParty
         private void Start()
         {
             _gameController = FindObjectOfType<GameController>();
-            StartCoroutine(_startUp());
+            if (FindObjectOfType<UIController>() != null) StartCoroutine(_startUp());
         }
 
         private IEnumerator _startUp()
