@@ -262,6 +262,7 @@ namespace GaltaRio.LudoParty
                 UI.LoadingScreen.Hide();
             }
             mainMenu.Show();
+            UI.SettingsUI.UpdateFacebookButtonText();
             _startWalletTimer();
             _onLoggedInSocial();
             _onLoggedInShop();
