@@ -111,8 +111,6 @@ namespace GaltaRio.LudoParty.UI
         {
             base.Show();
 
-            BackButtonHandler.PushToBackButtonStack(this);
-
             m_MainPanel.SetActive(true);
             m_TransitionTween.DORestartById("transition-fade");
 
@@ -129,8 +127,6 @@ namespace GaltaRio.LudoParty.UI
         public override void Hide()
         {
             base.Hide();
-
-            BackButtonHandler.PopFromBackButtonStack(this);
 
             m_TransitionTween.tween.OnRewind(() => { m_MainPanel.SetActive(false); });
             m_TransitionTween.DOPlayBackwardsById("transition-fade");

@@ -462,9 +462,6 @@ namespace GaltaRio.LudoParty.UI
         public override void Show()
         {
             base.Show();
-            // Registering with the back-button stack lets the back key reach this screen while it
-            // is shown.
-            BackButtonHandler.PushToBackButtonStack(this);
             m_MainPanel.SetActive(true);
             m_TransitionTween.DORestartById("transition-fade");
         }
@@ -472,7 +469,6 @@ namespace GaltaRio.LudoParty.UI
         public override void Hide()
         {
             base.Hide();
-            BackButtonHandler.PopFromBackButtonStack(this);
             // The panel is switched off once the fade has fully rewound, not at once. During the
             // fade-out, IsShown still reports true.
             m_TransitionTween.tween.OnRewind(() =>
