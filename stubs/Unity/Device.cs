@@ -10,6 +10,8 @@ namespace UnityEngine
 	{
 		private static readonly Dictionary<KeyCode, int> s_DownInFrame = new Dictionary<KeyCode, int>();
 
+		static Input() { StandIn.Engine.Resetting += s_DownInFrame.Clear; }
+
 		/// <summary>True during the frame after the host pressed that key.</summary>
 		public static bool GetKeyDown(KeyCode key) { return s_DownInFrame.TryGetValue(key, out int frame) && frame == Time.frameCount; }
 
