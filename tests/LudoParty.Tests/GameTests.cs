@@ -74,19 +74,29 @@ namespace LudoParty.Tests
 		}
 
 		[Fact]
-		public void SettingsLinksOpenTheirPages()
+		public void SettingsLinksOpenTheirPagesAndTheFacebookButtonFollowsTheAccount()
 		{
-			LogIn();
+			LogIn("LoginScreenUI.OnClickFacebookLogin");
 			Application.OpenedURLs.Clear();
 			Do("press MainMenuUI.OnClickSettings", "press SettingsUI.OnClickRate", "press SettingsUI.OnClickPrivacyPolicy", "press SettingsUI.OnClickShare");
 			Assert.Equal(new[] { "market://details?id=" + Application.identifier, GaltaRio.LudoParty.GameConfig.Config.Generals.PrivacyPolicyURL }, Application.OpenedURLs);
 			Assert.Contains(GaltaRio.LudoParty.GameConfig.Config.Generals.MarketingURL, NativeShare.LastShared);
+			Assert.Contains("\"Log out of Facebook\" -> SettingsUI.OnClickFacebook", Shown);
+
+			Do("press SettingsUI.OnClickFacebook", "press LoginScreenUI.OnClickGuestLogin");
+			Until("NameText: \"Player");
+			Do("press MainMenuUI.OnClickSettings");
+			Assert.Contains("\"Log in with Facebook\" -> SettingsUI.OnClickFacebook", Shown);
 		}
 
 		[Fact]
-		public void TheBackKeyClosesTheScreenOnTop()
+		public void TheBackKeyClosesTheScreenOnTopAndAsksToQuitAtTheLoginScreenAndTheMainMenu()
 		{
-			LogIn();
+			StartApp();
+			Do("back");
+			Assert.Contains("Are you sure you want to quit?", Shown);
+			Do("back", "press LoginScreenUI.OnClickGuestLogin");
+			Until("[MainMenuUI]");
 			Do("press MainMenuUI.OnClickSettings", "press MainMenuUI.OnClickPlayOffline");
 			Assert.Contains("[GameOptions]", Shown);
 			Do("back");
@@ -95,6 +105,8 @@ namespace LudoParty.Tests
 			Do("back");
 			Assert.DoesNotContain("[SettingsUI]", Shown);
 			Assert.Contains("[MainMenuUI]", Shown);
+			Do("back");
+			Assert.Contains("Are you sure you want to quit?", Shown);
 		}
 	}
 }

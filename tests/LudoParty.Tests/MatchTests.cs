@@ -1,7 +1,10 @@
+using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using GaltaRio.Ludo.Gameplay;
 using GaltaRio.LudoParty;
 using GaltaRio.ToolBox.Accounts;
+using LudoHost;
 using UnityEngine.StandIn;
 using Xunit;
 using Player = GaltaRio.Ludo.Gameplay.Player;
@@ -234,6 +237,31 @@ namespace LudoParty.Tests
 			Assert.DoesNotContain("end " + match.Local.Corner, match.Events);
 			Engine.Run(3);
 			Assert.Contains("end " + match.Local.Corner, match.Events);
+		}
+
+		[Fact]
+		public void TheStagingPhotonSceneConnectsAddsABotAndShowsBothSeatsMoves()
+		{
+			List<string> exceptions = new List<string>();
+			UnityEngine.Debug.Sink = (type, text) => { if (type == UnityEngine.LogType.Exception) exceptions.Add(text); };
+			Commands host = new Commands(Scene.Load("staging-photon"));
+			StagingPhoton screen = UnityEngine.Object.FindObjectOfType<StagingPhoton>();
+			Assert.True(Engine.RunUntil(() => screen.Status.text == "Ready!", 10));
+			host.Run("press StagingPhoton.onLogin");
+			Assert.True(Engine.RunUntil(() => AccountManager.IsLoggedIn, 10));
+			host.Run("press StagingPhoton.onConnect");
+			Assert.True(Engine.RunUntil(() => screen.ButtonPhoton.GetComponentInChildren<UnityEngine.UI.Text>().text == "Disconnect", 10));
+			host.Run("press StagingPhoton.onAddBot");
+
+			HashSet<string> movers = new HashSet<string>();
+			Assert.True(Engine.RunUntil(() =>
+			{
+				string mover = Regex.Match(screen.Status.text, "^(.+): Token [0-3] to cell [0-9]+$").Groups[1].Value;
+				if (mover != "") movers.Add(mover);
+				return movers.Count == 2;
+			}, 300), screen.Status.text);
+			Assert.Contains(AccountManager.LocalPlayer.Nickname, movers);
+			Assert.Empty(exceptions);
 		}
 	}
 }
