@@ -160,7 +160,7 @@ namespace GaltaRio.LudoParty
         private void Start()
         {
             _gameController = FindObjectOfType<GameController>();
-            StartCoroutine(_startUp());
+            if (FindObjectOfType<UIController>() != null) StartCoroutine(_startUp());
         }
 
         private IEnumerator _startUp()
@@ -262,6 +262,7 @@ namespace GaltaRio.LudoParty
                 UI.LoadingScreen.Hide();
             }
             mainMenu.Show();
+            UI.SettingsUI.UpdateFacebookButtonText();
             _startWalletTimer();
             _onLoggedInSocial();
             _onLoggedInShop();
