@@ -1,6 +1,5 @@
 // Starts the stand-in server for the online services on 127.0.0.1.
 using System;
-using System.Threading;
 
 namespace StandIn.Server
 {
@@ -18,7 +17,7 @@ namespace StandIn.Server
 			using (StandInServer server = new StandInServer(port, state).Start())
 			{
 				Console.WriteLine("stand-in server on " + server.BaseUrl + ", state in " + state);
-				new ManualResetEvent(false).WaitOne();
+				server.WaitForShutdown();
 			}
 		}
 	}

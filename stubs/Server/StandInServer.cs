@@ -11,6 +11,7 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Primitives;
 using Newtonsoft.Json;
@@ -163,6 +164,9 @@ namespace StandIn.Server
 			if (m_routes.TryGetValue(path, out Func<Request, object> h)) return h;
 			return m_routes.Where(kv => kv.Key.EndsWith("/") && path.StartsWith(kv.Key)).OrderByDescending(kv => kv.Key.Length).Select(kv => kv.Value).FirstOrDefault();
 		}
+
+		/// <summary>Waits until the host is told to stop: Ctrl+C or SIGTERM.</summary>
+		public void WaitForShutdown() { m_app.WaitForShutdown(); }
 
 		public void Dispose()
 		{
