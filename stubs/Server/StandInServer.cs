@@ -24,6 +24,8 @@ namespace StandIn.Server
 	{
 		public string Path;
 		public string Method;
+		/// <summary>The caller's IP address.</summary>
+		public string Address;
 		public JObject Body = new JObject();
 		public Dictionary<string, string> Query = new Dictionary<string, string>();
 		public Dictionary<string, string> Headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -138,7 +140,7 @@ namespace StandIn.Server
 			byte[] raw = null;
 			try
 			{
-				Request r = new Request { Path = ctx.Request.Path, Method = ctx.Request.Method };
+				Request r = new Request { Path = ctx.Request.Path, Method = ctx.Request.Method, Address = ctx.Connection.RemoteIpAddress?.ToString() };
 				foreach (KeyValuePair<string, StringValues> q in ctx.Request.Query) r.Query[q.Key] = q.Value;
 				foreach (KeyValuePair<string, StringValues> h in ctx.Request.Headers) r.Headers[h.Key] = h.Value;
 				using (StreamReader reader = new StreamReader(ctx.Request.Body, Encoding.UTF8)) r.RawBody = await reader.ReadToEndAsync();

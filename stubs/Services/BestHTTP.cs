@@ -1,6 +1,6 @@
 // Stand-in for the BestHTTP library (HTTPRequest, HTTPResponse): real HTTP through HttpClient, the callback on
-// the main thread; requests to *.playfabapi.com and backend.example go to the stand-in server instead,
-// and so do the avatar images of cdn.example and graph.facebook.com (blank placeholders there).
+// the main thread; requests to *.playfabapi.com, backend.example and the Geo-IP host freegeoip.net go to the
+// stand-in server instead, and so do the avatar images of cdn.example and graph.facebook.com (blank placeholders there).
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -40,11 +40,12 @@ namespace BestHTTP
 
 		public void SetHeader(string name, string value) { m_headers[name] = value; }
 
-		/// <summary>The stand-in server answers for the PlayFab API host and the game's own backend.</summary>
+		/// <summary>The stand-in server answers for the PlayFab API host, the game's own backend and the Geo-IP host.</summary>
 		private Uri Target()
 		{
 			if (m_uri.Host.EndsWith(".playfabapi.com", StringComparison.OrdinalIgnoreCase)) return new Uri(StandInConnection.ServerUrl + "/playfab" + m_uri.PathAndQuery);
 			if (m_uri.Host.Equals("backend.example", StringComparison.OrdinalIgnoreCase)) return new Uri(StandInConnection.ServerUrl + "/backend" + m_uri.PathAndQuery);
+			if (m_uri.Host.Equals("freegeoip.net", StringComparison.OrdinalIgnoreCase)) return new Uri(StandInConnection.ServerUrl + "/geoip" + m_uri.PathAndQuery);
 			if (m_uri.Host.Equals("cdn.example", StringComparison.OrdinalIgnoreCase) || m_uri.Host.Equals("graph.facebook.com", StringComparison.OrdinalIgnoreCase))
 				return new Uri(StandInConnection.ServerUrl + "/images/" + m_uri.Host + m_uri.PathAndQuery);
 			return m_uri;
