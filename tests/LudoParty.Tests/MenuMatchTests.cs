@@ -103,15 +103,15 @@ namespace LudoParty.Tests
 			Assert.True(Game.Instance.IsInLobby);
 		}
 
-		[Fact]
-		public void ASecondAccountJoinsAPrivateTableWithItsPinAndPlaysItOut()
+		/// <summary>A second account of this process holds a private table; the phone joins it with its PIN.</summary>
+		private Match APrivateTableThePhoneJoins(GaltaRio.Ludo.Gameplay.GameType type, int bet)
 		{
 			StartApp();
 			ReturnCode? login = null;
 			AccountManager.login(AccountType.GUEST, code => login = code);
 			Assert.True(Engine.RunUntil(() => login == ReturnCode.OK, 10));
 			Game.Instance.CurrentGameType = Game.GameType.Private;
-			Match host = new Match(GaltaRio.Ludo.Gameplay.GameType.Master, 2, 250, true);
+			Match host = new Match(type, 2, bet, true);
 			host.Gameplay.initialize();
 			Assert.True(Engine.RunUntil(() => host.Initialized, 10));
 
@@ -119,6 +119,13 @@ namespace LudoParty.Tests
 			Until("[MainMenuUI]");
 			Do("press MainMenuUI.OnClickPlayPrivate", "type GameOptions.m_CodeInputField " + host.Gameplay.PinCode, "press GameOptions.OnClickJoinWithCode");
 			Assert.True(Engine.RunUntil(() => host.Ready, 10), string.Join("\n", host.Events));
+			return host;
+		}
+
+		[Fact]
+		public void ASecondAccountJoinsAPrivateTableWithItsPinAndPlaysItOut()
+		{
+			Match host = APrivateTableThePhoneJoins(GaltaRio.Ludo.Gameplay.GameType.Master, 250);
 			GaltaRio.Ludo.Gameplay.GameplayManager mine = Object.FindObjectOfType<GameController>().Gameplay;
 			Assert.Equal(host.Gameplay.CurrentRoom.Name, mine.CurrentRoom.Name);
 			Assert.Equal(GaltaRio.Ludo.Gameplay.GameType.Master, mine.Type);
@@ -146,6 +153,33 @@ namespace LudoParty.Tests
 			PlayMyTurns(() => Shown.Contains("[EndGameUI]"));
 			Do("press EndGameUI.OnClickLobby");
 			Until("[MainMenuUI]");
+		}
+
+		[Fact]
+		public void ChatReachesTheOtherSeatAndShowsInTheSendersBubbleAndInTheHistory()
+		{
+			Match host = APrivateTableThePhoneJoins(GaltaRio.Ludo.Gameplay.GameType.Classic, 100);
+			System.Collections.Generic.List<string> heard = new System.Collections.Generic.List<string>();
+			host.Gameplay.OnChatMessage += (p, message) => heard.Add(message);
+			Assert.True(Engine.RunUntil(() => UIController.Instance.InGameUI.ChatButton.interactable, 10));
+
+			// The phone's typed text reaches the other seat; an empty one is not sent.
+			Do("press InGameUI.OnClickChat", "type InGameChat.m_CustomChatInputField Hello there", "press InGameChat.OnClickSendChatMessage");
+			Do("press InGameUI.OnClickChat", "type InGameChat.m_CustomChatInputField", "press InGameChat.OnClickSendChatMessage", "press InGameChat.Hide");
+			// The other seat's text and emoji (what its chat screen sends) show in its bubble on the phone.
+			PlayerUI seat = Commands.Shown<PlayerUI>().Single(p => p.LinkedPlayer != null && p.LinkedPlayer.UserId == host.Local.UserId);
+			host.Gameplay.actionChat("Good luck");
+			Assert.True(Engine.RunUntil(() => Commands.Shown<TMPro.TextMeshProUGUI>().Any(t => t.text == "Good luck" && t.GetComponentInParent<PlayerUI>() == seat), 5), Shown);
+			host.Gameplay.actionChat("emoji-kiss");
+			Assert.True(Engine.RunUntil(() => Commands.Shown<Spine.Unity.SkeletonGraphic>().Any(s => s.skeletonDataAsset?.name == "emoji-kiss" && s.GetComponentInParent<PlayerUI>() == seat), 5), Shown);
+			Assert.Equal(new[] { "Hello there", "Good luck", "emoji-kiss" }, heard);
+
+			Do("press InGameUI.OnClickChat", "toggle InGameChat.m_HistoryToggle on");
+			string history = Shown.Substring(Shown.IndexOf("[InGameChat]"));
+			Assert.Equal(3, Commands.Shown<ChatHistoryItem>().Count());
+			Assert.Contains("ChatText: \"Hello there\"", history);
+			Assert.Contains("ChatText: \"Good luck\"", history);
+			Assert.Contains("anim EmojiSkeletonGraphic: emoji-kiss", history);
 		}
 
 		[Theory]
