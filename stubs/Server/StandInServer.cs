@@ -11,6 +11,7 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Primitives;
 using Newtonsoft.Json;
@@ -23,6 +24,8 @@ namespace StandIn.Server
 	{
 		public string Path;
 		public string Method;
+		/// <summary>The caller's IP address.</summary>
+		public string Address;
 		public JObject Body = new JObject();
 		public Dictionary<string, string> Query = new Dictionary<string, string>();
 		public Dictionary<string, string> Headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -137,7 +140,7 @@ namespace StandIn.Server
 			byte[] raw = null;
 			try
 			{
-				Request r = new Request { Path = ctx.Request.Path, Method = ctx.Request.Method };
+				Request r = new Request { Path = ctx.Request.Path, Method = ctx.Request.Method, Address = ctx.Connection.RemoteIpAddress?.ToString() };
 				foreach (KeyValuePair<string, StringValues> q in ctx.Request.Query) r.Query[q.Key] = q.Value;
 				foreach (KeyValuePair<string, StringValues> h in ctx.Request.Headers) r.Headers[h.Key] = h.Value;
 				using (StreamReader reader = new StreamReader(ctx.Request.Body, Encoding.UTF8)) r.RawBody = await reader.ReadToEndAsync();
@@ -163,6 +166,9 @@ namespace StandIn.Server
 			if (m_routes.TryGetValue(path, out Func<Request, object> h)) return h;
 			return m_routes.Where(kv => kv.Key.EndsWith("/") && path.StartsWith(kv.Key)).OrderByDescending(kv => kv.Key.Length).Select(kv => kv.Value).FirstOrDefault();
 		}
+
+		/// <summary>Waits until the host is told to stop: Ctrl+C or SIGTERM.</summary>
+		public void WaitForShutdown() { m_app.WaitForShutdown(); }
 
 		public void Dispose()
 		{
