@@ -45,10 +45,16 @@ namespace LudoParty.Tests
 		{
 			Assert.True(Engine.RunUntil(() =>
 			{
-				if (!Tap("OnClickRollDice") && Tap("OnClick")) Tap("OnSelectDice", 0);
+				// As a player does, it waits while the board draws its queued events (a capture's animation).
+				if (!BoardBusy && !Tap("OnClickRollDice") && Tap("OnClick")) Tap("OnSelectDice", 0);
 				Engine.Run(0.5f);
 				return done();
 			}, maxSeconds), Commands.Screen());
+		}
+
+		private static bool BoardBusy
+		{
+			get { return (bool)typeof(GaltaRio.LudoParty.GameController).GetField("_processingEventQue", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(UnityEngine.Object.FindObjectOfType<GaltaRio.LudoParty.GameController>()); }
 		}
 
 		protected void LogIn(string handler = "LoginScreenUI.OnClickGuestLogin")
