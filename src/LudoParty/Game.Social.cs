@@ -204,16 +204,18 @@ namespace GaltaRio.LudoParty
         private void _loadFlag(string a_strCode, Action<Sprite> a_Callback)
         {
             string url = string.Format(FLAG_URL, (a_strCode ?? string.Empty).ToLower());
-            if (GetFromImageCache(url) != null)
+            Sprite cached = GetFromImageCache(url);
+            if (cached != null)
             {
-                a_Callback(GetFromImageCache(url));
+                a_Callback(cached);
                 return;
             }
             DownloadManager.get(url, Download.Priority.Low, null, (Download a_Download) =>
             {
                 Texture2D texture = a_Download.AsTexture;
-                AddToImageCache(url, Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f)));
-                a_Callback(GetFromImageCache(url));
+                Sprite flag = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
+                AddToImageCache(url, flag);
+                a_Callback(flag);
             }, (Download a_Download, string a_strError) => { }, null);
         }
 
