@@ -225,6 +225,10 @@ namespace LudoParty.Tests
 
 			// The phone's typed text reaches the other seat; an empty one is not sent.
 			Do("press InGameUI.OnClickChat", "type InGameChat.m_CustomChatInputField Hello there", "press InGameChat.OnClickSendChatMessage");
+			// A preset phrase goes as its key, which each reader shows in its own language.
+			Do("press InGameUI.OnClickChat");
+			int gg = Commands.Shown<TextChatPreset>().ToList().FindIndex(t => t.PresetText == "Good game!") + 1;
+			Do("press InGameChat.OnTextPresetClicked TextChatPreset#" + gg);
 			Do("press InGameUI.OnClickChat", "type InGameChat.m_CustomChatInputField", "press InGameChat.OnClickSendChatMessage", "press InGameChat.Hide");
 			// The other seat's text and emoji (what its chat screen sends) show in its bubble on the phone.
 			PlayerUI seat = Commands.Shown<PlayerUI>().Single(p => p.LinkedPlayer != null && p.LinkedPlayer.UserId == host.Local.UserId);
@@ -232,12 +236,13 @@ namespace LudoParty.Tests
 			Assert.True(Engine.RunUntil(() => Commands.Shown<TMPro.TextMeshProUGUI>().Any(t => t.text == "Good luck" && t.GetComponentInParent<PlayerUI>() == seat), 5), Shown);
 			host.Gameplay.actionChat("emoji-kiss");
 			Assert.True(Engine.RunUntil(() => Commands.Shown<Spine.Unity.SkeletonGraphic>().Any(s => s.skeletonDataAsset?.name == "emoji-kiss" && s.GetComponentInParent<PlayerUI>() == seat), 5), Shown);
-			Assert.Equal(new[] { "Hello there", "Good luck", "emoji-kiss" }, heard);
+			Assert.Equal(new[] { "Hello there", "ch_gg", "Good luck", "emoji-kiss" }, heard);
 
 			Do("press InGameUI.OnClickChat", "toggle InGameChat.m_HistoryToggle on");
 			string history = Shown.Substring(Shown.IndexOf("[InGameChat]"));
-			Assert.Equal(3, Commands.Shown<ChatHistoryItem>().Count());
+			Assert.Equal(4, Commands.Shown<ChatHistoryItem>().Count());
 			Assert.Contains("ChatText: \"Hello there\"", history);
+			Assert.Contains("ChatText: \"Good game!\"", history);
 			Assert.Contains("ChatText: \"Good luck\"", history);
 			Assert.Contains("anim EmojiSkeletonGraphic: emoji-kiss", history);
 		}

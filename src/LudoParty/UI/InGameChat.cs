@@ -289,8 +289,8 @@ namespace GaltaRio.LudoParty.UI
             // Now setup the text presets
             foreach(var presetText in GameConfig.Config.ChatPresets.TextLocalKeys)
             {
-                // Text preset rows show localized text. Clicks then hand back that displayed text,
-                // not the config key.
+                // Text preset rows show localized text. Clicks hand back the config key, in the
+                // same order as these rows, so each reader shows it in its own language.
                 GameObject go = UnityPooler.GameObjectPool.Get(m_TextPresetPrefab);
 
               
@@ -369,7 +369,7 @@ namespace GaltaRio.LudoParty.UI
 
             if (OnTextPresetClickedCallback != null)
             {
-                OnTextPresetClickedCallback(a_Preset.PresetText);
+                OnTextPresetClickedCallback(GameConfig.Config.ChatPresets.TextLocalKeys[m_TextChatPresets.IndexOf(a_Preset)]);
             }
         }
 

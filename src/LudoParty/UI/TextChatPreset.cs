@@ -4,7 +4,7 @@ using TMPro;
 namespace GaltaRio.LudoParty.UI
 {
 	/// <summary>
-	/// Text label for one preset row. The displayed text is the value returned on click.
+	/// Text label for one preset row. A click sends the row's config key, not this text.
 	/// </summary>
 	public class TextChatPreset : MonoBehaviour
 	{
@@ -17,8 +17,7 @@ namespace GaltaRio.LudoParty.UI
 		
 		#region PublicProperties
 		/// <summary>
-		/// Reads back the label itself, so whatever the setter wrote is what the click callback
-		/// sends.
+		/// Reads back the label itself.
 		/// </summary>
 		public string PresetText
         {
