@@ -51,7 +51,7 @@ namespace GaltaRio.LudoParty.UI
         /// <summary>
         /// A null sprite hides the icon object.
         /// </summary>
-        public Sprite Icon { get { return m_Icon.sprite; } set { m_Icon.gameObject.SetActive(value != null); m_Icon.overrideSprite = value; } }
+        public Sprite Icon { get { return m_Icon.overrideSprite; } set { m_Icon.gameObject.SetActive(value != null); m_Icon.overrideSprite = value; } }
 
         [SerializeField]
         private TextMeshProUGUI m_MessageText = null;
@@ -121,8 +121,8 @@ namespace GaltaRio.LudoParty.UI
             if (IsShown)
                 return;
 
-            // Removing an entry inside this loop shifts later entries down, and SetDataAndShow
-            // re-queues everything after the first shown message because IsShown is then true.
+            // Shows the first entry that may be shown now; the rest keep their place and flags
+            // until this dialog closes again.
             for(int i=0;i<_messagePending.Count;i++)
             {
                 MessageData msgData = _messagePending[i];
@@ -134,6 +134,7 @@ namespace GaltaRio.LudoParty.UI
                 _messagePending.Remove(msgData);
                 // Passes false for lobby-only because the lobby check has just been done.
                 SetDataAndShow(msgData.Title, msgData.Icon, msgData.Message, msgData.RedButtonText, msgData.RedButtonCallback, msgData.GreenButtonText, msgData.GreenButtonCallback, msgData.RedButtonDefault, false);
+                break;
             }
         }
 
