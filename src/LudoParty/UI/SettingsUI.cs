@@ -232,8 +232,13 @@ namespace GaltaRio.LudoParty.UI
 
         private void Start ()
         {
-            // The subscription is added in Start and is not removed in this class.
+            // The subscription is added in Start and removed in OnDestroy.
             ISILocalization.onLanguageChanged += _OnLanguageChanged;
+        }
+
+        private void OnDestroy ()
+        {
+            ISILocalization.onLanguageChanged -= _OnLanguageChanged;
         }
 
         private void _OnLanguageChanged ()
