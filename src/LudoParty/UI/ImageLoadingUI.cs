@@ -57,6 +57,11 @@ namespace GaltaRio.LudoParty.UI
                         },
                         delegate(Download d, string err)
                         {
+                            // A failed download of the latest request shows the image's own sprite.
+                            if (string.Compare(this._URL, d.URL) == 0)
+                            {
+                                setImageSprite(null);
+                            }
                         },
                         null
                     );
