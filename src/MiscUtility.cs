@@ -50,7 +50,7 @@ public class MiscUtility
             l_strResult = a_fValue.ToString ();
             l_strSuffix = string.Empty;
         }
-        l_strResult = l_strResult.Replace (".00", string.Empty);
+        l_strResult = Regex.Replace (l_strResult, @"\.00$", string.Empty);
         return DigitGroup3 (l_strResult) + l_strSuffix;
     }
 
@@ -75,7 +75,7 @@ public class MiscUtility
         {
             l_strBeforeDecimal = a_strInput;
         }
-        for (int l_iDigitIndex = l_strBeforeDecimal.Length - 3; l_iDigitIndex > 0; l_iDigitIndex -= 3)
+        for (int l_iDigitIndex = l_strBeforeDecimal.Length - 3; l_iDigitIndex > (l_strBeforeDecimal.StartsWith ('-') ? 1 : 0); l_iDigitIndex -= 3)
             l_strBeforeDecimal = l_strBeforeDecimal.Insert (l_iDigitIndex, ",");
         return l_strBeforeDecimal + l_strAfterDecimal;
     }
@@ -87,9 +87,9 @@ public class MiscUtility
 
     public static string FormatURL (string a_strURL)
     {            
-        // Only line breaks, tabs and spaces are encoded. A tab becomes four spaces, and each line
-        // break becomes CRLF. Other characters, including '&' and '?', pass through unchanged.
-        return Regex.Replace (a_strURL, @"(\r\n|\n|\r)", "%0D%0A").Replace ("\t", "%20%20%20%20").Replace (" ", "%20");
+        // Line breaks, tabs, spaces and the characters that end or split a mail link's field are
+        // encoded. A tab becomes four spaces, and each line break becomes CRLF.
+        return Regex.Replace (a_strURL.Replace ("%", "%25"), @"(\r\n|\n|\r)", "%0D%0A").Replace ("\t", "%20%20%20%20").Replace (" ", "%20").Replace ("&", "%26").Replace ("?", "%3F").Replace ("#", "%23");
     }
 
     public static int getTimeStamp ()
