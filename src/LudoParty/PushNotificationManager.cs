@@ -685,7 +685,7 @@ namespace GaltaRio.LudoParty
 			
 			List<string> lstPlayers = new List<string> ();
 			lstPlayers.Add(a_strOtherPlayerPushNotificationID);
-			SingletonBehaviour<OneSignalManager>.Instance.SendPushNotification(lstPlayers, titleToSend, messageToSend, AccountManager.LocalPlayer.Nickname, customData);
+			SingletonBehaviour<OneSignalManager>.Instance.SendPushNotification(lstPlayers, titleToSend, messageToSend, AccountManager.LocalPlayer.Avatar, customData);
 			return true;
 		}
 
@@ -942,6 +942,12 @@ namespace GaltaRio.LudoParty
 
 		public void CheckReadyAndNotify(NotificationEntry a_entry, IDictionary<string, object> a_payload)
 		{
+			// The timestamp is the entry's id, so one received in the same second as another takes the next free one.
+			while(getNotificationWithID(a_entry.TimeStamp) != null)
+			{
+				a_entry.RawData[NotificationEntry.NotificationDataKeys.TIMESTAMP] = a_entry.TimeStamp + 1;
+			}
+
 			if(a_entry.NotificationType == PushNotificationType.AUTO_INVITE_TABLE || a_entry.NotificationType == PushNotificationType.INVITE_TABLE)
 			{
 				NotificationEntry entryToRemove = PendingNotifications.Find(entry => (entry.NotificationType == PushNotificationType.INVITE_TABLE ||  entry.NotificationType == PushNotificationType.AUTO_INVITE_TABLE) && entry.SenderID == a_entry.SenderID );
