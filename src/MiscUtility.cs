@@ -89,7 +89,7 @@ public class MiscUtility
     {            
         // Line breaks, tabs, spaces and the characters that end or split a mail link's field are
         // encoded. A tab becomes four spaces, and each line break becomes CRLF.
-        return Regex.Replace (a_strURL.Replace ("%", "%25"), @"(\r\n|\n|\r)", "%0D%0A").Replace ("\t", "%20%20%20%20").Replace (" ", "%20").Replace ("&", "%26").Replace ("?", "%3F").Replace ("#", "%23");
+        return Regex.Replace (a_strURL.Replace ("%", "%25"), @"(\r\n|\n|\r)", "%0D%0A").Replace ("\t", "%20%20%20%20").Replace (" ", "%20").Replace ("&", "%26").Replace ("?", "%3F");
     }
 
     public static int getTimeStamp ()
