@@ -109,9 +109,8 @@ public partial class StagingPhoton : MonoBehaviour, IGameState
 
         createReq.TitleId = PlayFabSettings.TitleId;
         createReq.CustomId = aUID;
-        // With CreateAccount false the request only signs in an existing custom id and does not
-        // create a new one.
-        createReq.CreateAccount = false;
+        // With CreateAccount true a custom id that has no account yet gets one.
+        createReq.CreateAccount = true;
 
         string body = JsonConvert.SerializeObject(createReq);
 
@@ -300,14 +299,17 @@ public partial class StagingPhoton : MonoBehaviour, IGameState
 
         _updateMainPlayerInfo();
 
-        // Events for other players only refresh the display; the session is dropped only when the
-        // local player is aborted.
-        if (aPlayer.Id != _gameplay.LocalPlayer.Id)
+        // Events for other players, or after the session is dropped, only refresh the display; the
+        // session is dropped only when the local player is aborted.
+        if (_gameplay == null || aPlayer.Id != _gameplay.LocalPlayer.Id)
         {
             return;
         }
 
         ButtonPhoton.GetComponentInChildren<Text>().text = "Connect";
+
+        // No pending automatic action may run against the dropped session.
+        _stopAllTimers();
 
         _gameplay = null;
 

@@ -4,6 +4,7 @@ using System.Text.RegularExpressions;
 using GaltaRio.Ludo.Gameplay;
 using GaltaRio.LudoParty;
 using GaltaRio.ToolBox.Accounts;
+using GaltaRio.ToolBox.Common.Utilities.Timer;
 using LudoHost;
 using UnityEngine.StandIn;
 using Xunit;
@@ -27,12 +28,20 @@ namespace LudoParty.Tests
 		{
 			Match.Prepare(Game.GameType.Computer);
 			Match match = new Match(GameType.Classic, 2, 100);
+			bool shutDown = false;
+			match.Gameplay.OnShutdown += () => shutDown = true;
 			match.PlayToTheEnd(1);
 
 			Assert.Equal(new[] { 1, 2 }, match.Ranks.Select(r => r.rank).OrderBy(r => r));
 			Assert.Equal(200, match.Ranks.Single(r => r.rank == 1).reward);
 			Player winner = match.Ranks.Single(r => r.rank == 1).player;
 			Assert.All(winner.Tokens, t => Assert.Equal(Constants.LocationHome, t));
+			// Once the match has shut down, no timer of it is left running.
+			Assert.True(Engine.RunUntil(() => shutDown, 10));
+			Engine.Run(1);
+			foreach (string list in new[] { "_timerList", "_timersToAdd" })
+				foreach (object timer in ((System.Collections.IDictionary)typeof(TimerManager).GetField(list, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(TimerManager.Instance)).Values)
+					Assert.NotSame(match.Gameplay, timer.GetType().GetField("Context").GetValue(timer));
 		}
 
 		[Fact]
@@ -146,6 +155,30 @@ namespace LudoParty.Tests
 		}
 
 		[Fact]
+		public void ARemoteSeatThatEndsItsTurnEarlyLeavesTheNextSeatItsTimeToRoll()
+		{
+			(Match first, Match second) = TwoAccountsInOneRoom(false);
+			first.Dice(2);
+			Assert.True(first.Gameplay.actionRoll());
+			Engine.Run(0.5f);
+			first.Play(first.Local);
+			Assert.True(Engine.RunUntil(() => second.Gameplay.CurrentTurnPlayer.Corner == second.Local.Corner, 10), string.Join("\n", first.Events));
+
+			// The remote seat rolls, moves and ends its turn well inside its time to act.
+			second.Place(second.Local, 5, 0, 0, 0);
+			second.Dice(3);
+			Assert.True(second.Gameplay.actionRoll());
+			Engine.Run(3);
+			second.Play(second.Local);
+			Engine.Run(0.5f);
+			second.Play(second.Local);
+			Assert.True(Engine.RunUntil(() => first.Gameplay.CurrentTurnPlayer == first.Local, 5), string.Join("\n", first.Events));
+			int events = first.Events.Count;
+			Engine.Run(Constants.TurnRollDuration - 1);
+			Assert.DoesNotContain("end " + first.Local.Corner, first.Events.Skip(events));
+		}
+
+		[Fact]
 		public void ASixRollsAgainAndThreeSixesEndTheTurn()
 		{
 			Match match = SeatedAgainstABot(GameType.Classic);
@@ -234,6 +267,18 @@ namespace LudoParty.Tests
 		}
 
 		[Fact]
+		public void TheBotAdvancesThePawnNearestHomeWhenItsFirstPawnIsHome()
+		{
+			Match match = SeatedAgainstABot(GameType.Classic);
+			match.Place(match.Local, Constants.LocationHome, 45, 10, 0);
+			match.Dice(3);
+			Assert.True(match.Gameplay.actionRoll());
+			Engine.Run(0.5f);
+			Assert.True(GenericHelpers.performBestMove(match.Gameplay, match.Local));
+			Assert.Equal(48, match.Local.Tokens[1]);
+		}
+
+		[Fact]
 		public void TurnTimersRollForAnIdleSeatAndThenEndItsTurn()
 		{
 			Match match = SeatedAgainstABot(GameType.Classic);
@@ -269,9 +314,15 @@ namespace LudoParty.Tests
 			{
 				string mover = Regex.Match(screen.Status.text, "^(.+): Token [0-3] to cell [0-9]+$").Groups[1].Value;
 				if (mover != "") movers.Add(mover);
-				return movers.Count == 2;
+				return movers.Count == 2 && mover == AccountManager.LocalPlayer.Nickname;
 			}, 300), screen.Status.text);
 			Assert.Contains(AccountManager.LocalPlayer.Nickname, movers);
+
+			// The connection drops while the local seat's next action waits: the session ends quietly.
+			host.Run("network off");
+			Engine.Run(5);
+			host.Run("network on");
+			Assert.Equal("Connect", screen.ButtonPhoton.GetComponentInChildren<UnityEngine.UI.Text>().text);
 			Assert.Empty(exceptions);
 		}
 	}

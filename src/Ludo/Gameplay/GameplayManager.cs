@@ -182,6 +182,7 @@ namespace GaltaRio.Ludo.Gameplay
 		private string _requestedGameId = string.Empty;
 		private long _turnTimerRollId = -1;
 		private long _turnTimerActionId = -1;
+		private long _updateTimerId = -1;
 
 		public GameplayManager(IGameState aGameState, GameType aType, byte aMaxPlayers, int aBetAmount, bool aPrivate = false, string aRegion = null)
 		{
@@ -214,7 +215,7 @@ namespace GaltaRio.Ludo.Gameplay
 			}
 			_playerLocal = (PlayerLocal)Player.create(this, PlayerType.Local, null, null);
 			_players.Add(_playerLocal);
-			SingletonBehaviour<TimerManager>.Instance.addTimer(TimerType.PERIODIC, TimerClock.REALTIME, Constants.UpdateInterval, this, _updateHandler);
+			_updateTimerId = SingletonBehaviour<TimerManager>.Instance.addTimer(TimerType.PERIODIC, TimerClock.REALTIME, Constants.UpdateInterval, this, _updateHandler);
 			Log.Info("GAMEPLAY: Created => type={0} maxPlayers={1} region={2} betAmount={3}", Type, MaxPlayers, Region, BetAmount);
 		}
 
@@ -540,6 +541,10 @@ namespace GaltaRio.Ludo.Gameplay
 				_stopAllTimers();
 				_sendTurnBeginEvent(_getNextTurnCorner());
 			}
+			// The seats of this device are served until the last of them has left.
+			if (!_players.Exists(p => p is PlayerLocal seat && seat.Peer.IsConnected)) {
+				SingletonBehaviour<TimerManager>.Instance.removeTimer(_updateTimerId);
+			}
 
 			if (aPlayer.Id == _playerLocal.Id) {
 				Log.Info("GAMEPLAY: GAME: SHUTDOWN: Complete!");
@@ -618,6 +623,8 @@ namespace GaltaRio.Ludo.Gameplay
 
 		private void _sendTurnBeginEvent(Corner aTurnCorner)
 		{
+			// No timer of the turn before is left to act on this one.
+			_stopAllTimers();
 			var turnPlayer = getPlayerForCorner(aTurnCorner);
 			turnPlayer.CanRoll = true;
 

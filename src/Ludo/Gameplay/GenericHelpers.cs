@@ -98,7 +98,7 @@ namespace GaltaRio.Ludo.Gameplay
 			for (var i = 1; i < lTokens.Length; i++)
 			{
 				if ((lTokens[i] >= Constants.LocationPathBegin) && 
-				    (lTokens[i] < Constants.LocationHome) && (lTokens[i] > lTokens[lToBeTokenIndex]))
+				    (lTokens[i] < Constants.LocationHome) && ((lTokens[i] > lTokens[lToBeTokenIndex]) || (lTokens[lToBeTokenIndex] >= Constants.LocationHome)))
 				{
 					lToBeTokenIndex = i;
 				}

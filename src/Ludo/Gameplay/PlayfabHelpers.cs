@@ -132,7 +132,7 @@ namespace GaltaRio.Ludo.Gameplay
 				}
 				else
 				{
-					Logger.Log.Error("HELPERS: PLAYFAB: LOGIN: {0}: Failed =>\n{1}", aCustomId, loginReq.Exception.ToString());
+					Logger.Log.Error("HELPERS: PLAYFAB: LOGIN: {0}: Failed =>\n{1}", aCustomId, loginReq.Exception?.ToString());
 					aCallback?.Invoke(null, null);
 				}
 			};
@@ -216,7 +216,7 @@ namespace GaltaRio.Ludo.Gameplay
 				}
 				else
 				{
-					Logger.Log.Error("HELPERS: PLAYFAB: LOGIN: {0}: {1}: Failed =>\n{2}", aPhotonAppId, aCustomId, tokenReq.Exception.ToString());
+					Logger.Log.Error("HELPERS: PLAYFAB: LOGIN: {0}: {1}: Failed =>\n{2}", aPhotonAppId, aCustomId, tokenReq.Exception?.ToString());
 					aCallback?.Invoke(null, null);
 				}
 			};
