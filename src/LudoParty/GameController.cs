@@ -1088,11 +1088,12 @@ namespace GaltaRio.LudoParty
                 {
                     // Quick games add one bot per timer tick until the table is full, and then the
                     // timer removes itself. Ticks are skipped while disconnected. The timer belongs to
-                    // its table: it ends when that table is left (its local player is out) or replaced.
+                    // its table: it ends when that table is left (its local player is out), lost (the
+                    // screens are back in the lobby) or replaced.
                     GameplayManager tTable = _gameplay;
                     SingletonBehaviour<TimerManager>.Instance.addTimer(TimerType.PERIODIC, TimerClock.REALTIME, GameConfig.Config.GameOptions.BotAddTimerDelayOnline, null, (aID, aObject) =>
                     {
-                        if (tTable != _gameplay || !tTable.Players.Contains(tTable.LocalPlayer))
+                        if (tTable != _gameplay || !tTable.Players.Contains(tTable.LocalPlayer) || SingletonBehaviour<Game>.Instance.IsInLobby)
                         {
                             SingletonBehaviour<TimerManager>.Instance.removeTimer(aID);
                             return;

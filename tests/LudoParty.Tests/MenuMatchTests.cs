@@ -108,6 +108,27 @@ namespace LudoParty.Tests
 			Until("PawnBottomLeft1] at HomeColumn", 10);
 		}
 
+		[Fact]
+		public void OnTheCircuitAJumpPastItsEndWrapsAndAJointOnTheExtraCellBlocks()
+		{
+			LogIn();
+			Do("press MainMenuUI.OnClickPlayOffline", "toggle GameOptions.m_VariationMasterToggle on", "press GameOptions.OnClickPlay");
+			Until("[InGameUI]");
+			GameController controller = Object.FindObjectOfType<GameController>();
+			GaltaRio.Ludo.Gameplay.Player me = controller.Gameplay.LocalPlayer, bot = controller.Gameplay.Players.Single(p => p != me);
+			Assert.True(Engine.RunUntil(() => controller.Gameplay.CurrentTurnPlayer == me, 10));
+			PlayerUI mine = Commands.Shown<PlayerUI>().Single(p => p.LinkedPlayer == me), bots = Commands.Shown<PlayerUI>().Single(p => p.LinkedPlayer == bot);
+			// The bot's joint stands on the cell before the phone's start, where the phone's circling pawns pass.
+			int cell = System.Array.IndexOf(bots.Pawns[0].path, mine.Pawns[0].circulatPointExtra) + 1;
+			Put(me, 50, 49, 0, 0);
+			Put(bot, cell, cell, 0, 0);
+			Assert.True(bots.Pawns[0].CreatePawnJoint(bots.Pawns[1]));
+			Assert.True(controller.isBlockedByJointToken(me, 0, 52));
+			// A pawn drawn without animation past the circuit's end (as a rejoin draws it) lands after the start.
+			mine.Pawns[1].moveBySteps(6, false, true);
+			Assert.Same(mine.Pawns[1].path[2].GetComponentInChildren<LudoPathObjectController>(true), mine.Pawns[1].getCurrentLudoPathObjectController());
+		}
+
 		/// <summary>Sets a seat's tokens and draws its pawns there.</summary>
 		private static void Put(GaltaRio.Ludo.Gameplay.Player player, params int[] tokens)
 		{
@@ -135,6 +156,26 @@ namespace LudoParty.Tests
 			GaltaRio.Ludo.Gameplay.GameplayManager gameplay = Object.FindObjectOfType<GameController>().Gameplay;
 			Assert.Single(gameplay.Players);
 			Assert.Contains(gameplay.PinCode.ToString(), Shown);
+		}
+
+		[Fact]
+		public void AQuickTableLostBeforeItsSeatsFillEndsItsBotTimer()
+		{
+			LogIn();
+			Do("press MainMenuUI.OnClickPlayOnline", "press GameOptions.OnClickPlay");
+			Assert.True(Engine.RunUntil(() => BotTimers() == 1, 2));
+			Do("network off");
+			Until(InfinityEngine.Localization.ISILocalization.GetValueOf("connect_to_game_error"));
+			Do("network on", "wait 5");
+			Assert.Equal(0, BotTimers());
+		}
+
+		/// <summary>The game controller's periodic timers (the quick table's bot timer).</summary>
+		private static int BotTimers()
+		{
+			object timers = typeof(GaltaRio.ToolBox.Common.Utilities.Timer.TimerManager).GetField("_timerList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(GaltaRio.ToolBox.Common.Utilities.Timer.TimerManager.Instance);
+			return ((System.Collections.IDictionary)timers).Values.Cast<object>().Count(t => Equals(t.GetType().GetField("Type").GetValue(t), GaltaRio.ToolBox.Common.Utilities.Timer.TimerType.PERIODIC)
+				&& ((System.Delegate)t.GetType().GetField("TimerCallback").GetValue(t)).Method.DeclaringType.FullName.StartsWith(typeof(GameController).FullName));
 		}
 
 		[Fact]

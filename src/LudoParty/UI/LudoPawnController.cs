@@ -322,7 +322,8 @@ namespace GaltaRio.LudoParty.UI {
                 } else {
                     positionTo = this.path[stepPosition].anchoredPosition;
                 }
-                LudoPathObjectController lppc = this.path[stepPosition].GetComponentInChildren<LudoPathObjectController>(true);
+                // The cell at LocationPathEnd - 1 of the circuit is the extra cell, as in moveBySteps.
+                LudoPathObjectController lppc = (bCircular && stepPosition == Constants.LocationPathEnd - 1 ? this.circulatPointExtra : this.path[stepPosition]).GetComponentInChildren<LudoPathObjectController>(true);
 
                 // Only the first joined pawn found decides the result.
                 for(int pawnIndex = 0; pawnIndex < lppc.pawns.Count; pawnIndex++) {
@@ -336,7 +337,7 @@ namespace GaltaRio.LudoParty.UI {
                 }
             }
 
-            return this.path[stepPosition].GetComponentInChildren<LudoPathObjectController>(true);
+            return (bCircular && stepPosition == Constants.LocationPathEnd - 1 ? this.circulatPointExtra : this.path[stepPosition]).GetComponentInChildren<LudoPathObjectController>(true);
         }
 
         public void moveBySteps(int steps, bool bAnimated, bool bCircular, System.Action aOnFinish = null) {
@@ -410,8 +411,9 @@ namespace GaltaRio.LudoParty.UI {
                     currentPosition += steps;
 
                     Vector2 positionFrom = Vector2.zero;
-                    if(bCircular && currentPosition == Constants.LocationPathEnd) {
-                        currentPosition = 0;
+                    // A jump past the circuit's end wraps round to its start.
+                    if(bCircular && currentPosition >= Constants.LocationPathEnd) {
+                        currentPosition -= Constants.LocationPathEnd;
                         positionFrom = this.circulatPointExtra.anchoredPosition;
                     } else {
                         positionFrom = (currentPosition < 1) ? this.initPosition : this.path[currentPosition - 1].anchoredPosition;
