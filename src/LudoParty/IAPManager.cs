@@ -39,8 +39,9 @@ namespace GaltaRio.LudoParty
         /// </summary>
         public static CallbackOnReadyToPurchase onReadyToPurchase;
         /// <summary>
-        /// Raised once per purchase: on a store failure, when the receipt cannot be read, or after
-        /// PlayFab validation. A true result means PlayFab accepted the receipt.
+        /// Raised once each time the store reports a purchase: on a store failure, when the
+        /// receipt cannot be read, or after PlayFab validation. A true result means PlayFab
+        /// accepted the receipt.
         /// </summary>
         public static CallbackPurchaseComplete onPurchaseComplete;
 
@@ -367,6 +368,7 @@ namespace GaltaRio.LudoParty
                 (result) =>
                 {
                     Logger.Log.Debug("IAPManager : Receipt Validated.");
+                    _IStoreController.ConfirmPendingPurchase(a_Product);
                     if (onPurchaseComplete != null)
                     {
                         onPurchaseComplete(true, a_Product, PurchaseFailureReason.Unknown);
@@ -423,9 +425,9 @@ namespace GaltaRio.LudoParty
         {
             Logger.Log.Debug("IAPManager : IStoreListener : ProcessPurchase id: " + e.purchasedProduct.definition.id);
             _getProductRecieptDetails(e.purchasedProduct, _validateReciept);
-            // Returns Complete right away, before PlayFab has answered. The store therefore treats
-            // the transaction as finished whatever the validation result is.
-            return PurchaseProcessingResult.Complete;
+            // The transaction stays pending until PlayFab accepts the receipt, which confirms it;
+            // one that fails stays with the store, which hands it to ProcessPurchase again.
+            return PurchaseProcessingResult.Pending;
         }
         #endregion iap_storeListeners
     }

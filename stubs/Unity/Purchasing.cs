@@ -1,6 +1,6 @@
 // Stand-in for Unity IAP (UnityEngine.Purchasing). The store answers unpaid: initialization fails, so no
 // purchase and no receipt is ever made. Only a test's own call may set TestStoreAvailable, and then
-// initialization succeeds but every purchase is declined.
+// initialization succeeds but every purchase is declined; only a test's TestDeliverPurchase hands in a receipt.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -31,8 +31,8 @@ namespace UnityEngine.Purchasing
 		internal Product(ProductDefinition definition) { this.definition = definition; }
 		public ProductDefinition definition { get; private set; }
 		public ProductMetadata metadata { get; } = new ProductMetadata();
-		/// <summary>Always null: nothing is ever bought.</summary>
-		public string receipt { get { return null; } }
+		/// <summary>Null: nothing is ever bought (only a test's own call hands in a purchase with one).</summary>
+		public string receipt { get; internal set; }
 	}
 
 	public class ProductCollection
@@ -43,6 +43,7 @@ namespace UnityEngine.Purchasing
 
 	public class PurchaseEventArgs
 	{
+		internal PurchaseEventArgs(Product product) { purchasedProduct = product; }
 		public Product purchasedProduct { get; private set; }
 	}
 
@@ -56,6 +57,7 @@ namespace UnityEngine.Purchasing
 	{
 		ProductCollection products { get; }
 		void InitiatePurchase(string productId);
+		void ConfirmPendingPurchase(Product product);
 		void FetchAdditionalProducts(HashSet<ProductDefinition> products, Action successCallback, Action<InitializationFailureReason> failCallback);
 	}
 
@@ -83,11 +85,19 @@ namespace UnityEngine.Purchasing
 	{
 		/// <summary>Set only by a test's own call: the store then initializes, and declines every purchase.</summary>
 		public static bool TestStoreAvailable;
+		private static IStoreListener s_Listener;
+
+		/// <summary>A test's own call only: the store hands the listener a purchase with this receipt, and returns its answer.</summary>
+		public static PurchaseProcessingResult TestDeliverPurchase(string productId, string receipt)
+		{
+			return s_Listener.ProcessPurchase(new PurchaseEventArgs(new Product(new ProductDefinition(productId, ProductType.Consumable)) { receipt = receipt }));
+		}
 
 		/// <summary>Answers on the next frame, as the store answers asynchronously.</summary>
 		public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
 		{
 			if (!TestStoreAvailable) { Engine.Post(() => listener.OnInitializeFailed(InitializationFailureReason.AppNotKnown)); return; }
+			s_Listener = listener;
 			DecliningStore store = new DecliningStore(listener);
 			store.Add(builder.m_Products);
 			Engine.Post(() => listener.OnInitialized(store, store));
@@ -110,6 +120,8 @@ namespace UnityEngine.Purchasing
 				Product product = products.WithID(productId) ?? new Product(new ProductDefinition(productId, ProductType.Consumable));
 				Engine.Post(() => m_Listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined));
 			}
+
+			public void ConfirmPendingPurchase(Product product) {}
 
 			public void FetchAdditionalProducts(HashSet<ProductDefinition> definitions, Action successCallback, Action<InitializationFailureReason> failCallback)
 			{

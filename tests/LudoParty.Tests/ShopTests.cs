@@ -4,8 +4,10 @@ using System.Globalization;
 using System.Linq;
 using GaltaRio.Ludo.Gameplay;
 using GaltaRio.LudoParty;
+using GaltaRio.LudoParty.UI;
 using GaltaRio.ToolBox.Accounts;
 using InfinityEngine.Localization;
+using LudoHost;
 using StandIn.Server;
 using UnityEngine;
 using UnityEngine.Purchasing;
@@ -19,6 +21,11 @@ namespace LudoParty.Tests
 		private static PlayFabService.Account Account
 		{
 			get { return Server.Store.Section<PlayFabService.State>("playfab").Accounts[AccountManager.LocalPlayer.Id]; }
+		}
+
+		private static GameObject Field(SlotMachineScroller reel, string name)
+		{
+			return (GameObject)typeof(SlotMachineScroller).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(reel);
 		}
 
 		private static void SetOnServer(Action<PlayFabService.Account> change)
@@ -43,6 +50,9 @@ namespace LudoParty.Tests
 			(string cell, int gems) = items.TryGetValue(prize, out var item) ? item : ("+" + int.Parse(prize).ToString("N0", CultureInfo.InvariantCulture), 0);
 			int coins = items.ContainsKey(prize) ? 0 : int.Parse(prize);
 			foreach (string reel in new[] { "Reel1", "Reel2", "Reel3" }) Assert.Contains("reel " + reel + ": \"" + cell + "\"", Shown);
+			// Each reel stopped with its prize on the centre line.
+			foreach (SlotMachineScroller reel in Commands.Shown<SlotMachineScroller>())
+				Assert.Equal(Field(reel, "parentPanel").transform.position.y, Field(reel, "m_SnapTarget").transform.position.y, 2);
 			Assert.Equal(20 - 5 + gems, Account.Currencies["GE"]);
 			Assert.Equal(5000 + coins, Account.Currencies["CO"]);
 			Until("GemBalance: \"" + (15 + gems) + "\"");
@@ -93,6 +103,11 @@ namespace LudoParty.Tests
 				Assert.Contains("ValueText: \"XP Booster\"", Shown);
 				Do("press IAPScreenUI.OnClickItem IAPItemUI#1");
 				Assert.Contains(fail, Shown);
+				// A paid purchase whose receipt the server refuses stays pending with the store, not lost.
+				Do("press MessageDialog.OnRedButtonClicked");
+				string payload = Newtonsoft.Json.JsonConvert.SerializeObject(new { json = "{\"orderId\":\"GPA.1\"}", signature = "sig" });
+				Assert.Equal(PurchaseProcessingResult.Pending, UnityPurchasing.TestDeliverPurchase("xp_booster", Newtonsoft.Json.JsonConvert.SerializeObject(new { Payload = payload })));
+				Until(fail);
 			}
 			finally
 			{
@@ -135,6 +150,26 @@ namespace LudoParty.Tests
 			Do("toggle RatingDialog.m_Toggles[4] on", "wait 1");
 			Assert.DoesNotContain("[RatingDialog]", Shown);
 			Assert.Equal(new[] { "market://details?id=" + Application.identifier }, Application.OpenedURLs);
+		}
+
+		[Fact]
+		public void AStarPickedThenTheBackKeyOrTheRateButtonReportsOnceAtMost()
+		{
+			LogIn();
+			RatingDialog rating = UIController.Instance.RatingDialog;
+			int reports = 0;
+			rating.OnRate = good => reports++;
+			foreach (bool back in new[] { true, false })
+			{
+				rating.Show();
+				Engine.Run(1);
+				// The third star, and within half a second the back key (no rating) or the button (one).
+				Assert.True(Commands.Shown<UnityEngine.UI.Toggle>().Single(t => t.name == "Star3").Tap());
+				if (back) Commands.Back(); else Assert.True(Tap("OnActionButtonClicked"));
+				Engine.Run(1);
+				Assert.DoesNotContain("[RatingDialog]", Shown);
+				Assert.Equal(back ? 0 : 1, reports);
+			}
 		}
 
 		/// <summary>

@@ -126,9 +126,8 @@ namespace GaltaRio.LudoParty.UI
             m_bAbortLoading = false;
             if (bResetSliderToZero)
             {
-                // Only the target is reset. The slider keeps its current value, because
-                // FixedUpdate never lowers it.
-                ProgressAnimated = 0f;
+                // The slider itself is reset with the target, because FixedUpdate never lowers it.
+                Progress = 0f;
             }
 
             // Ramps the target from 0 to 1 over 5 s, which is slower than the bar's own fill rate.

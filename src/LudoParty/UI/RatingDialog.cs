@@ -81,7 +81,9 @@ namespace GaltaRio.LudoParty.UI
 
         public void OnActionButtonClicked()
         {
-            // The action button skips the delay and reports the current star state at once.
+            // The action button skips the delay and reports the current star state at once, in
+            // place of a pick's pending hide.
+            CancelInvoke("WaitInteractAndHide");
             WaitInteractAndHide();
         }
 
@@ -127,6 +129,12 @@ namespace GaltaRio.LudoParty.UI
         {
             base.OnBackButtonPressed();
 
+            // A dismissal drops a pick's pending hide and report, and unlocks the stars it locked.
+            CancelInvoke("WaitInteractAndHide");
+            foreach (var t in m_Toggles)
+            {
+                t.interactable = true;
+            }
             Hide();
         }
 

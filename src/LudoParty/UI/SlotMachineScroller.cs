@@ -393,7 +393,7 @@ namespace GaltaRio.LudoParty.UI
                     if (Mathf.Abs(parentPanel.transform.position.y - m_SnapTarget.transform.position.y) <= m_currentScrollSpeed)
                     {
                         IsRunning = false;
-                        float fDiffInPos = Mathf.Abs(m_SnapTarget.transform.position.y - parentPanel.transform.position.y);
+                        float fDiffInPos = m_SnapTarget.transform.position.y - parentPanel.transform.position.y;
 
                         Vector3 contentPos = m_SnapTargetContentPanel.transform.position;
                         contentPos.y = contentPos.y - fDiffInPos;
@@ -412,6 +412,7 @@ namespace GaltaRio.LudoParty.UI
                         contentPos = nextContentPanel.transform.position;
                         contentPos.y = contentPos.y - fDiffInPos;
                         nextContentPanel.transform.position = contentPos;
+                        return;
                     }
 
                     // Snap speed decays toward a floor of 15 so the reel always reaches the
