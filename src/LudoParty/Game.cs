@@ -292,12 +292,15 @@ namespace GaltaRio.LudoParty
             UI.FriendsScreen.ShowAddButton = AccountManager.LocalPlayer.AccountType == AccountType.FACEBOOK;
             AccountManager.refreshFriendList((ReturnCode a_Code, int a_iCurrent, int a_iTotal, string a_strFriendId) =>
             {
-                if (a_Code != ReturnCode.OK || a_iTotal == 0)
+                // A failed list comes with a total of 0; a friend whose profile could not be fetched
+                // is left out, and the others still show.
+                if (a_iTotal == 0)
                 {
                     UI.FriendsScreen.ShowNoFriends();
                     UI.InGameFriendsUI.ShowNoFriends();
                     return;
                 }
+                if (a_Code != ReturnCode.OK) return;
                 UI.FriendsScreen.AddFriendItem(a_strFriendId);
                 UI.InGameFriendsUI.AddFriendItem(a_strFriendId);
             });

@@ -56,6 +56,16 @@ namespace LudoParty.Tests
 			StartStagingLogin().onLoginFacebook();
 			Assert.True(Engine.RunUntil(() => AccountManager.LocalPlayer.Friends.Any(f => f.Id == first), 10));
 			Assert.Equal(firstName, AccountManager.LocalPlayer.Friends.Single(f => f.Id == first).Nickname);
+
+			// A refresh whose profile fetches fail (the network drops after the list came) adds no blank friend.
+			List<ReturnCode> codes = new List<ReturnCode>();
+			AccountManager.refreshFriendList((code, cur, total, id) => codes.Add(code));
+			StandInConnection.Offline = true;
+			Engine.RunUntil(() => codes.Count > 0, 10);
+			StandInConnection.Offline = false;
+			Assert.NotEmpty(codes);
+			Assert.All(codes, code => Assert.Equal(ReturnCode.ERROR, code));
+			Assert.DoesNotContain(AccountManager.LocalPlayer.Friends, f => f.Id == string.Empty);
 		}
 
 		[Fact]
@@ -86,6 +96,19 @@ namespace LudoParty.Tests
 
 			StandInConnection.ServerUrl = url;
 			Assert.Equal(ReturnCode.OK, Login(AccountType.GUEST));
+		}
+
+		[Fact]
+		public void LoginEndsWithTheDefaultCountryWhenTheGeoIPReplyIsEmptyOrNotFlat()
+		{
+			StartStagingLogin();
+			foreach (string reply in new[] { "", "{\"country_code\":\"KE\",\"location\":{\"city\":\"Nairobi\"}}" })
+			{
+				Server.Map("/geoip/", r => reply);
+				try { Assert.Equal(ReturnCode.OK, Login(AccountType.GUEST)); }
+				finally { StandIn.Server.GeoIPService.Register(Server); }
+				Assert.Equal("US", AccountManager.LocalPlayer.Country);
+			}
 		}
 
 		[Fact]

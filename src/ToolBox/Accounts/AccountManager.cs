@@ -393,7 +393,16 @@ namespace GaltaRio.ToolBox.Accounts
                 // Fetch location from Geo-IP-Service
                 DownloadManager.get(Constants.GeoIPServiceURL, Download.Priority.Highest, Constants.DownloadGroup, (Download entry) =>
                 {
-                    Dictionary<string, string> jsGeoInfo = JsonConvert.DeserializeObject<Dictionary<string, string>>(entry.AsString);
+                    // An empty reply, or one whose values are not all plain, gives no location, and the
+                    // default country below is used.
+                    Dictionary<string, string> jsGeoInfo = new Dictionary<string, string>();
+                    try
+                    {
+                        jsGeoInfo = JsonConvert.DeserializeObject<Dictionary<string, string>>(entry.AsString) ?? jsGeoInfo;
+                    }
+                    catch (JsonException)
+                    {
+                    }
                     if (jsGeoInfo.ContainsKey("city"))
                     {
                         _localPlayer.setCity(jsGeoInfo["city"]);
@@ -851,15 +860,19 @@ namespace GaltaRio.ToolBox.Accounts
                             // Fetch player profile:
                             fetchPlayerProfile(friendInfo.FriendPlayFabId, (ReturnCode aCode, Player aProfile) =>
                             {
-                                // The fetched profile is copied before it is stored as a friend.
+                                // The fetched profile is copied before it is stored as a friend. A failed
+                                // fetch adds no friend and reports its progress with the fetch's code.
                                 MutablePlayer newProfile = new MutablePlayer();
                                 newProfile.copyFrom(aProfile);
 
-                                _localPlayer.addFriend(newProfile);
+                                if (aCode == ReturnCode.OK)
+                                {
+                                    _localPlayer.addFriend(newProfile);
+                                }
                                 currentFriendIndex++;
 
                                 Logger.Log.Debug("ACCOUNTS: FRIENDS: LIST: {0}: Updated => {1}/{2} =>\n{3}", _localPlayer.Id, currentFriendIndex, totalFriends, JsonConvert.SerializeObject(_localPlayer.Friends));
-                                aCallback(ReturnCode.OK, currentFriendIndex, totalFriends, newProfile.Id);
+                                aCallback(aCode, currentFriendIndex, totalFriends, newProfile.Id);
                             });
                         }
                     }
