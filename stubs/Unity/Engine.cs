@@ -242,7 +242,8 @@ namespace UnityEngine.StandIn
 
 			Time.BeginFrame(FrameTime);
 			s_live = Live();
-			s_fixedAccumulator += FrameTime;
+			// Fixed steps follow scaled time, as in the engine: none while the time scale is 0.
+			s_fixedAccumulator += FrameTime * Time.timeScale;
 			while (s_fixedAccumulator >= FixedStep - 1e-6f)
 			{
 				s_fixedAccumulator -= FixedStep;

@@ -35,6 +35,12 @@ namespace LudoParty.Tests
 			int ticks = fired.Count;
 			Engine.Run(1f);
 			Assert.Equal(ticks, fired.Count);
+
+			// A realtime timer keeps running while the game is paused (time scale 0).
+			Time.timeScale = 0f;
+			timers.addTimer(TimerType.ONESHOT, TimerClock.REALTIME, 0.3f, "paused", (id, ctx) => fired.Add((string)ctx));
+			Engine.Run(0.5f);
+			Assert.Contains("paused", fired);
 		}
 
 		[Fact]

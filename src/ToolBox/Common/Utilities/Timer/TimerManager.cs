@@ -93,8 +93,8 @@ namespace GaltaRio.ToolBox.Common.Utilities.Timer
 			{
 				TimerEntry currentTimer = kvp.Value;
 
-				//-- Skip timers of irrelevant type
-				if(currentTimer.ClockType != aType)
+				//-- Skip timers of irrelevant type, and those queued for removal
+				if(currentTimer.ClockType != aType || _timersToRemove.Contains(kvp.Key))
 				{
 					continue;
 				}
@@ -142,13 +142,10 @@ namespace GaltaRio.ToolBox.Common.Utilities.Timer
 
 		void Update()
 		{
-			// Game-time timers advance once per rendered frame, while realtime timers advance by
-			// the fixed step in FixedUpdate.
+			// Game-time timers advance by the scaled frame time, while realtime timers advance by
+			// the unscaled one, so they keep their pace when the time scale is changed or 0 (pause).
 			_internalUpdate(TimerClock.GAMETIME, Time.deltaTime);
-		}
-		void FixedUpdate()
-		{
-			_internalUpdate(TimerClock.REALTIME, Time.fixedDeltaTime);
+			_internalUpdate(TimerClock.REALTIME, Time.unscaledDeltaTime);
 		}
 	}
 }
