@@ -74,11 +74,12 @@ namespace GaltaRio.ToolBox.Common.Utilities
             
             req.Callback = (aRequest, aResponse) => {
                 // A null response means no reply arrived, and the exception message is passed on
-                // as the error.
+                // as the error, or "No response" when there is none (a timed-out or aborted request).
                 if(aResponse == null)
                 {
-                    Log.Error("PANDORA: REQUEST: {0}: \'{1}\' => {2}\n{3}", aEndpoint, reqURL, aRequest.Exception.Message, aRequest.Exception.ToString());
-                    if(aCallback != null) aCallback(aEndpoint, false, aRequest.Exception.Message);
+                    string msg = aRequest.Exception != null ? aRequest.Exception.Message : "No response";
+                    Log.Error("PANDORA: REQUEST: {0}: \'{1}\' => {2}\n{3}", aEndpoint, reqURL, msg, aRequest.Exception);
+                    if(aCallback != null) aCallback(aEndpoint, false, msg);
                 }
                 else if(aResponse.StatusCode != 200)
                 {
