@@ -1,7 +1,10 @@
+using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using GaltaRio.LudoParty;
 using GaltaRio.LudoParty.UI;
 using GaltaRio.ToolBox.Accounts;
+using GaltaRio.ToolBox.Services;
 using LudoHost;
 using StandIn.Server;
 using UnityEngine;
@@ -72,6 +75,19 @@ namespace LudoParty.Tests
 			Do("press FriendsScreenUI.OnFriendAvatarClicked FriendItemUI#1");
 			Until("CountryButton \"Kenya\"");
 			Until("flags/ke.png");
+		}
+
+		[Fact]
+		public void ADelayedPushSentOnAGermanPhoneWaitsForItsTime()
+		{
+			OneSignalManager push = OneSignalManager.Instance;
+			Assert.True(Engine.RunUntil(() => push.m_isReady, 10));
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			push.SendPushNotification(new List<string> { push.m_playerUID }, "Later", "In ten minutes", aDelayInSeconds: 600);
+			CultureInfo.CurrentCulture = culture;
+			Engine.Run(10);
+			lock (Server.Store) Assert.Contains(Server.Store.Section<OneSignalService.State>("onesignal").Pending, n => n.PlayerId == push.m_playerUID && n.SendAfter > System.DateTime.UtcNow.AddMinutes(5));
 		}
 
 		[Fact]

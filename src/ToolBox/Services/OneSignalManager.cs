@@ -229,7 +229,8 @@ namespace GaltaRio.ToolBox.Services
             {
                 // The delay is added to the current time in UTC, so the send time does not depend
                 // on the device's time zone. For example, 60 sends the push one minute from now.
-                notification["send_after"] = DateTime.Now.ToUniversalTime().AddSeconds(aDelayInSeconds).ToString("U");
+                // The ISO 8601 form ends in its zone (Z) and reads the same in every culture.
+                notification["send_after"] = DateTime.Now.ToUniversalTime().AddSeconds(aDelayInSeconds).ToString("o");
             }
             
             OneSignal.PostNotification(notification, 
