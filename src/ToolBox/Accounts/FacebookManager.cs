@@ -449,6 +449,9 @@ namespace GaltaRio.ToolBox.Accounts
                 {
                     afterCursor = aAfterToken;
 
+                    // Cleared again on the reply, so a second call made before this one returned
+                    // does not leave every friend in the list twice.
+                    _currentUser.clearFriends();
                     _currentUser.addFriends(aFriendChunk);
 
                     // The fetched count is the size of this page only, at most 100 because of the

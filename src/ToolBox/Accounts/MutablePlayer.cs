@@ -62,6 +62,7 @@ namespace GaltaRio.ToolBox.Accounts
             _accountType = AccountType.UNKNOWN;
             _id = string.Empty;
             _nickname = string.Empty;
+            _avatarOriginalURL = string.Empty;
             _avatarURL = string.Empty;
             _lastLoginTime = DateTime.MinValue;
             _data.Clear();
