@@ -69,7 +69,7 @@ namespace GaltaRio.ToolBox.Common.Utilities
 			req.Callback = (aRequest, aResponse) => {
 				if(aResponse == null || aResponse.StatusCode != 200)
 				{
-					string error = aResponse == null ? aRequest.Exception.Message : aResponse.StatusCode + " " + aResponse.Message;
+					string error = aResponse == null ? (aRequest.Exception != null ? aRequest.Exception.Message : "No response") : aResponse.StatusCode + " " + aResponse.Message;
 					Log.Warning("DOWNLOAD: {0} => {1}", aURL, error);
 					if(aOnError != null) aOnError(download, error);
 					return;
