@@ -88,6 +88,18 @@ namespace LudoParty.Tests
 			return (first, second);
 		}
 
+		/// <summary>Two accounts in one room, the first has played its turn (a roll of 2) and it is the second's.</summary>
+		private static (Match first, Match second) AtTheSecondsTurn()
+		{
+			(Match first, Match second) = TwoAccountsInOneRoom(false);
+			first.Dice(2);
+			Assert.True(first.Gameplay.actionRoll());
+			Engine.Run(0.5f);
+			first.Play(first.Local);
+			Assert.True(Engine.RunUntil(() => second.Gameplay.CurrentTurnPlayer.Corner == second.Local.Corner, 10), string.Join("\n", first.Events));
+			return (first, second);
+		}
+
 		[Fact]
 		public void TwoAccountsMeetInOneRoomAndPlayItOut()
 		{
@@ -137,12 +149,7 @@ namespace LudoParty.Tests
 		[Fact]
 		public void TheMasterEndsARemoteSeatsTurnAfterThreeSixes()
 		{
-			(Match first, Match second) = TwoAccountsInOneRoom(false);
-			first.Dice(2);
-			Assert.True(first.Gameplay.actionRoll());
-			Engine.Run(0.5f);
-			first.Play(first.Local);
-			Assert.True(Engine.RunUntil(() => second.Gameplay.CurrentTurnPlayer.Corner == second.Local.Corner, 10), string.Join("\n", first.Events));
+			(Match first, Match second) = AtTheSecondsTurn();
 
 			second.Dice(6, 6, 6);
 			for (int i = 0; i < 3; i++)
@@ -157,12 +164,7 @@ namespace LudoParty.Tests
 		[Fact]
 		public void ARemoteSeatThatEndsItsTurnEarlyLeavesTheNextSeatItsTimeToRoll()
 		{
-			(Match first, Match second) = TwoAccountsInOneRoom(false);
-			first.Dice(2);
-			Assert.True(first.Gameplay.actionRoll());
-			Engine.Run(0.5f);
-			first.Play(first.Local);
-			Assert.True(Engine.RunUntil(() => second.Gameplay.CurrentTurnPlayer.Corner == second.Local.Corner, 10), string.Join("\n", first.Events));
+			(Match first, Match second) = AtTheSecondsTurn();
 
 			// The remote seat rolls, moves and ends its turn well inside its time to act.
 			second.Place(second.Local, 5, 0, 0, 0);
