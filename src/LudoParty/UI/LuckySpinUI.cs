@@ -69,18 +69,18 @@ namespace GaltaRio.LudoParty.UI
         {
             IsSpinning = true;
             EnableSpinButton = false;
-            foreach (SlotMachineScroller del in m_SlotMachines)
+            foreach (SlotMachineScroller slotMachine in m_SlotMachines)
             {
-                del.Simulate();
+                slotMachine.Simulate();
             }
             a_SpinLoopAudio.Play();
         }
 
         public void PrepareSlots()
         {
-            foreach (SlotMachineScroller del in m_SlotMachines)
+            foreach (SlotMachineScroller slotMachine in m_SlotMachines)
             {
-                del.PrepareSlots();
+                slotMachine.PrepareSlots();
             }
         }
 
@@ -95,9 +95,9 @@ namespace GaltaRio.LudoParty.UI
         public void StopSlotMachineImmediate()
         {
             IsSpinning = false;
-            foreach (SlotMachineScroller del in m_SlotMachines)
+            foreach (SlotMachineScroller slotMachine in m_SlotMachines)
             {
-                del.reset();
+                slotMachine.reset();
             }
             a_SpinLoopAudio.Stop();
             a_SpinStopLoopAudio.Stop();
@@ -137,22 +137,22 @@ namespace GaltaRio.LudoParty.UI
         /// </summary>
         private IEnumerator CheckForSlotMachineStop()
         {
-            bool a_bAllStop = false;
+            bool bAllStopped = false;
 
             do
             {
                 yield return new WaitForEndOfFrame();
                 // Assumes all stopped, and any reel still running clears the flag for this frame.
-                a_bAllStop = true;
-                foreach (SlotMachineScroller aItem in m_SlotMachines)
+                bAllStopped = true;
+                foreach (SlotMachineScroller slotMachine in m_SlotMachines)
                 {
-                    if (aItem.IsRunning)
+                    if (slotMachine.IsRunning)
                     {
-                        a_bAllStop = false;
+                        bAllStopped = false;
                     }
                 }
             }
-            while (!a_bAllStop);
+            while (!bAllStopped);
 
             IsSpinning = false;
             a_SpinStopLoopAudio.Stop();
