@@ -97,9 +97,9 @@ namespace GaltaRio.LudoParty.UI
         /// Int overload so the value can be set from the Unity editor or an inspector event; it
         /// always animates.
         /// </summary>
-        public void SetCoinBalanceEditor(int a_lCoinBalance)
+        public void SetCoinBalanceEditor(int a_iCoinBalance)
         {
-            SetCoinBalance(a_lCoinBalance, true);
+            SetCoinBalance(a_iCoinBalance, true);
         }
 
         /// <summary>
@@ -126,12 +126,11 @@ namespace GaltaRio.LudoParty.UI
                     // The target is stored before the animation starts, so a newer call can detect
                     // that this run is stale.
                     currentCoinBalance = a_lCoinBalance;
-                    long tempCurrentValue = a_lCoinBalance;
                     m_CoinBalance.transform.DOScale(1.5f, 0.25f).SetEase(Ease.Linear);
                     PlaySound("balance-update");
                     // Each step writes the intermediate value; when it reaches the target, the
                     // label scales back from 1.5 to 1 and the completion callback runs.
-                    SmoothIncrementer.Do((Action<long>)((long a_Value) =>
+                    SmoothIncrementer.Do((long a_Value) =>
                         {
                             m_CoinBalance.text = a_Value < 10000L ? a_Value.ToString().DigitGroup3() : MiscUtility.ConvertToCurrencyString(a_Value);
                             if (a_Value == a_lCoinBalance)
@@ -139,7 +138,7 @@ namespace GaltaRio.LudoParty.UI
                                 m_CoinBalance.transform.DOScale(1f, 0.25f).SetEase(Ease.Linear);
                                 if (a_OnSetCoinBalanceComplete != null) a_OnSetCoinBalanceComplete();
                             }
-                        }),
+                        },
                         lOldValue,
                         currentCoinBalance,
                         () =>
@@ -147,7 +146,7 @@ namespace GaltaRio.LudoParty.UI
                             // The run continues only while no later SetCoinBalance has changed the
                             // target. If a later call replaces it, this run stops, and its
                             // completion callback and scale-back may never fire.
-                            return tempCurrentValue == currentCoinBalance;
+                            return a_lCoinBalance == currentCoinBalance;
                         });
                 }
             }
@@ -173,10 +172,9 @@ namespace GaltaRio.LudoParty.UI
                 {
                     long lOldValue = currentGemBalance;
                     currentGemBalance = a_lGemBalance;
-                    long tempCurrentValue = a_lGemBalance;
                     m_GemBalance.transform.DOScale(1.5f, 0.25f).SetEase(Ease.Linear);
                     PlaySound("balance-update");
-                    SmoothIncrementer.Do((Action<long>)((long a_Value) =>
+                    SmoothIncrementer.Do((long a_Value) =>
                     {
                         m_GemBalance.text = a_Value < 10000L ? a_Value.ToString().DigitGroup3() : MiscUtility.ConvertToCurrencyString(a_Value);
                         if (a_Value == a_lGemBalance)
@@ -184,14 +182,14 @@ namespace GaltaRio.LudoParty.UI
                             m_GemBalance.transform.DOScale(1f, 0.25f).SetEase(Ease.Linear);
                             if (a_OnSetGemBalanceComplete != null) a_OnSetGemBalanceComplete();
                         }
-                    }),
+                    },
                         lOldValue,
                         currentGemBalance,
                         () =>
                         {
                             // False once a later SetGemBalance has replaced the target, which ends
                             // this run early.
-                            return tempCurrentValue == currentGemBalance;
+                            return a_lGemBalance == currentGemBalance;
                         });
                 }
             }
