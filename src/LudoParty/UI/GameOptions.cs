@@ -123,21 +123,21 @@ namespace GaltaRio.LudoParty.UI
 		/// <summary>
 		/// Switching mode loads that mode's bet list from config and drops back to the first bet.
 		/// </summary>
-		public void OnVariationToggleChanged(Toggle m_CurrentSelectedToggle)
+		public void OnVariationToggleChanged(Toggle a_SelectedToggle)
 		{
-			if (m_CurrentSelectedToggle == m_VariationClassicToggle)
+			if (a_SelectedToggle == m_VariationClassicToggle)
 			{
 				CurrentVariation = GameType.Classic;
 				AvailableBets = GameConfig.Config.GameOptions.Bets_Classic;
 				CurrentBetIndex = 0;
 			}
-			else if (m_CurrentSelectedToggle == m_VariationMasterToggle)
+			else if (a_SelectedToggle == m_VariationMasterToggle)
 			{
 				CurrentVariation = GameType.Master;
 				AvailableBets = GameConfig.Config.GameOptions.Bets_Master;
 				CurrentBetIndex = 0;
 			}
-			else if (m_CurrentSelectedToggle == m_VariationQuickToggle)
+			else if (a_SelectedToggle == m_VariationQuickToggle)
 			{
 				CurrentVariation = GameType.Quick;
 				AvailableBets = GameConfig.Config.GameOptions.Bets_Quick;
