@@ -41,11 +41,11 @@ namespace GaltaRio.LudoParty.UI
         {
             if (m_InToggleSwitch) return;
             m_InToggleSwitch = true;
-            bool a_bFlip = true;
+            bool bTurnOn = true;
             foreach (var toggle in m_Toggles)
             {
-                toggle.isOn = a_bFlip;
-                if (toggle == a_selectedToggle) a_bFlip = false;
+                toggle.isOn = bTurnOn;
+                if (toggle == a_selectedToggle) bTurnOn = false;
             }
             m_InToggleSwitch = false;
             OnInteractedInternal();
