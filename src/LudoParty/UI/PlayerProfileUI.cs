@@ -259,9 +259,9 @@ namespace GaltaRio.LudoParty.UI
             // entries can show as selected.
             AddAvatarEntry(originalAvatar, String.Equals(originalAvatar, currentAvatar));
 
-            foreach (var a_Avatar in Config.Avatars)
+            foreach (var avatar in Config.Avatars)
             {
-                AddAvatarEntry(a_Avatar, String.Equals(currentAvatar, a_Avatar));
+                AddAvatarEntry(avatar, String.Equals(currentAvatar, avatar));
             }
         }
 
