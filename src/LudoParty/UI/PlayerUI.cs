@@ -637,13 +637,13 @@ namespace GaltaRio.LudoParty.UI
             {
                 // The pawn is copied to a local inside the loop so each handler keeps its own pawn
                 // rather than sharing the loop variable.
-                LudoPawnController p = Pawns[i];
+                LudoPawnController pawn = Pawns[i];
 
                 Pawns[i].OnClickCallback += delegate ()
                 {
                     if (OnClickPawn != null)
                     {
-                        OnClickPawn.Invoke(p);
+                        OnClickPawn.Invoke(pawn);
                     }
                 };
             }
