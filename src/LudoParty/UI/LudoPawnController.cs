@@ -720,7 +720,7 @@ namespace GaltaRio.LudoParty.UI {
             _oldSortingOrder = gameObject.GetComponent<Canvas>().sortingOrder;
 
             // set the current sorting order to above everything else
-            gameObject.GetComponent<Canvas>().sortingOrder = 150;
+            gameObject.GetComponent<Canvas>().sortingOrder = LudoPawnController.PAWN_SORTINGORGER_ANIMATED;
 
             // Viewport x runs from 0 at the left edge to 1 at the right. On the right half the
             // panel is mirrored on x.
