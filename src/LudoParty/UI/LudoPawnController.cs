@@ -552,9 +552,9 @@ namespace GaltaRio.LudoParty.UI {
 
             // A move can change both the pawn's path cell and the extra circuit cell, so both are
             // re-spread when they differ.
-            LudoPathObjectController lppc2 = this.circulatPointExtra.GetComponentInChildren<LudoPathObjectController>(true);
-            if(lppc != lppc2) {
-                this._repositionPawns(lppc2);
+            LudoPathObjectController lppcExtra = this.circulatPointExtra.GetComponentInChildren<LudoPathObjectController>(true);
+            if(lppc != lppcExtra) {
+                this._repositionPawns(lppcExtra);
             }
         }
 
