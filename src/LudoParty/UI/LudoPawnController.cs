@@ -552,9 +552,9 @@ namespace GaltaRio.LudoParty.UI {
 
             // A move can change both the pawn's path cell and the extra circuit cell, so both are
             // re-spread when they differ.
-            LudoPathObjectController lppc2 = this.circulatPointExtra.GetComponentInChildren<LudoPathObjectController>(true);
-            if(lppc != lppc2) {
-                this._repositionPawns(lppc2);
+            LudoPathObjectController lppcExtra = this.circulatPointExtra.GetComponentInChildren<LudoPathObjectController>(true);
+            if(lppc != lppcExtra) {
+                this._repositionPawns(lppcExtra);
             }
         }
 
@@ -720,7 +720,7 @@ namespace GaltaRio.LudoParty.UI {
             _oldSortingOrder = gameObject.GetComponent<Canvas>().sortingOrder;
 
             // set the current sorting order to above everything else
-            gameObject.GetComponent<Canvas>().sortingOrder = 150;
+            gameObject.GetComponent<Canvas>().sortingOrder = LudoPawnController.PAWN_SORTINGORGER_ANIMATED;
 
             // Viewport x runs from 0 at the left edge to 1 at the right. On the right half the
             // panel is mirrored on x.
