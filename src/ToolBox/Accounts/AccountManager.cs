@@ -76,8 +76,7 @@ namespace GaltaRio.ToolBox.Accounts
             // at the time of Awake():
             if (!_isInitialized)
             {
-                bool isReady = FacebookManager.IsReady;
-                _isInitialized = isReady;
+                _isInitialized = FacebookManager.IsReady;
             }
         }
 
@@ -726,7 +725,7 @@ namespace GaltaRio.ToolBox.Accounts
                 updateReq.KeysToRemove = new List<string>();
                 // Permission applies to every key written in this request; public and private
                 // values must be sent in separate calls.
-                updateReq.Permission = (UserDataPermission)(aPrivate ? UserDataPermission.Private : UserDataPermission.Public);
+                updateReq.Permission = aPrivate ? UserDataPermission.Private : UserDataPermission.Public;
 
                 foreach (KeyValuePair<string, string> data in aDataList)
                 {

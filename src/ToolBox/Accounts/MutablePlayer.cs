@@ -230,8 +230,7 @@ namespace GaltaRio.ToolBox.Accounts
         
         public string toJSON()
         {
-            string jsonStr = JsonConvert.SerializeObject(this);
-            return jsonStr;
+            return JsonConvert.SerializeObject(this);
         }
         
         public override string ToString()

@@ -36,8 +36,7 @@ namespace GaltaRio.ToolBox.Accounts
         /// </summary>
         public override string ToString()
         {
-            string jsonStr = JsonConvert.SerializeObject(this);
-            return jsonStr;
+            return JsonConvert.SerializeObject(this);
         }
         #endregion // PUBLIC METHODS
     }
