@@ -235,13 +235,13 @@ namespace GaltaRio.ToolBox.Accounts
             _newAccount = aResult.NewlyCreated;
 
             // Read the Info Results for easier usage
-            GetPlayerCombinedInfoResultPayload aInfoResult = aResult.InfoResultPayload;
+            GetPlayerCombinedInfoResultPayload infoResult = aResult.InfoResultPayload;
 
             // Add game configuration data:
             _titleData.Clear();
             // Title data is rebuilt from scratch on each login so that keys removed on the server
             // do not linger.
-            foreach (KeyValuePair<string, string> dataEntry in aInfoResult.TitleData)
+            foreach (KeyValuePair<string, string> dataEntry in infoResult.TitleData)
             {
                 _titleData.Add(dataEntry.Key, dataEntry.Value);
             }
@@ -253,22 +253,22 @@ namespace GaltaRio.ToolBox.Accounts
             // A first-ever login has no previous login time, so the current UTC time stands in.
             _localPlayer.setLastLoginTime(aResult.LastLoginTime != null ? aResult.LastLoginTime.Value : DateTime.UtcNow);
 
-            foreach (KeyValuePair<string, UserDataRecord> dataEntry in aInfoResult.UserData)
+            foreach (KeyValuePair<string, UserDataRecord> dataEntry in infoResult.UserData)
             {
                 _localPlayer.Data.Add(dataEntry.Key, dataEntry.Value.Value);
             }
 
-            foreach (KeyValuePair<string, UserDataRecord> dataEntry in aInfoResult.UserReadOnlyData)
+            foreach (KeyValuePair<string, UserDataRecord> dataEntry in infoResult.UserReadOnlyData)
             {
                 _localPlayer.Data.Add(dataEntry.Key, dataEntry.Value.Value);
             }
 
-            foreach (StatisticValue stat in aInfoResult.PlayerStatistics)
+            foreach (StatisticValue stat in infoResult.PlayerStatistics)
             {
                 _localPlayer.Stats.Add(stat.StatisticName, stat.Value);
             }
 
-            foreach (ItemInstance item in aInfoResult.UserInventory)
+            foreach (ItemInstance item in infoResult.UserInventory)
             {
                 Item inventoryItem = new Item
                 {
@@ -284,8 +284,8 @@ namespace GaltaRio.ToolBox.Accounts
 
             // Nickname and avatar stored on the server take precedence; the account-specific
             // values below are used only when they are empty.
-            string nickname = aInfoResult.AccountInfo.TitleInfo.DisplayName;
-            string avatar = aInfoResult.AccountInfo.TitleInfo.AvatarUrl;
+            string nickname = infoResult.AccountInfo.TitleInfo.DisplayName;
+            string avatar = infoResult.AccountInfo.TitleInfo.AvatarUrl;
 
             // Set default avatar:
             switch (_loginTypeInProgress)
@@ -333,8 +333,8 @@ namespace GaltaRio.ToolBox.Accounts
                 case AccountType.GAMECENTER:
                     // Play Games supplies the avatar through its own local-user type; an empty URL
                     // falls back to the default avatar.
-                    string aAvatarURL = (Social.localUser as PlayGamesLocalUser).AvatarURL;
-                    _localPlayer.setAvatarOriginal(string.IsNullOrEmpty(aAvatarURL) ? PROFILE_DEFAULT_AVATAR : aAvatarURL);
+                    string avatarURL = (Social.localUser as PlayGamesLocalUser).AvatarURL;
+                    _localPlayer.setAvatarOriginal(string.IsNullOrEmpty(avatarURL) ? PROFILE_DEFAULT_AVATAR : avatarURL);
 
                     if (string.IsNullOrEmpty(nickname))
                     {
@@ -356,8 +356,8 @@ namespace GaltaRio.ToolBox.Accounts
             _localPlayer.setAvatar(avatar);
             // Both currency codes are looked up by key, so the title must define them for login to
             // complete.
-            _localPlayer.setCoins(aInfoResult.UserVirtualCurrency[VC_COINS]);
-            _localPlayer.setGems(aInfoResult.UserVirtualCurrency[VC_GEMS]);
+            _localPlayer.setCoins(infoResult.UserVirtualCurrency[VC_COINS]);
+            _localPlayer.setGems(infoResult.UserVirtualCurrency[VC_GEMS]);
 
             // Retrieve location data:
             if (_localPlayer.Data.ContainsKey("location"))
