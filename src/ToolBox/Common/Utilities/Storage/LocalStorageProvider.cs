@@ -41,10 +41,10 @@ namespace GaltaRio.ToolBox.Common.Utilities.Storage
 			{
 				// If decryption yields an empty string, the store starts from the empty default,
 				// and the next save overwrites the stored string.
-				string temp = encryptedData.Decrypt(_encryptionPassphrase);
-				if(!string.IsNullOrEmpty(temp))
+				string decrypted = encryptedData.Decrypt(_encryptionPassphrase);
+				if(!string.IsNullOrEmpty(decrypted))
 				{
-					decryptedData = temp;
+					decryptedData = decrypted;
 				}
 
 				_store = JsonConvert.DeserializeObject<Store>(decryptedData);
