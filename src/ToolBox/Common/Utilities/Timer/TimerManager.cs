@@ -86,7 +86,7 @@ namespace GaltaRio.ToolBox.Common.Utilities.Timer
 			}
 		}
 
-		private void _internalUpdate(TimerClock aType, float aDT)
+		private void _internalUpdate(TimerClock aClockType, float aDT)
 		{
 			//-- Iterate over all enabled timers, skip any timers which are queued for removal
 			foreach(KeyValuePair<long, TimerEntry> kvp in _timerList)
@@ -94,7 +94,7 @@ namespace GaltaRio.ToolBox.Common.Utilities.Timer
 				TimerEntry currentTimer = kvp.Value;
 
 				//-- Skip timers of irrelevant type, and those queued for removal
-				if(currentTimer.ClockType != aType || _timersToRemove.Contains(kvp.Key))
+				if(currentTimer.ClockType != aClockType || _timersToRemove.Contains(kvp.Key))
 				{
 					continue;
 				}
