@@ -199,7 +199,7 @@ namespace GaltaRio.ToolBox.Photon
                 default:
                     // Only codes up to 200 are forwarded as game events, because Photon uses the
                     // highest codes for its own events.
-                    if(aEvent.Code >= (byte)0 && aEvent.Code <= (byte)200)
+                    if(aEvent.Code >= 0 && aEvent.Code <= 200)
                     {
                         if(OnGameEvent != null)	OnGameEvent(aEvent);
                     }
@@ -230,13 +230,13 @@ namespace GaltaRio.ToolBox.Photon
 			//-- Native SDK
 			NickName = aNickname;
 
-			Hashtable p = new Hashtable();
+			Hashtable playerProps = new Hashtable();
 			// Every player gets an avatar property, falling back to the default image. It is set
 			// before connecting so it goes with the player into rooms.
 			if(string.IsNullOrEmpty(aAvatar)) aAvatar = Constants.DefaultAvatar;
-			p.Add(Constants.PropertyAvatar, aAvatar);
+			playerProps.Add(Constants.PropertyAvatar, aAvatar);
 
-			LocalPlayer.SetCustomProperties(p);
+			LocalPlayer.SetCustomProperties(playerProps);
 
             Log.Debug("PHOTON: PLAYER: CONNECT: Connecting to region => {0}", _region);
             // True only means the attempt started, and success is reported later through
