@@ -118,15 +118,15 @@ namespace GaltaRio.ToolBox.Services
 	                // throw if the shape is different.
 	                if(kVP.Key == "stacked_notifications")
 	                {		                
-		                int cnt = 0;
-		                foreach(Dictionary<string,object> aItem in (List<object>)kVP.Value)
+		                int messageIndex = 0;
+		                foreach(Dictionary<string,object> stackedItem in (List<object>)kVP.Value)
 		                {
-			                Logger.Log.Info("Message => {0}", cnt);
-			                foreach(KeyValuePair<string, object> payloadKVP in aItem)
+			                Logger.Log.Info("Message => {0}", messageIndex);
+			                foreach(KeyValuePair<string, object> payloadKVP in stackedItem)
 			                {
 				                Logger.Log.Info("Payload => {0} => {1}", payloadKVP.Key, payloadKVP.Value.ToString());
 			                }
-			                cnt++;
+			                messageIndex++;
 		                }
 	                }	                 	
                 }
