@@ -128,14 +128,14 @@ namespace GaltaRio.LudoParty
                     }
                     player.LinkedPlayer = null;
                     player.stopTurnAnimation(true);
-                    foreach (LudoPawnController moveableTokens in player.Pawns)
+                    foreach (LudoPawnController pawn in player.Pawns)
                     {
-                        moveableTokens.goToStartPosition(false);
-                        moveableTokens.ResetPawnJoint();
-                        moveableTokens.Hide();
-                        if(moveableTokens.IsMoveSelectionUIShown)
+                        pawn.goToStartPosition(false);
+                        pawn.ResetPawnJoint();
+                        pawn.Hide();
+                        if(pawn.IsMoveSelectionUIShown)
                         {
-                            moveableTokens.HideMoveSelectionUI();
+                            pawn.HideMoveSelectionUI();
                         }
                     }
                 }
@@ -709,10 +709,10 @@ namespace GaltaRio.LudoParty
             SingletonBehaviour<UIController>.Instance.InGameChat.OnEmoticonPresetClickedCallback = actionChat;
             SingletonBehaviour<UIController>.Instance.InGameChat.OnTextPresetClickedCallback = actionChat;
 
-            SingletonBehaviour<UIController>.Instance.InGameFriendsUI.OnFriendAvatarClickedCallback = (a_bIsLocalPlayer, a_bFriendID) =>
+            SingletonBehaviour<UIController>.Instance.InGameFriendsUI.OnFriendAvatarClickedCallback = (a_bIsLocalPlayer, a_strFriendID) =>
             {
                 SingletonBehaviour<UIController>.Instance.InGameFriendsUI.Hide();
-                SingletonBehaviour<Game>.Instance.setupAndShowPlayerProfileScreen(a_bIsLocalPlayer, a_bFriendID);
+                SingletonBehaviour<Game>.Instance.setupAndShowPlayerProfileScreen(a_bIsLocalPlayer, a_strFriendID);
             };
             SingletonBehaviour<UIController>.Instance.InGameFriendsUI.OnInviteButtonClickedCallback = (string a_strFriendId) =>
             {
@@ -1006,9 +1006,9 @@ namespace GaltaRio.LudoParty
                 // An aborted connection can leave the queue flag set, which would stall every
                 // future queue run, so it is reset here.
                 _processingEventQue = false;
-                Game.GameType aPlayerGameType = SingletonBehaviour<Game>.Instance.CurrentGameType;
+                Game.GameType playerGameType = SingletonBehaviour<Game>.Instance.CurrentGameType;
 
-                if (aPlayerGameType == Game.GameType.Private)
+                if (playerGameType == Game.GameType.Private)
                 {
                     if (SingletonBehaviour<UIController>.Instance.ConnectingOverlay.IsShown)
                     {
@@ -1076,7 +1076,7 @@ namespace GaltaRio.LudoParty
                         PreparePlayers(false);
                     }
                 }
-                else if (aPlayerGameType == Game.GameType.Computer)
+                else if (playerGameType == Game.GameType.Computer)
                 {
                     // Games against the computer fill every other seat with a bot right away.
                     for (int i = 0; i < _gameplay.MaxPlayers - 1; i++)
@@ -1084,7 +1084,7 @@ namespace GaltaRio.LudoParty
                         _AddBot();
                     }
                 }
-                else if (aPlayerGameType == Game.GameType.Quick)
+                else if (playerGameType == Game.GameType.Quick)
                 {
                     // Quick games add one bot per timer tick until the table is full, and then the
                     // timer removes itself. Ticks are skipped while disconnected. The timer belongs to
@@ -1112,7 +1112,7 @@ namespace GaltaRio.LudoParty
                         }
                     });
                 }
-                else if (aPlayerGameType == Game.GameType.Local)
+                else if (playerGameType == Game.GameType.Local)
                 {
                     if (_gameplay.MaxPlayers == 2)
                     {
@@ -2409,8 +2409,8 @@ namespace GaltaRio.LudoParty
             }
             else
             {
-                string strTextPrefab = GameConfig.Config.ChatPresets.TextLocalKeys.Find(x => string.Equals(x, a_strMessage));
-                if (!string.IsNullOrEmpty(strTextPrefab))
+                string strTextPreset = GameConfig.Config.ChatPresets.TextLocalKeys.Find(x => string.Equals(x, a_strMessage));
+                if (!string.IsNullOrEmpty(strTextPreset))
                 {
                     pChatSenderPlayerUI.ShowChatText(ISILocalization.GetValueOf(a_strMessage));
                 }
