@@ -1793,7 +1793,7 @@ namespace GaltaRio.LudoParty
                                 // A roll of 6 cannot be undone. The undo button stays visible for
                                 // DieUnrollDuration. If it is still visible when that time runs
                                 // out, pawn selection and the turn-end check run as normal.
-                                if (rollValue != 6 && aPlayer.CanUndoRoll && _bUndoRollEnabled)
+                                if (rollValue != Constants.DiceRollRepeat && aPlayer.CanUndoRoll && _bUndoRollEnabled)
                                 {
                                     // Auto-move is turned off while the undo offer is shown, so
                                     // the roll is not used up before the player can undo it.
