@@ -568,7 +568,7 @@ namespace GaltaRio.LudoParty
 				foreach(Dictionary<string, object> item in entries)
 				{
 					Logger.Log.Info("itemt: {0}", item.ToString());
-					IDictionary col = (IDictionary)item;
+					IDictionary col = item;
 					Dictionary<string, object> dictData = new Dictionary<string, object>();
 					foreach(object key in col.Keys)
 					{
