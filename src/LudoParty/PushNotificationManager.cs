@@ -629,13 +629,13 @@ namespace GaltaRio.LudoParty
 
 		public void SendJoinTableInvite(string a_strTitle, string a_strMessage, bool a_bAutoInvite, string a_strTableName, long a_lBetAmount, Dictionary<string, Dictionary<string, string>> a_dictPlayerData)
 		{
-			foreach(var otherPlayerID in a_dictPlayerData)
+			foreach(var otherPlayer in a_dictPlayerData)
 			{
-				Game.ProfileData profileData = Game.ProfileDataHandler.GetOtherPlayerData(otherPlayerID.Value);
+				Game.ProfileData profileData = Game.ProfileDataHandler.GetOtherPlayerData(otherPlayer.Value);
 				if(!string.IsNullOrEmpty(profileData.NotificationID))
 				{
-					InviteList item  = new InviteList(otherPlayerID.Key, profileData.NotificationID);
-					Logger.Log.Info("Push Notification Manager: Send Join table Invite : Sending invite to player => {0} with notification ID => {1}", otherPlayerID.Key, profileData.NotificationID);
+					InviteList item  = new InviteList(otherPlayer.Key, profileData.NotificationID);
+					Logger.Log.Info("Push Notification Manager: Send Join table Invite : Sending invite to player => {0} with notification ID => {1}", otherPlayer.Key, profileData.NotificationID);
 					this.SendJoinTableInvitation(a_strTitle, a_strMessage, a_bAutoInvite, a_strTableName, a_lBetAmount, item);
 				}
 			}
