@@ -29,15 +29,15 @@ public static class AutoPushNotifier
     {
         IsInited = true;
         
-        string sJoinTimeMillis = string.Empty;
-        StorageManager.Local.get(ACCOUNT_DATA, LAST_TABLE_AUTO_INVITE_NOTIF_TIME, ref sJoinTimeMillis);
+        string sLastNotifTime = string.Empty;
+        StorageManager.Local.get(ACCOUNT_DATA, LAST_TABLE_AUTO_INVITE_NOTIF_TIME, ref sLastNotifTime);
 
-        if (!string.IsNullOrEmpty(sJoinTimeMillis))
+        if (!string.IsNullOrEmpty(sLastNotifTime))
         {
             // The stored time is written with DateTime.ToString and read back with TryParse under
             // the current culture. If parsing fails the time stays at DateTime.MinValue, so the
             // next join sends at once.
-            DateTime.TryParse(sJoinTimeMillis, out s_lastTimeTableJoinNotifSent);
+            DateTime.TryParse(sLastNotifTime, out s_lastTimeTableJoinNotifSent);
         }
         Logger.Log.Info("AutoPushNotifier: s_lastTimeTableJoinNotifSent: " + s_lastTimeTableJoinNotifSent);
         s_iTableAutoInviteCooldownInSeconds = Config.Generals.AutoNotifCooldownSeconds;
@@ -77,10 +77,10 @@ public static class AutoPushNotifier
             string sInviteQuickJoinTitle = InfinityEngine.Localization.ISILocalization.GetValueOf("auto_notif_title", true);
             string sInviteQuickJoinMesg = InfinityEngine.Localization.ISILocalization.GetFormatedValueOf("auto_notif_message", AccountManager.LocalPlayer.Nickname);
 
-            foreach(var friendAccounts in AccountManager.LocalPlayer.Friends)
+            foreach(var friendAccount in AccountManager.LocalPlayer.Friends)
             {
                 // Add throws if two friends share an id.
-                friendsNotifDatas.Add(friendAccounts.Id, friendAccounts.Data);
+                friendsNotifDatas.Add(friendAccount.Id, friendAccount.Data);
             }
 
             SingletonBehaviour<Game>.Instance.NotificationManager.SendJoinTableInvite(sInviteQuickJoinTitle, sInviteQuickJoinMesg, true, a_strTableName, a_lBetAmount, friendsNotifDatas);
