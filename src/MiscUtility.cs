@@ -167,7 +167,7 @@ public class MiscUtility
         {
             // Months are whole days divided by 30. For example, 30–59 days gives 1 and uses the
             // singular key; 75 days gives 2.
-            int l_iMonths = Convert.ToInt32 (Math.Floor ((double) l_TimeSpan.Days / 30));
+            int l_iMonths = Convert.ToInt32 (Math.Floor ((double) l_TimeSpan.Days / MONTH_IN_DAYS));
             return l_iMonths <= 1 ? ISILocalization.GetFormatedValueOf ("month_ago", "1") : ISILocalization.GetFormatedValueOf ("months_ago", l_iMonths);
         }
         // From 360 days on, years are whole days divided by 365, so anything from 360 to 729 days
