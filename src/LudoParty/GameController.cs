@@ -2468,8 +2468,8 @@ namespace GaltaRio.LudoParty
 
 
         /// <summary>
-        /// Returns true when the path that isBlockedByJointToken checks is clear, meaning the call
-        /// returned no blocking cell.
+        /// Returns true when a joined pawn blocks the path, which the pawn's own isBlockedByJointToken
+        /// tells by returning no cell.
         /// </summary>
         public bool isBlockedByJointToken(Player aPlayer, int aToken, int aNewPosition)
         {
