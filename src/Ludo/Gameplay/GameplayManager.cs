@@ -13,6 +13,7 @@ using GaltaRio.ToolBox.Common.Utilities;
 using GaltaRio.ToolBox.Common.Utilities.Logger;
 using GaltaRio.ToolBox.Common.Utilities.Serializable;
 using GaltaRio.ToolBox.Common.Utilities.Timer;
+using GaltaRio.ToolBox.Photon;
 
 namespace GaltaRio.Ludo.Gameplay
 {
@@ -1242,7 +1243,7 @@ namespace GaltaRio.Ludo.Gameplay
 				}
 				case EventTurnBegin:
 				{
-					Hashtable dataTable = (Hashtable) aEvent.Parameters[(byte)245];
+					Hashtable dataTable = (Hashtable) aEvent.Parameters[(byte)ParameterKey.CustomData];
 					Corner newTurnCorner = (Corner)(byte)dataTable[Constants.ParamCorner];
 
 					Player currentPlayer = getPlayerForCorner(newTurnCorner);
@@ -1263,7 +1264,7 @@ namespace GaltaRio.Ludo.Gameplay
 				}
 				case EventTurnEnd:
 				{
-					Hashtable dataTable = (Hashtable) aEvent.Parameters[(byte)245];
+					Hashtable dataTable = (Hashtable) aEvent.Parameters[(byte)ParameterKey.CustomData];
 					Corner endTurnCorner = (Corner)(byte)dataTable[Constants.ParamCorner];
 
 					Player endPlayer = getPlayerForCorner(endTurnCorner);
@@ -1288,7 +1289,7 @@ namespace GaltaRio.Ludo.Gameplay
 				}
 				case EventDiceRoll:
 				{
-					Hashtable dataTable = (Hashtable) aEvent.Parameters[(byte)245];
+					Hashtable dataTable = (Hashtable) aEvent.Parameters[(byte)ParameterKey.CustomData];
 					Corner rollCorner = (Corner)(byte)dataTable[Constants.ParamCorner];
 					int[] diceRolls = (int[])dataTable[Constants.ParamDiceRolls];
 
@@ -1324,7 +1325,7 @@ namespace GaltaRio.Ludo.Gameplay
 				}
 				case EventUndoRoll:
 				{
-					Hashtable dataTable = (Hashtable) aEvent.Parameters[(byte)245];
+					Hashtable dataTable = (Hashtable) aEvent.Parameters[(byte)ParameterKey.CustomData];
 					Corner undoRollCorner = (Corner)(byte)dataTable[Constants.ParamCorner];
 					byte rollUndone = (byte)dataTable[Constants.ParamDataOne];
 
@@ -1346,7 +1347,7 @@ namespace GaltaRio.Ludo.Gameplay
 				}
 				case EventMove:
 				{
-					Hashtable dataTable = (Hashtable) aEvent.Parameters[(byte)245];
+					Hashtable dataTable = (Hashtable) aEvent.Parameters[(byte)ParameterKey.CustomData];
 					Corner moveCorner = (Corner)(byte)dataTable[Constants.ParamCorner];
 					int tokenNum = (int)dataTable[Constants.ParamToken];
 
@@ -1472,7 +1473,7 @@ namespace GaltaRio.Ludo.Gameplay
 				}
 				case EventTokenJoined:
 				{
-					Hashtable dataTable = (Hashtable) aEvent.Parameters[(byte)245];
+					Hashtable dataTable = (Hashtable) aEvent.Parameters[(byte)ParameterKey.CustomData];
 					Corner joinCorner = (Corner)(byte)dataTable[Constants.ParamCorner];
 					int first = (int)dataTable[Constants.ParamDataOne];
 					int second = (int)dataTable[Constants.ParamDataTwo];
@@ -1491,7 +1492,7 @@ namespace GaltaRio.Ludo.Gameplay
 				}
 				case EventTokenBroken:
 				{
-					Hashtable dataTable = (Hashtable) aEvent.Parameters[(byte)245];
+					Hashtable dataTable = (Hashtable) aEvent.Parameters[(byte)ParameterKey.CustomData];
 					Corner brokeCorner = (Corner)dataTable[Constants.ParamCorner];
 					int first = (int)dataTable[Constants.ParamDataOne];
 					int second = (int)dataTable[Constants.ParamDataTwo];
@@ -1510,7 +1511,7 @@ namespace GaltaRio.Ludo.Gameplay
 				}
 				case EventTokenHome:
 				{
-					Hashtable dataTable = (Hashtable) aEvent.Parameters[(byte)245];
+					Hashtable dataTable = (Hashtable) aEvent.Parameters[(byte)ParameterKey.CustomData];
 					Corner homeCorner = (Corner)(byte)dataTable[Constants.ParamCorner];
 					int tokenNum = (int)dataTable[Constants.ParamToken];
 
@@ -1531,7 +1532,7 @@ namespace GaltaRio.Ludo.Gameplay
 				}
 				case EventKill:
 				{
-					Hashtable dataTable = (Hashtable) aEvent.Parameters[(byte)245];
+					Hashtable dataTable = (Hashtable) aEvent.Parameters[(byte)ParameterKey.CustomData];
 					Corner attackerCorner = (Corner)dataTable[Constants.ParamCorner];
 					byte attackToken = (byte)dataTable[Constants.ParamToken];
 					Corner victimCorner = (Corner)dataTable[Constants.ParamTargetCorner];
@@ -1556,7 +1557,7 @@ namespace GaltaRio.Ludo.Gameplay
 				}
 				case EventXPGranted:
                 {
-                    Hashtable dataTable = (Hashtable)aEvent.Parameters[(byte)245];
+                    Hashtable dataTable = (Hashtable)aEvent.Parameters[(byte)ParameterKey.CustomData];
                     Corner playerCorner = (Corner)dataTable[Constants.ParamCorner];
                     short tokenNum = (short)dataTable[Constants.ParamToken];
                     int xp = (int)dataTable[Constants.ParamDataOne];
@@ -1575,7 +1576,7 @@ namespace GaltaRio.Ludo.Gameplay
 				}
 				case EventPlayerRanked:
 				{
-					Hashtable dataTable = (Hashtable) aEvent.Parameters[(byte)245];
+					Hashtable dataTable = (Hashtable) aEvent.Parameters[(byte)ParameterKey.CustomData];
                     Corner playerCorner = (Corner)dataTable[Constants.ParamCorner];
 					byte rank = (byte)dataTable[Constants.ParamDataOne];
 					int reward = (int)dataTable[Constants.ParamDataTwo];
@@ -1602,7 +1603,7 @@ namespace GaltaRio.Ludo.Gameplay
 				}
 				case EventChat:
 				{
-					Hashtable dataTable = (Hashtable) aEvent.Parameters[(byte)245];
+					Hashtable dataTable = (Hashtable) aEvent.Parameters[(byte)ParameterKey.CustomData];
 					Corner playerCorner = (Corner)dataTable[Constants.ParamCorner];
 					string msg = (string)dataTable[Constants.ParamMsg];
 
@@ -1620,7 +1621,7 @@ namespace GaltaRio.Ludo.Gameplay
 				}
 				case EventSelfBotDone:
 				{
-					Hashtable dataTable = (Hashtable) aEvent.Parameters[(byte)245];
+					Hashtable dataTable = (Hashtable) aEvent.Parameters[(byte)ParameterKey.CustomData];
 					Corner botCorner = (Corner)dataTable[Constants.ParamCorner];
 					Player bot = getPlayerForCorner(botCorner);
 
