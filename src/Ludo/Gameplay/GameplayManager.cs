@@ -990,12 +990,12 @@ namespace GaltaRio.Ludo.Gameplay
 			if (victimTwins.isValid() && !attackerTwins.isValid()) {
 				return false;
 			}
-			bool areBothEnemyStatic = (victimTwins.isValid() && attackerTwins.isValid());
+			bool areBothJoint = (victimTwins.isValid() && attackerTwins.isValid());
 
 			//Make sure if the victim token is on safe tokens list, only a joint token against a joint token can kill it
 			int[] safeTokens = GenericHelpers.getSafeTokens(this, aVictim);
 			Log.Debug("GAMEPLAY: ACTION: TRY-KILL: victim={0} safeTokens={1}", aVictim.Nickname, JsonConvert.SerializeObject(safeTokens));
-			if (!areBothEnemyStatic && safeTokens.Contains(aVictimToken)) {
+			if (!areBothJoint && safeTokens.Contains(aVictimToken)) {
 				return false;
 			}
 
@@ -1105,12 +1105,12 @@ namespace GaltaRio.Ludo.Gameplay
 				diceRoll = (diceRoll >> 1);
 			}
 
-			bool isEntrySafe = isEntryToHomeAllowed(aPlayer);
+			bool isHomeEntryAllowed = isEntryToHomeAllowed(aPlayer);
 			int newPosition = (tokenPosition + diceRoll);
 
 			if (tokenPosition < Constants.LocationHomePathBegin && (tokenPosition + diceRoll) > Constants.LocationPathEnd) {
 				// Token is roaming past the end of the path
-				if (isEntrySafe) {
+				if (isHomeEntryAllowed) {
 					newPosition += 1; // This is because the last track in path (i.e. 50) only acts as a marker for home path
 				} else {
 					newPosition -= Constants.LocationPathEnd; // Token keeps roaming around the path
@@ -1131,17 +1131,17 @@ namespace GaltaRio.Ludo.Gameplay
 			}
 
 			if (isBaseExit) {
-				Log.Info("GAMEPLAY: GET-MOVE: BASE-EXIT: token={0} roll={1} oldPos={2} newPos={3} homeAllowed={4}\n{5}", aTokenNum, diceRoll, tokenPosition, newPosition, isEntrySafe, aPlayer);
+				Log.Info("GAMEPLAY: GET-MOVE: BASE-EXIT: token={0} roll={1} oldPos={2} newPos={3} homeAllowed={4}\n{5}", aTokenNum, diceRoll, tokenPosition, newPosition, isHomeEntryAllowed, aPlayer);
 				return newPosition;
 			}
 
 			if (newPosition == Constants.LocationHome) {
-				Log.Info("GAMEPLAY: GET-MOVE: HOME: token={0} roll={1} oldPos={2} newPos={3} homeAllowed={4}\n{5}", aTokenNum, diceRoll, tokenPosition, newPosition, isEntrySafe, aPlayer);
+				Log.Info("GAMEPLAY: GET-MOVE: HOME: token={0} roll={1} oldPos={2} newPos={3} homeAllowed={4}\n{5}", aTokenNum, diceRoll, tokenPosition, newPosition, isHomeEntryAllowed, aPlayer);
 				return newPosition;
 			}
 
 			if (tokenPosition > 0 && newPosition < Constants.LocationHome) {
-				Log.Info("GAMEPLAY: GET-MOVE: NORMAL: token={0} roll={1} oldPos={2} newPos={3} homeAllowed={4}\n{5}", aTokenNum, diceRoll, tokenPosition, newPosition, isEntrySafe, aPlayer);
+				Log.Info("GAMEPLAY: GET-MOVE: NORMAL: token={0} roll={1} oldPos={2} newPos={3} homeAllowed={4}\n{5}", aTokenNum, diceRoll, tokenPosition, newPosition, isHomeEntryAllowed, aPlayer);
 				return newPosition;
 			}
 
