@@ -105,11 +105,11 @@ namespace GaltaRio.Ludo.Gameplay
                         }
                         else
                         {
-                            bool tUnduRollRK;
+                            bool tTryUndoRoll;
 
-                            tUnduRollRK = (Helpers.Range(Helpers.getRNG(), 1, 100) < 10);
+                            tTryUndoRoll = (Helpers.Range(Helpers.getRNG(), 1, 100) < 10);
 
-                            if (CanUndoRoll && tUnduRollRK)
+                            if (CanUndoRoll && tTryUndoRoll)
                             {
                                 if (!_manager.actionUndoRoll())
                                 {
