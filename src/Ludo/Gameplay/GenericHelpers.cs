@@ -57,7 +57,7 @@ namespace GaltaRio.Ludo.Gameplay
 
 			for (var i = 0; i < lTokens.Length; i++)
 			{
-				if (lTokens[i] == 0)
+				if (lTokens[i] == Constants.LocationBase)
 				{
 					return i;
 				}
@@ -250,7 +250,7 @@ namespace GaltaRio.Ludo.Gameplay
 		{
 			var lHomeEntryAllowed = aManager.isEntryToHomeAllowed(aPlayer);
 			
-			for (var i = 0; i < 4; i++)
+			for (var i = 0; i < Constants.TokenTotal; i++)
 			{
 				var lPlayerCurrentPos = aPlayer.Tokens[i];
 				// A token that passes LocationPathEnd before reaching the home path either steps
@@ -277,7 +277,7 @@ namespace GaltaRio.Ludo.Gameplay
 						continue;
 					}
 						
-					for (var k = 0; k < 4; k++)
+					for (var k = 0; k < Constants.TokenTotal; k++)
 					{
 						if (aManager.GameState.canKillToken(aPlayer, i, aManager.Players[j], k, lPlayerTargetPos))
 						{
@@ -347,7 +347,7 @@ namespace GaltaRio.Ludo.Gameplay
 			
 			for (var lRollIndex = 0; lRollIndex < aPlayer.DiceRolls.Length; lRollIndex++)
 			{
-				for (var i = 0; i < 4; i++)
+				for (var i = 0; i < Constants.TokenTotal; i++)
 				{
 					var lPlayerCurrentPos = aPlayer.Tokens[i];
 					var lPlayerTargetPos = lPlayerCurrentPos + aPlayer.DiceRolls[lRollIndex];
@@ -372,7 +372,7 @@ namespace GaltaRio.Ludo.Gameplay
 							continue;
 						}
 						
-						for (var k = 0; k < 4; k++)
+						for (var k = 0; k < Constants.TokenTotal; k++)
 						{
 							if (aManager.GameState.canKillToken(aPlayer, i, aManager.Players[j], k, lPlayerTargetPos))
 							{
@@ -388,7 +388,7 @@ namespace GaltaRio.Ludo.Gameplay
 
 			for (var lRollIndex = 0; lRollIndex < aPlayer.DiceRolls.Length; lRollIndex++)
 			{
-				for (var i = 0; i < 4; i++)
+				for (var i = 0; i < Constants.TokenTotal; i++)
 				{
 					var lPlayerCurrentPos = aPlayer.Tokens[i];
 					var lDifference = Constants.LocationHome - lPlayerCurrentPos;
@@ -423,7 +423,7 @@ namespace GaltaRio.Ludo.Gameplay
    
 			for (var lRollIndex = 0; lRollIndex < aPlayer.DiceRolls.Length; lRollIndex++)
 			{
-				if (aPlayer.DiceRolls[lRollIndex] == 6)
+				if (aPlayer.DiceRolls[lRollIndex] == Constants.DiceRollExit)
 				{
 					var lPlayerHomeToken = getFirstTokenAtBase(aPlayer);
 					if (lPlayerHomeToken != -1)
@@ -478,7 +478,7 @@ namespace GaltaRio.Ludo.Gameplay
 				}
 			}
 			
-			for (var i = 0; i < 4; i++)
+			for (var i = 0; i < Constants.TokenTotal; i++)
 			{
 				for (var lRollIndex = 0; lRollIndex < aPlayer.DiceRolls.Length; lRollIndex++)
 				{
