@@ -93,23 +93,23 @@ namespace GaltaRio.Ludo.Gameplay
 		public static int getClosestToHomeToken(Player aPlayer)
 		{
 			var lTokens = aPlayer.Tokens;
-			var lToBeTokenIndex = 0;
+			var lClosestIndex = 0;
 
 			for (var i = 1; i < lTokens.Length; i++)
 			{
 				if ((lTokens[i] >= Constants.LocationPathBegin) && 
-				    (lTokens[i] < Constants.LocationHome) && ((lTokens[i] > lTokens[lToBeTokenIndex]) || (lTokens[lToBeTokenIndex] >= Constants.LocationHome)))
+				    (lTokens[i] < Constants.LocationHome) && ((lTokens[i] > lTokens[lClosestIndex]) || (lTokens[lClosestIndex] >= Constants.LocationHome)))
 				{
-					lToBeTokenIndex = i;
+					lClosestIndex = i;
 				}
 			}
 
 			// Index 0 is the starting candidate without being checked, so it is tested here before
 			// being returned.
-			if ((lTokens[lToBeTokenIndex] >= Constants.LocationPathBegin) && 
-			    (lTokens[lToBeTokenIndex] < Constants.LocationHome))
+			if ((lTokens[lClosestIndex] >= Constants.LocationPathBegin) && 
+			    (lTokens[lClosestIndex] < Constants.LocationHome))
 			{
-				return lToBeTokenIndex;
+				return lClosestIndex;
 			}
 			
 			return -1;
@@ -425,21 +425,21 @@ namespace GaltaRio.Ludo.Gameplay
 			{
 				if (aPlayer.DiceRolls[lRollIndex] == Constants.DiceRollExit)
 				{
-					var lPlayerHomeToken = getFirstTokenAtBase(aPlayer);
-					if (lPlayerHomeToken != -1)
+					var lPlayerBaseToken = getFirstTokenAtBase(aPlayer);
+					if (lPlayerBaseToken != -1)
 					{
 						var lMoveTokenFromBase = true;
 						
 						// In a Quick game after a kill, a 6 only brings out token 0. Other tokens
 						// stay at base.
-						if ((aManager.Type == GameType.Quick) && (aPlayer.Kills > 0) && (lPlayerHomeToken != 0))	
+						if ((aManager.Type == GameType.Quick) && (aPlayer.Kills > 0) && (lPlayerBaseToken != 0))	
 						{
 							lMoveTokenFromBase = false;
 						}
 
 						if (lMoveTokenFromBase)
 						{
-							if (aManager.actionMoveToken(lPlayerHomeToken, lRollIndex) != -1)
+							if (aManager.actionMoveToken(lPlayerBaseToken, lRollIndex) != -1)
 							{
 								return true;
 							}	
@@ -499,17 +499,17 @@ namespace GaltaRio.Ludo.Gameplay
 		public static void initializeProfiles()
 		{
 			var lCsvData = Resources.Load< TextAsset >("Profiles").text;
-			var lList = new List< string >(lCsvData.Split(new [] {'\n'}));
+			var lRows = new List< string >(lCsvData.Split(new [] {'\n'}));
 
-			foreach (var lRow in lList)
+			foreach (var lRow in lRows)
 			{
-				var lTokens = lRow.Split(new [] {','});
+				var lFields = lRow.Split(new [] {','});
 				
 				var lEntry = new Profile();
 				
-				lEntry.UserId = lTokens[0];
-				lEntry.Name = lTokens[1];
-				lEntry.Avatar = lTokens[2];
+				lEntry.UserId = lFields[0];
+				lEntry.Name = lFields[1];
+				lEntry.Avatar = lFields[2];
 				lEntry.InUse = false;
 				
 				_profileList.Add(lEntry);
