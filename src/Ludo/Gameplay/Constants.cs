@@ -27,7 +27,7 @@ namespace GaltaRio.Ludo.Gameplay
         /// <summary>
         /// Custom-type code sent with JointToken values; every client must use the same byte.
         /// </summary>
-        public static readonly byte PhotonCustomTypeJoinToken = 1;
+        public static readonly byte PhotonCustomTypeJointToken = 1;
 
         public static readonly int InvalidToken = -1;
 

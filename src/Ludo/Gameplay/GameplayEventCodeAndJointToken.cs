@@ -94,7 +94,7 @@ namespace GaltaRio.Ludo.Gameplay
         /// </summary>
         public static bool photonRegister()
         {
-            return PhotonPeer.RegisterType(typeof(JointToken), Constants.PhotonCustomTypeJoinToken, serializeMethod, deserializeMethod);
+            return PhotonPeer.RegisterType(typeof(JointToken), Constants.PhotonCustomTypeJointToken, serializeMethod, deserializeMethod);
         }
     }
 }
