@@ -367,7 +367,7 @@ public partial class StagingPhoton : MonoBehaviour, IGameState
         // Any earlier pending action is replaced, so only the reaction to the latest move runs.
         _stopAllTimers();
 
-        _userDelayTimer = SingletonBehaviour<TimerManager>.Instance.addTimer(TimerType.ONESHOT, TimerClock.GAMETIME, _getUserDelay(), null, (Action<long, System.Object>)((id, context) =>
+        _userDelayTimer = SingletonBehaviour<TimerManager>.Instance.addTimer(TimerType.ONESHOT, TimerClock.GAMETIME, _getUserDelay(), null, (id, context) =>
         {
             // After a move: finish the turn if no rolls remain, play the best move if one is
             // possible, otherwise finish the turn.
@@ -383,7 +383,7 @@ public partial class StagingPhoton : MonoBehaviour, IGameState
             {
                 _gameplay.actionTurnComplete();
             }
-        }));
+        });
     }
 
     private void _gameplay_OnDiceRolled(Player aPlayer, int aRollIndex)
@@ -402,7 +402,7 @@ public partial class StagingPhoton : MonoBehaviour, IGameState
 
         _stopAllTimers();
 
-        _userDelayTimer = SingletonBehaviour<TimerManager>.Instance.addTimer(TimerType.ONESHOT, TimerClock.GAMETIME, _getUserDelay(), null, (Action<long, System.Object>)((id, context) =>
+        _userDelayTimer = SingletonBehaviour<TimerManager>.Instance.addTimer(TimerType.ONESHOT, TimerClock.GAMETIME, _getUserDelay(), null, (id, context) =>
         {
             // Once rolling is no longer allowed, the rolled value must be used or the turn passed;
             // otherwise the player rolls again.
@@ -421,7 +421,7 @@ public partial class StagingPhoton : MonoBehaviour, IGameState
             {
                 _gameplay.actionTurnComplete();
             }
-        }));
+        });
     }
 
     private void _gameplay_OnTurnBegin(Player aPlayer)
@@ -439,13 +439,13 @@ public partial class StagingPhoton : MonoBehaviour, IGameState
         _stopAllTimers();
 
         // The local player's turn always starts with a roll after the random delay.
-        _userDelayTimer = SingletonBehaviour<TimerManager>.Instance.addTimer(TimerType.ONESHOT, TimerClock.GAMETIME, _getUserDelay(), null, (Action<long, System.Object>)((id, context) =>
+        _userDelayTimer = SingletonBehaviour<TimerManager>.Instance.addTimer(TimerType.ONESHOT, TimerClock.GAMETIME, _getUserDelay(), null, (id, context) =>
         {
             if (!_gameplay.actionRoll())
             {
                 _gameplay.actionTurnComplete();
             }
-        }));
+        });
     }
 
     private void _gameplay_OnTurnEnd(Player aPlayer)
