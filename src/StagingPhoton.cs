@@ -114,14 +114,14 @@ public partial class StagingPhoton : MonoBehaviour, IGameState
 
         string body = JsonConvert.SerializeObject(createReq);
 
-        HTTPRequest r = new HTTPRequest(uri);
+        HTTPRequest request = new HTTPRequest(uri);
 
-        r.MethodType = HTTPMethods.Post;
-        r.SetHeader("Content-Type", "application/json");
+        request.MethodType = HTTPMethods.Post;
+        request.SetHeader("Content-Type", "application/json");
 
-        r.RawData = System.Text.Encoding.UTF8.GetBytes(body);
+        request.RawData = System.Text.Encoding.UTF8.GetBytes(body);
 
-        r.Callback = (req, resp) =>
+        request.Callback = (req, resp) =>
         {
             // A null response means the request itself failed, so the exception is logged rather
             // than a status code.
@@ -135,7 +135,7 @@ public partial class StagingPhoton : MonoBehaviour, IGameState
             }
         };
 
-        r.Send();
+        request.Send();
     }
 
     void _login(AccountType aType)
@@ -255,7 +255,7 @@ public partial class StagingPhoton : MonoBehaviour, IGameState
             // tokens.
             for (int i = 0, size = _gameplay.LocalPlayer.Tokens.Length; i < size; i++)
             {
-                int target = _gameplay.LocalPlayer.Tokens[i];
+                int position = _gameplay.LocalPlayer.Tokens[i];
                 string info = "Base";
 
                 // The order of these checks decides the label when a position matches more than
@@ -277,7 +277,7 @@ public partial class StagingPhoton : MonoBehaviour, IGameState
                     info = "Safe";
                 }
 
-                MainPlayerTokenList[i].text = string.Format("Token {0} => {1} ({2})", i, target, info);
+                MainPlayerTokenList[i].text = string.Format("Token {0} => {1} ({2})", i, position, info);
             }
         }
     }
