@@ -427,7 +427,7 @@ namespace GaltaRio.Ludo.Gameplay
 			_playerLocal.Peer.CurrentRoom.IsVisible = false;
 
 			foreach (KeyValuePair<int, ExitGames.Client.Photon.LoadBalancing.Player> entry in CurrentRoom.Players) {
-				string userId = (string)entry.Value.UserId;
+				string userId = entry.Value.UserId;
 
 				var existingPlayer = getPlayerForUserId(userId);
 				if (existingPlayer == null) {
@@ -450,16 +450,16 @@ namespace GaltaRio.Ludo.Gameplay
 			} else if (MaxPlayers == 4) {
 				int team = 1; //1-4
 				int corner = 1; //1-4
-				_playerLocal.Team = (Team)(byte)team;
-				_playerLocal.Corner = (Corner)(byte)corner;
+				_playerLocal.Team = (Team)team;
+				_playerLocal.Corner = (Corner)corner;
 				Log.Info("GAMEPLAY: PLAYER: {0}: name={1} id={2} team={3} corner={4}", _playerLocal.UserId, _playerLocal.Nickname, _playerLocal.Id, _playerLocal.Team, _playerLocal.Corner);
 
 				foreach (var player in _players) {
 					if (player.Type != PlayerType.Local) {
 						team++;
 						corner++;
-						player.Team = (Team)(byte)team;
-						player.Corner = (Corner)(byte)corner;
+						player.Team = (Team)team;
+						player.Corner = (Corner)corner;
 						Log.Info("GAMEPLAY: PLAYER: {0}: name={1} id={2} team={3} corner={4}", player.UserId, player.Nickname, player.Id, player.Team, player.Corner);
 					}
 				}
