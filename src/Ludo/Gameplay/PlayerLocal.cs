@@ -299,8 +299,8 @@ namespace GaltaRio.Ludo.Gameplay
                 var tPhotonPlayer = _manager.LocalPlayer.Peer.CurrentRoom.GetPlayer(aActorId);
                 if (tPhotonPlayer != null)
                 {
-                    var tAddPlayer = _manager.getPlayerForUserId(tPhotonPlayer.UserId);
-                    if (tAddPlayer == null)
+                    var tExistingPlayer = _manager.getPlayerForUserId(tPhotonPlayer.UserId);
+                    if (tExistingPlayer == null)
                     {
                         _manager._addPlayer(PlayerType.Remote, aActorId);
                     }
