@@ -114,14 +114,14 @@ public partial class StagingPhoton : MonoBehaviour, IGameState
 
         string body = JsonConvert.SerializeObject(createReq);
 
-        HTTPRequest r = new HTTPRequest(uri);
+        HTTPRequest request = new HTTPRequest(uri);
 
-        r.MethodType = HTTPMethods.Post;
-        r.SetHeader("Content-Type", "application/json");
+        request.MethodType = HTTPMethods.Post;
+        request.SetHeader("Content-Type", "application/json");
 
-        r.RawData = System.Text.Encoding.UTF8.GetBytes(body);
+        request.RawData = System.Text.Encoding.UTF8.GetBytes(body);
 
-        r.Callback = (req, resp) =>
+        request.Callback = (req, resp) =>
         {
             // A null response means the request itself failed, so the exception is logged rather
             // than a status code.
@@ -135,7 +135,7 @@ public partial class StagingPhoton : MonoBehaviour, IGameState
             }
         };
 
-        r.Send();
+        request.Send();
     }
 
     void _login(AccountType aType)
@@ -255,7 +255,7 @@ public partial class StagingPhoton : MonoBehaviour, IGameState
             // tokens.
             for (int i = 0, size = _gameplay.LocalPlayer.Tokens.Length; i < size; i++)
             {
-                int target = _gameplay.LocalPlayer.Tokens[i];
+                int position = _gameplay.LocalPlayer.Tokens[i];
                 string info = "Base";
 
                 // The order of these checks decides the label when a position matches more than
@@ -277,7 +277,7 @@ public partial class StagingPhoton : MonoBehaviour, IGameState
                     info = "Safe";
                 }
 
-                MainPlayerTokenList[i].text = string.Format("Token {0} => {1} ({2})", i, target, info);
+                MainPlayerTokenList[i].text = string.Format("Token {0} => {1} ({2})", i, position, info);
             }
         }
     }
@@ -367,7 +367,7 @@ public partial class StagingPhoton : MonoBehaviour, IGameState
         // Any earlier pending action is replaced, so only the reaction to the latest move runs.
         _stopAllTimers();
 
-        _userDelayTimer = SingletonBehaviour<TimerManager>.Instance.addTimer(TimerType.ONESHOT, TimerClock.GAMETIME, _getUserDelay(), null, (Action<long, System.Object>)((id, context) =>
+        _userDelayTimer = SingletonBehaviour<TimerManager>.Instance.addTimer(TimerType.ONESHOT, TimerClock.GAMETIME, _getUserDelay(), null, (id, context) =>
         {
             // After a move: finish the turn if no rolls remain, play the best move if one is
             // possible, otherwise finish the turn.
@@ -383,7 +383,7 @@ public partial class StagingPhoton : MonoBehaviour, IGameState
             {
                 _gameplay.actionTurnComplete();
             }
-        }));
+        });
     }
 
     private void _gameplay_OnDiceRolled(Player aPlayer, int aRollIndex)
@@ -402,7 +402,7 @@ public partial class StagingPhoton : MonoBehaviour, IGameState
 
         _stopAllTimers();
 
-        _userDelayTimer = SingletonBehaviour<TimerManager>.Instance.addTimer(TimerType.ONESHOT, TimerClock.GAMETIME, _getUserDelay(), null, (Action<long, System.Object>)((id, context) =>
+        _userDelayTimer = SingletonBehaviour<TimerManager>.Instance.addTimer(TimerType.ONESHOT, TimerClock.GAMETIME, _getUserDelay(), null, (id, context) =>
         {
             // Once rolling is no longer allowed, the rolled value must be used or the turn passed;
             // otherwise the player rolls again.
@@ -421,7 +421,7 @@ public partial class StagingPhoton : MonoBehaviour, IGameState
             {
                 _gameplay.actionTurnComplete();
             }
-        }));
+        });
     }
 
     private void _gameplay_OnTurnBegin(Player aPlayer)
@@ -439,13 +439,13 @@ public partial class StagingPhoton : MonoBehaviour, IGameState
         _stopAllTimers();
 
         // The local player's turn always starts with a roll after the random delay.
-        _userDelayTimer = SingletonBehaviour<TimerManager>.Instance.addTimer(TimerType.ONESHOT, TimerClock.GAMETIME, _getUserDelay(), null, (Action<long, System.Object>)((id, context) =>
+        _userDelayTimer = SingletonBehaviour<TimerManager>.Instance.addTimer(TimerType.ONESHOT, TimerClock.GAMETIME, _getUserDelay(), null, (id, context) =>
         {
             if (!_gameplay.actionRoll())
             {
                 _gameplay.actionTurnComplete();
             }
-        }));
+        });
     }
 
     private void _gameplay_OnTurnEnd(Player aPlayer)

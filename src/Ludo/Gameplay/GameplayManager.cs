@@ -13,6 +13,7 @@ using GaltaRio.ToolBox.Common.Utilities;
 using GaltaRio.ToolBox.Common.Utilities.Logger;
 using GaltaRio.ToolBox.Common.Utilities.Serializable;
 using GaltaRio.ToolBox.Common.Utilities.Timer;
+using GaltaRio.ToolBox.Photon;
 
 namespace GaltaRio.Ludo.Gameplay
 {
@@ -426,7 +427,7 @@ namespace GaltaRio.Ludo.Gameplay
 			_playerLocal.Peer.CurrentRoom.IsVisible = false;
 
 			foreach (KeyValuePair<int, ExitGames.Client.Photon.LoadBalancing.Player> entry in CurrentRoom.Players) {
-				string userId = (string)entry.Value.UserId;
+				string userId = entry.Value.UserId;
 
 				var existingPlayer = getPlayerForUserId(userId);
 				if (existingPlayer == null) {
@@ -449,16 +450,16 @@ namespace GaltaRio.Ludo.Gameplay
 			} else if (MaxPlayers == 4) {
 				int team = 1; //1-4
 				int corner = 1; //1-4
-				_playerLocal.Team = (Team)(byte)team;
-				_playerLocal.Corner = (Corner)(byte)corner;
+				_playerLocal.Team = (Team)team;
+				_playerLocal.Corner = (Corner)corner;
 				Log.Info("GAMEPLAY: PLAYER: {0}: name={1} id={2} team={3} corner={4}", _playerLocal.UserId, _playerLocal.Nickname, _playerLocal.Id, _playerLocal.Team, _playerLocal.Corner);
 
 				foreach (var player in _players) {
 					if (player.Type != PlayerType.Local) {
 						team++;
 						corner++;
-						player.Team = (Team)(byte)team;
-						player.Corner = (Corner)(byte)corner;
+						player.Team = (Team)team;
+						player.Corner = (Corner)corner;
 						Log.Info("GAMEPLAY: PLAYER: {0}: name={1} id={2} team={3} corner={4}", player.UserId, player.Nickname, player.Id, player.Team, player.Corner);
 					}
 				}
@@ -989,12 +990,12 @@ namespace GaltaRio.Ludo.Gameplay
 			if (victimTwins.isValid() && !attackerTwins.isValid()) {
 				return false;
 			}
-			bool areBothEnemyStatic = (victimTwins.isValid() && attackerTwins.isValid());
+			bool areBothJoint = (victimTwins.isValid() && attackerTwins.isValid());
 
 			//Make sure if the victim token is on safe tokens list, only a joint token against a joint token can kill it
 			int[] safeTokens = GenericHelpers.getSafeTokens(this, aVictim);
 			Log.Debug("GAMEPLAY: ACTION: TRY-KILL: victim={0} safeTokens={1}", aVictim.Nickname, JsonConvert.SerializeObject(safeTokens));
-			if (!areBothEnemyStatic && safeTokens.Contains(aVictimToken)) {
+			if (!areBothJoint && safeTokens.Contains(aVictimToken)) {
 				return false;
 			}
 
@@ -1104,12 +1105,12 @@ namespace GaltaRio.Ludo.Gameplay
 				diceRoll = (diceRoll >> 1);
 			}
 
-			bool isEntrySafe = isEntryToHomeAllowed(aPlayer);
+			bool isHomeEntryAllowed = isEntryToHomeAllowed(aPlayer);
 			int newPosition = (tokenPosition + diceRoll);
 
 			if (tokenPosition < Constants.LocationHomePathBegin && (tokenPosition + diceRoll) > Constants.LocationPathEnd) {
 				// Token is roaming past the end of the path
-				if (isEntrySafe) {
+				if (isHomeEntryAllowed) {
 					newPosition += 1; // This is because the last track in path (i.e. 50) only acts as a marker for home path
 				} else {
 					newPosition -= Constants.LocationPathEnd; // Token keeps roaming around the path
@@ -1130,17 +1131,17 @@ namespace GaltaRio.Ludo.Gameplay
 			}
 
 			if (isBaseExit) {
-				Log.Info("GAMEPLAY: GET-MOVE: BASE-EXIT: token={0} roll={1} oldPos={2} newPos={3} homeAllowed={4}\n{5}", aTokenNum, diceRoll, tokenPosition, newPosition, isEntrySafe, aPlayer);
+				Log.Info("GAMEPLAY: GET-MOVE: BASE-EXIT: token={0} roll={1} oldPos={2} newPos={3} homeAllowed={4}\n{5}", aTokenNum, diceRoll, tokenPosition, newPosition, isHomeEntryAllowed, aPlayer);
 				return newPosition;
 			}
 
 			if (newPosition == Constants.LocationHome) {
-				Log.Info("GAMEPLAY: GET-MOVE: HOME: token={0} roll={1} oldPos={2} newPos={3} homeAllowed={4}\n{5}", aTokenNum, diceRoll, tokenPosition, newPosition, isEntrySafe, aPlayer);
+				Log.Info("GAMEPLAY: GET-MOVE: HOME: token={0} roll={1} oldPos={2} newPos={3} homeAllowed={4}\n{5}", aTokenNum, diceRoll, tokenPosition, newPosition, isHomeEntryAllowed, aPlayer);
 				return newPosition;
 			}
 
 			if (tokenPosition > 0 && newPosition < Constants.LocationHome) {
-				Log.Info("GAMEPLAY: GET-MOVE: NORMAL: token={0} roll={1} oldPos={2} newPos={3} homeAllowed={4}\n{5}", aTokenNum, diceRoll, tokenPosition, newPosition, isEntrySafe, aPlayer);
+				Log.Info("GAMEPLAY: GET-MOVE: NORMAL: token={0} roll={1} oldPos={2} newPos={3} homeAllowed={4}\n{5}", aTokenNum, diceRoll, tokenPosition, newPosition, isHomeEntryAllowed, aPlayer);
 				return newPosition;
 			}
 
@@ -1242,7 +1243,7 @@ namespace GaltaRio.Ludo.Gameplay
 				}
 				case EventTurnBegin:
 				{
-					Hashtable dataTable = (Hashtable) aEvent.Parameters[(byte)245];
+					Hashtable dataTable = (Hashtable) aEvent.Parameters[(byte)ParameterKey.CustomData];
 					Corner newTurnCorner = (Corner)(byte)dataTable[Constants.ParamCorner];
 
 					Player currentPlayer = getPlayerForCorner(newTurnCorner);
@@ -1263,7 +1264,7 @@ namespace GaltaRio.Ludo.Gameplay
 				}
 				case EventTurnEnd:
 				{
-					Hashtable dataTable = (Hashtable) aEvent.Parameters[(byte)245];
+					Hashtable dataTable = (Hashtable) aEvent.Parameters[(byte)ParameterKey.CustomData];
 					Corner endTurnCorner = (Corner)(byte)dataTable[Constants.ParamCorner];
 
 					Player endPlayer = getPlayerForCorner(endTurnCorner);
@@ -1288,7 +1289,7 @@ namespace GaltaRio.Ludo.Gameplay
 				}
 				case EventDiceRoll:
 				{
-					Hashtable dataTable = (Hashtable) aEvent.Parameters[(byte)245];
+					Hashtable dataTable = (Hashtable) aEvent.Parameters[(byte)ParameterKey.CustomData];
 					Corner rollCorner = (Corner)(byte)dataTable[Constants.ParamCorner];
 					int[] diceRolls = (int[])dataTable[Constants.ParamDiceRolls];
 
@@ -1324,7 +1325,7 @@ namespace GaltaRio.Ludo.Gameplay
 				}
 				case EventUndoRoll:
 				{
-					Hashtable dataTable = (Hashtable) aEvent.Parameters[(byte)245];
+					Hashtable dataTable = (Hashtable) aEvent.Parameters[(byte)ParameterKey.CustomData];
 					Corner undoRollCorner = (Corner)(byte)dataTable[Constants.ParamCorner];
 					byte rollUndone = (byte)dataTable[Constants.ParamDataOne];
 
@@ -1346,7 +1347,7 @@ namespace GaltaRio.Ludo.Gameplay
 				}
 				case EventMove:
 				{
-					Hashtable dataTable = (Hashtable) aEvent.Parameters[(byte)245];
+					Hashtable dataTable = (Hashtable) aEvent.Parameters[(byte)ParameterKey.CustomData];
 					Corner moveCorner = (Corner)(byte)dataTable[Constants.ParamCorner];
 					int tokenNum = (int)dataTable[Constants.ParamToken];
 
@@ -1472,7 +1473,7 @@ namespace GaltaRio.Ludo.Gameplay
 				}
 				case EventTokenJoined:
 				{
-					Hashtable dataTable = (Hashtable) aEvent.Parameters[(byte)245];
+					Hashtable dataTable = (Hashtable) aEvent.Parameters[(byte)ParameterKey.CustomData];
 					Corner joinCorner = (Corner)(byte)dataTable[Constants.ParamCorner];
 					int first = (int)dataTable[Constants.ParamDataOne];
 					int second = (int)dataTable[Constants.ParamDataTwo];
@@ -1491,7 +1492,7 @@ namespace GaltaRio.Ludo.Gameplay
 				}
 				case EventTokenBroken:
 				{
-					Hashtable dataTable = (Hashtable) aEvent.Parameters[(byte)245];
+					Hashtable dataTable = (Hashtable) aEvent.Parameters[(byte)ParameterKey.CustomData];
 					Corner brokeCorner = (Corner)dataTable[Constants.ParamCorner];
 					int first = (int)dataTable[Constants.ParamDataOne];
 					int second = (int)dataTable[Constants.ParamDataTwo];
@@ -1510,7 +1511,7 @@ namespace GaltaRio.Ludo.Gameplay
 				}
 				case EventTokenHome:
 				{
-					Hashtable dataTable = (Hashtable) aEvent.Parameters[(byte)245];
+					Hashtable dataTable = (Hashtable) aEvent.Parameters[(byte)ParameterKey.CustomData];
 					Corner homeCorner = (Corner)(byte)dataTable[Constants.ParamCorner];
 					int tokenNum = (int)dataTable[Constants.ParamToken];
 
@@ -1531,7 +1532,7 @@ namespace GaltaRio.Ludo.Gameplay
 				}
 				case EventKill:
 				{
-					Hashtable dataTable = (Hashtable) aEvent.Parameters[(byte)245];
+					Hashtable dataTable = (Hashtable) aEvent.Parameters[(byte)ParameterKey.CustomData];
 					Corner attackerCorner = (Corner)dataTable[Constants.ParamCorner];
 					byte attackToken = (byte)dataTable[Constants.ParamToken];
 					Corner victimCorner = (Corner)dataTable[Constants.ParamTargetCorner];
@@ -1556,7 +1557,7 @@ namespace GaltaRio.Ludo.Gameplay
 				}
 				case EventXPGranted:
                 {
-                    Hashtable dataTable = (Hashtable)aEvent.Parameters[(byte)245];
+                    Hashtable dataTable = (Hashtable)aEvent.Parameters[(byte)ParameterKey.CustomData];
                     Corner playerCorner = (Corner)dataTable[Constants.ParamCorner];
                     short tokenNum = (short)dataTable[Constants.ParamToken];
                     int xp = (int)dataTable[Constants.ParamDataOne];
@@ -1575,7 +1576,7 @@ namespace GaltaRio.Ludo.Gameplay
 				}
 				case EventPlayerRanked:
 				{
-					Hashtable dataTable = (Hashtable) aEvent.Parameters[(byte)245];
+					Hashtable dataTable = (Hashtable) aEvent.Parameters[(byte)ParameterKey.CustomData];
                     Corner playerCorner = (Corner)dataTable[Constants.ParamCorner];
 					byte rank = (byte)dataTable[Constants.ParamDataOne];
 					int reward = (int)dataTable[Constants.ParamDataTwo];
@@ -1602,7 +1603,7 @@ namespace GaltaRio.Ludo.Gameplay
 				}
 				case EventChat:
 				{
-					Hashtable dataTable = (Hashtable) aEvent.Parameters[(byte)245];
+					Hashtable dataTable = (Hashtable) aEvent.Parameters[(byte)ParameterKey.CustomData];
 					Corner playerCorner = (Corner)dataTable[Constants.ParamCorner];
 					string msg = (string)dataTable[Constants.ParamMsg];
 
@@ -1620,7 +1621,7 @@ namespace GaltaRio.Ludo.Gameplay
 				}
 				case EventSelfBotDone:
 				{
-					Hashtable dataTable = (Hashtable) aEvent.Parameters[(byte)245];
+					Hashtable dataTable = (Hashtable) aEvent.Parameters[(byte)ParameterKey.CustomData];
 					Corner botCorner = (Corner)dataTable[Constants.ParamCorner];
 					Player bot = getPlayerForCorner(botCorner);
 

@@ -57,7 +57,7 @@ namespace GaltaRio.Ludo.Gameplay
 
 			for (var i = 0; i < lTokens.Length; i++)
 			{
-				if (lTokens[i] == 0)
+				if (lTokens[i] == Constants.LocationBase)
 				{
 					return i;
 				}
@@ -93,23 +93,23 @@ namespace GaltaRio.Ludo.Gameplay
 		public static int getClosestToHomeToken(Player aPlayer)
 		{
 			var lTokens = aPlayer.Tokens;
-			var lToBeTokenIndex = 0;
+			var lClosestIndex = 0;
 
 			for (var i = 1; i < lTokens.Length; i++)
 			{
 				if ((lTokens[i] >= Constants.LocationPathBegin) && 
-				    (lTokens[i] < Constants.LocationHome) && ((lTokens[i] > lTokens[lToBeTokenIndex]) || (lTokens[lToBeTokenIndex] >= Constants.LocationHome)))
+				    (lTokens[i] < Constants.LocationHome) && ((lTokens[i] > lTokens[lClosestIndex]) || (lTokens[lClosestIndex] >= Constants.LocationHome)))
 				{
-					lToBeTokenIndex = i;
+					lClosestIndex = i;
 				}
 			}
 
 			// Index 0 is the starting candidate without being checked, so it is tested here before
 			// being returned.
-			if ((lTokens[lToBeTokenIndex] >= Constants.LocationPathBegin) && 
-			    (lTokens[lToBeTokenIndex] < Constants.LocationHome))
+			if ((lTokens[lClosestIndex] >= Constants.LocationPathBegin) && 
+			    (lTokens[lClosestIndex] < Constants.LocationHome))
 			{
-				return lToBeTokenIndex;
+				return lClosestIndex;
 			}
 			
 			return -1;
@@ -250,7 +250,7 @@ namespace GaltaRio.Ludo.Gameplay
 		{
 			var lHomeEntryAllowed = aManager.isEntryToHomeAllowed(aPlayer);
 			
-			for (var i = 0; i < 4; i++)
+			for (var i = 0; i < Constants.TokenTotal; i++)
 			{
 				var lPlayerCurrentPos = aPlayer.Tokens[i];
 				// A token that passes LocationPathEnd before reaching the home path either steps
@@ -277,7 +277,7 @@ namespace GaltaRio.Ludo.Gameplay
 						continue;
 					}
 						
-					for (var k = 0; k < 4; k++)
+					for (var k = 0; k < Constants.TokenTotal; k++)
 					{
 						if (aManager.GameState.canKillToken(aPlayer, i, aManager.Players[j], k, lPlayerTargetPos))
 						{
@@ -347,7 +347,7 @@ namespace GaltaRio.Ludo.Gameplay
 			
 			for (var lRollIndex = 0; lRollIndex < aPlayer.DiceRolls.Length; lRollIndex++)
 			{
-				for (var i = 0; i < 4; i++)
+				for (var i = 0; i < Constants.TokenTotal; i++)
 				{
 					var lPlayerCurrentPos = aPlayer.Tokens[i];
 					var lPlayerTargetPos = lPlayerCurrentPos + aPlayer.DiceRolls[lRollIndex];
@@ -372,7 +372,7 @@ namespace GaltaRio.Ludo.Gameplay
 							continue;
 						}
 						
-						for (var k = 0; k < 4; k++)
+						for (var k = 0; k < Constants.TokenTotal; k++)
 						{
 							if (aManager.GameState.canKillToken(aPlayer, i, aManager.Players[j], k, lPlayerTargetPos))
 							{
@@ -388,7 +388,7 @@ namespace GaltaRio.Ludo.Gameplay
 
 			for (var lRollIndex = 0; lRollIndex < aPlayer.DiceRolls.Length; lRollIndex++)
 			{
-				for (var i = 0; i < 4; i++)
+				for (var i = 0; i < Constants.TokenTotal; i++)
 				{
 					var lPlayerCurrentPos = aPlayer.Tokens[i];
 					var lDifference = Constants.LocationHome - lPlayerCurrentPos;
@@ -423,23 +423,23 @@ namespace GaltaRio.Ludo.Gameplay
    
 			for (var lRollIndex = 0; lRollIndex < aPlayer.DiceRolls.Length; lRollIndex++)
 			{
-				if (aPlayer.DiceRolls[lRollIndex] == 6)
+				if (aPlayer.DiceRolls[lRollIndex] == Constants.DiceRollExit)
 				{
-					var lPlayerHomeToken = getFirstTokenAtBase(aPlayer);
-					if (lPlayerHomeToken != -1)
+					var lPlayerBaseToken = getFirstTokenAtBase(aPlayer);
+					if (lPlayerBaseToken != -1)
 					{
 						var lMoveTokenFromBase = true;
 						
 						// In a Quick game after a kill, a 6 only brings out token 0. Other tokens
 						// stay at base.
-						if ((aManager.Type == GameType.Quick) && (aPlayer.Kills > 0) && (lPlayerHomeToken != 0))	
+						if ((aManager.Type == GameType.Quick) && (aPlayer.Kills > 0) && (lPlayerBaseToken != 0))	
 						{
 							lMoveTokenFromBase = false;
 						}
 
 						if (lMoveTokenFromBase)
 						{
-							if (aManager.actionMoveToken(lPlayerHomeToken, lRollIndex) != -1)
+							if (aManager.actionMoveToken(lPlayerBaseToken, lRollIndex) != -1)
 							{
 								return true;
 							}	
@@ -478,7 +478,7 @@ namespace GaltaRio.Ludo.Gameplay
 				}
 			}
 			
-			for (var i = 0; i < 4; i++)
+			for (var i = 0; i < Constants.TokenTotal; i++)
 			{
 				for (var lRollIndex = 0; lRollIndex < aPlayer.DiceRolls.Length; lRollIndex++)
 				{
@@ -499,17 +499,17 @@ namespace GaltaRio.Ludo.Gameplay
 		public static void initializeProfiles()
 		{
 			var lCsvData = Resources.Load< TextAsset >("Profiles").text;
-			var lList = new List< string >(lCsvData.Split(new [] {'\n'}));
+			var lRows = new List< string >(lCsvData.Split(new [] {'\n'}));
 
-			foreach (var lRow in lList)
+			foreach (var lRow in lRows)
 			{
-				var lTokens = lRow.Split(new [] {','});
+				var lFields = lRow.Split(new [] {','});
 				
 				var lEntry = new Profile();
 				
-				lEntry.UserId = lTokens[0];
-				lEntry.Name = lTokens[1];
-				lEntry.Avatar = lTokens[2];
+				lEntry.UserId = lFields[0];
+				lEntry.Name = lFields[1];
+				lEntry.Avatar = lFields[2];
 				lEntry.InUse = false;
 				
 				_profileList.Add(lEntry);
